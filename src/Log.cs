@@ -1,0 +1,319 @@
+using System;
+using System.IO;
+using System.Collections.Generic;
+using Aspose.Email.Storage.Pst;
+using AppKit;
+
+namespace IxvaNex
+{
+	public class Log
+	{
+		//Write InfoFile Entries
+		public static bool WriteLog(string str)
+		{
+			try
+			{
+				FileStream fs = new FileStream(Environment.GetFolderPath(Environment.SpecialFolder.Desktop) + "/MineNix/EmailBackup/SavingLog.txt", FileMode.Append, FileAccess.Write);
+
+				StreamWriter sw = new StreamWriter(fs);
+				sw.WriteLine(str);
+				sw.Close();
+				fs.Close();
+				return true;
+			}
+			catch (Exception) {
+				return false;
+			}
+		}
+		//Write Error Logs
+		public static bool WriteErrorLog(string str)
+		{
+			try
+			{
+				FileStream fs = new FileStream(Environment.GetFolderPath(Environment.SpecialFolder.Desktop) + "/IxvaNexErrorLog.txt", FileMode.Append, FileAccess.Write);
+
+				StreamWriter sw = new StreamWriter(fs);
+				sw.WriteLine(DateTime.Now.ToString() + " " + str);
+				sw.Close();
+				fs.Close();
+				return true;
+			}
+			catch (Exception) {
+				return false;
+			}
+		}
+
+		//Create info file
+		public static int CreateInfoFile () {
+			try{
+				string privateDir = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
+				privateDir = privateDir + "/MineNix/" + Constants.PRODUCTNAMEDIR;
+
+				if (!Directory.Exists (privateDir)) {
+					Directory.CreateDirectory (privateDir);
+				} 
+				string pathString = privateDir + "/" + Constants.Info_File;
+				if (!File.Exists (pathString)) {
+					FileStream fs = new FileStream (pathString, FileMode.Create, FileAccess.ReadWrite);
+
+					StreamWriter sw = new StreamWriter (fs);
+
+					string str = Constants.PRODUCTNAMEDIR + " config Info";
+
+					sw.WriteLine (str);
+					sw.Close ();
+					fs.Close ();
+				}
+			}
+			catch (Exception) {
+				return 1;
+			}
+			return 0;
+		}
+
+		//For adding entries in info File
+		public static int AddEntryToInfoFile (string sScanInfoData, int iLastCount)
+		{
+			try
+			{
+				bool flag = false;
+				String strOs = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
+				strOs = strOs + "/MineNix/" + Constants.PRODUCTNAMEDIR;
+				string infoFile1 = strOs + "/temp";
+
+				if (File.Exists(infoFile1))
+				{
+					File.Delete(infoFile1);
+				}
+				FileStream fs2 = new FileStream(infoFile1, FileMode.Append, FileAccess.Write);
+				StreamWriter sw = new StreamWriter(fs2);
+
+				string infoFile = strOs + "/" + Constants.Info_File;
+				FileStream fs = new FileStream(infoFile, FileMode.Open, FileAccess.Read);
+				StreamReader sr = new StreamReader(fs);
+
+				int Cnt = 0;
+				string str;
+				while ((str = sr.ReadLine()) != null)
+				{
+					if (Cnt > 0)
+					{
+						if (Security.Decrypt(str, Constants.encdeckey).IndexOf(sScanInfoData) != -1)
+						{
+							flag = true;
+							str = Security.Encrypt(sScanInfoData + "," + iLastCount.ToString(), Constants.encdeckey);
+						}
+					}
+					sw.WriteLine(str);
+					if (flag)
+					{
+						break;
+					}
+					Cnt++;
+				}
+				if (!flag)
+				{
+					str = Security.Encrypt(sScanInfoData + "," + iLastCount.ToString(), Constants.encdeckey);
+					sw.WriteLine(str);
+				}
+				sw.Close();
+				fs2.Close();
+				sr.Close();
+				fs.Close();
+
+				File.Delete(infoFile);
+				File.Move(infoFile1, infoFile);
+			}
+			catch (Exception) {
+				return 1;
+			}
+			return 0;
+		}
+
+		//Read Data From info File
+		public static int ReadEntryFromInfoFile(ref List<string> data)
+		{
+
+			try
+			{
+				String strOs = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
+				strOs = strOs + "/MineNix/" + Constants.PRODUCTNAMEDIR;
+				string infoFile = strOs + "/" + Constants.Info_File;
+				FileStream fs = new FileStream(infoFile, FileMode.Open, FileAccess.Read);
+
+				StreamReader sr = new StreamReader(fs);
+
+				int Cnt = 0;
+				string str;
+				while ((str = sr.ReadLine()) != null)
+				{
+					string decrpted_string = Security.Decrypt(str, Constants.encdeckey);
+					if (Cnt > 0)
+					{
+						data.Add(decrpted_string);
+					}
+					Cnt++;
+				}
+				sr.Close();
+				fs.Close();
+			}
+			catch (Exception) {
+				return 1;
+			}
+			return 0;
+		}
+
+
+		//Find Last Successfull Count
+		public static int FindEntryInInfoFile(string folder, ref int lastCount, ref bool flag)
+		{
+			try
+			{
+
+				String strOs = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
+				strOs = strOs + "/MineNix/" + Constants.PRODUCTNAMEDIR;
+				string infoFile = strOs + "/" + Constants.Info_File;
+
+				if (!File.Exists(infoFile))
+				{
+					flag = false;
+					return 0;
+				}
+
+				FileStream fs = new FileStream(infoFile, FileMode.Open, FileAccess.Read);
+				StreamReader sr = new StreamReader(fs);
+
+				int Cnt = 0;
+				string str;
+				while ((str = sr.ReadLine()) != null)
+				{
+					if (Cnt > 0)
+					{
+						string str_decrypt_data = Security.Decrypt(str, Constants.encdeckey);
+
+						int indexofLast = str_decrypt_data.LastIndexOf(",");
+						if (indexofLast != -1)
+						{
+							string mCount = str_decrypt_data.Substring(indexofLast + 1);
+							if (str_decrypt_data.Substring(0, indexofLast) == folder)
+							{
+								flag = true;
+								lastCount = int.Parse(mCount);
+								return 0;
+							}
+						}
+					}
+					Cnt++;
+				}
+
+				sr.Close();
+				fs.Close();
+			}
+			catch (Exception) {
+				lastCount = 1;
+				return 1;
+			}
+			return 0;
+		}
+
+		//for updating info file entries
+		public static int RemoveEntryFromInfoFile(string sScanInfoData)
+		{
+			try
+			{
+				String strOs = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
+				strOs = strOs + "/MineNix/" + Constants.PRODUCTNAMEDIR;
+				string infoFile1 = strOs + "/temp";
+
+				if (File.Exists(infoFile1))
+				{
+					File.Delete(infoFile1);
+				}
+				FileStream fs2 = new FileStream(infoFile1, FileMode.Append, FileAccess.Write);
+				StreamWriter sw = new StreamWriter(fs2);
+
+				string infoFile = strOs + "/" + Constants.Info_File;
+				FileStream fs = new FileStream(infoFile, FileMode.Open, FileAccess.Read);
+				StreamReader sr = new StreamReader(fs);
+
+				int Cnt = 0;
+				string str;
+				while ((str = sr.ReadLine()) != null)
+				{
+					if (Cnt > 0)
+					{
+						string str_decrypt_data = Security.Decrypt(str, Constants.encdeckey);
+						if (str_decrypt_data.IndexOf(sScanInfoData) != -1)
+						{
+							Cnt++;
+							continue;
+						}
+					}
+					sw.WriteLine(str);
+					Cnt++;
+				}
+				sw.Close();
+				fs2.Close();
+				sr.Close();
+				fs.Close();
+
+				File.Delete(infoFile);
+				File.Move(infoFile1, infoFile);
+			}
+			catch (Exception) {
+				return 1;
+			}
+			return 0;
+		}
+
+		public static int CheckForPrevScan(string folder, List<Node> lList, ref bool flag)
+		{
+			try
+			{
+
+				String strOs = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
+				strOs = strOs + "/MineNix/" + Constants.PRODUCTNAMEDIR;
+				string infoFile = strOs + "/" + Constants.Info_File;
+
+				if (!File.Exists(infoFile))
+				{
+					flag = false;
+					return 0;
+				}
+
+				FileStream fs = new FileStream(infoFile, FileMode.Open, FileAccess.Read);
+
+				StreamReader sr = new StreamReader(fs);
+
+				int Cnt = 0;
+				string str;
+				while ((str = sr.ReadLine()) != null)
+				{
+					if (Cnt > 0)
+					{
+						string str_decrypt_data = Security.Decrypt(str, Constants.encdeckey);
+						foreach (Node nNode in lList)
+						{
+							string data = folder + "," + nNode.FullPath;
+							if (str_decrypt_data.IndexOf(data) != -1)
+							{
+								flag = true;
+								return 0;
+							}
+						}
+					}
+					Cnt++;
+				}
+
+				sr.Close();
+				fs.Close();
+			}
+			catch (Exception e1) {
+				Console.WriteLine(e1);
+				flag = false;
+				return 1;
+			}
+			return 0;
+		}
+	}
+}

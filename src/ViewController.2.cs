@@ -1,0 +1,2617 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.IO;
+using System.Threading;
+using AppKit;
+using Aspose.Email;
+using Aspose.Email.Mapi;
+using Aspose.Email.Storage.Mbox;
+using Aspose.Email.Storage.Pst;
+using iText.Kernel.Pdf;
+using iText.Kernel.Pdf.Filespec;
+using MailBee.ImapMail;
+using FileStream = System.IO.FileStream;
+using LoadOptions = Aspose.Words.LoadOptions;
+using MailMessage = Aspose.Email.MailMessage;
+
+namespace IxvaNex
+{
+	public partial class ViewController : NSViewController
+	{
+		private void Exportbgw_DoWork(object sender, DoWorkEventArgs e)
+		{
+			try
+			{
+				// The button is enabled through the main thread, because UI controls must not be
+				// touched from this background worker.
+				this.BeginInvokeOnMainThread(delegate
+				{
+					this.Tab3NextButton.Enabled = true;
+				});
+				// Each run's log starts with a blank-line separator, the start time and the export
+				// type, so several runs in one log stay apart.
+				Log.WriteLog("\n\n");
+				Log.WriteLog("----------------------------------------------");
+				Log.WriteLog("Start Date & Time : " + DateTime.Now.ToString());
+				Log.WriteLog("----------------------------------------------");
+				Log.WriteLog("\n");
+				Log.WriteLog("Saving Type : " + Constants.exportType);
+				Log.WriteLog("\n");
+				// Every counter and list that drives the progress display is reset, so a second
+				// run does not add to the first.
+				Constants.conversionFinish = false;
+				Imap imap = null;
+				Aspose.Email.Clients.Imap.ImapClient imapClient = null;
+				Constants.driveemailcount = 0;
+				Constants.uploadrunning = false;
+				Constants.iFileIndexForProgress = 0;
+				Constants.lUploadFiles.Clear();
+				Constants.iLastUpload = 0;
+				this.fileCount = 0;
+				Constants.IntermediateProgress = 0.00;
+				Constants.fileCountdisp = 0;
+				Constants.emailCount = 0;
+				Constants.FailedemailCount = 0;
+				Constants.iCurMsgFilesCount = 0;
+				Constants.skippedCount = 0;
+				Constants.emailperfolderCount = 0;
+				try
+				{
+					// Library 1 is tried first. A return value of 1 shows the connection sheet and
+					// ends the run before any output is created.
+					if (Constants.iLibFlag == 1)
+					{
+						try
+						{
+							if (this.Tab1NextThread_LoginForLib1(ref imap) == 1)
+							{
+								this.Connection1AlertResponse = 0;
+								this.BeginInvokeOnMainThread(delegate
+								{
+									this.Connection1PopupWindow.ShowSheet(NSApplication.SharedApplication.KeyWindow);
+								});
+								return;
+							}
+						}
+						catch (Exception ex)
+						{
+							string text = string.Format("{0} exception caught", ex);
+							Log.WriteErrorLog(" " + text + " in VC.Thread03001");
+							imap = null;
+						}
+						// If library 1 threw, the Aspose client is tried. On success iLibFlag
+						// becomes 2, so every later branch uses that client.
+						if (imap == null)
+						{
+							try
+							{
+								this.Tab1NextThread_Login(ref imapClient);
+							}
+							catch (Exception ex2)
+							{
+								string text2 = string.Format("{0} exception caught", ex2);
+								Log.WriteErrorLog(" " + text2 + " in VC.Thread03002");
+								imapClient = null;
+							}
+							if (imapClient != null)
+							{
+								Constants.iLibFlag = 2;
+							}
+						}
+					}
+				}
+				catch
+				{
+				}
+				PersonalStorage personalStorage = null;
+				MboxrdStorageWriter mboxrdStorageWriter = null;
+				Constants.PathForDropBox = Constants.destination;
+				if (Constants.exportType == "PST")
+				{
+					// The time stamp goes into a file name, so '/' and ':' become '-'. A '/' would
+					// otherwise be read as a path separator. The exact format depends on the
+					// current culture.
+					string pstStamp = DateTime.Now.ToString().Replace('/', '-').Replace(':', '-');
+					// A single PST holds every selected folder for this run. Its folder tree is
+					// rebuilt below for each node.
+					personalStorage = PersonalStorage.Create(Constants.destination + Path.DirectorySeparatorChar.ToString() + pstStamp + "-MineNix.pst", FileFormatVersion.Unicode);
+				}
+				using (List<Node>.Enumerator enumerator = Constants.selectedFiles.GetEnumerator())
+				{
+					while (enumerator.MoveNext())
+					{
+						Node node = enumerator.Current;
+						Constants.iFileIndexForProgress = 0;
+						Constants.FailedList.Clear();
+						// The resume key is source, account and folder path joined by commas. The
+						// same folder under another account or source gets its own starting point.
+						string folderNameAndPath = Constants.selectedSource + "," + Constants.sourceEmail + "," + node.FullPath;
+						bool flag2 = false;
+						int num = 1;
+						try
+						{
+							if (Constants.resumefromlast)
+							{
+								// Only when resuming is the start number read from the info file.
+								// Any exception there falls back to message 1.
+								Log.FindEntryInInfoFile(folderNameAndPath, ref num, ref flag2);
+							}
+						}
+						catch
+						{
+							num = 1;
+						}
+						// The loop stops before the next folder once a stop is requested, or once
+						// productType "1" has exported 25 messages.
+						if (Constants.stopExport || (Constants.productType == "1" && Constants.emailCount >= 25))
+						{
+							break;
+						}
+						string text3 = null;
+						text3 = Constants.destination;
+						Constants.folder = node.FullPath;
+						Constants.mboxfile = node.FullPath;
+						// Entries are inserted at fileCount, so index i of mboxfilesList,
+						// totExportedCountlist, totFailedCountlist and exportStatlist all refer to
+						// the same folder.
+						Constants.mboxfilesList.Insert(this.fileCount, node.FullPath);
+						Aspose.Email.Storage.Pst.FolderInfo category = null;
+						string text4 = null;
+						string text5 = null;
+						string text6 = null;
+						string[] array;
+						int num2;
+						// A folder with no messages gets zero counts and the "Skipped" status.
+						// fileCount is still advanced, so the next folder's list entries stay
+						// aligned.
+						if (node.MSGCount == 0)
+						{
+							Constants.totExportedCountlist.Insert(this.fileCount, 0);
+							Constants.totFailedCountlist.Insert(this.fileCount, 0);
+							Constants.exportStatlist.Insert(this.fileCount, "Skipped");
+							Log.WriteLog("Folder: " + Constants.mboxfilesList[this.fileCount]);
+							string text7 = "Converted Messages Count: ";
+							num2 = 0;
+							Log.WriteLog(text7 + num2.ToString());
+							string text8 = "Failed Messages Count: ";
+							num2 = 0;
+							Log.WriteLog(text8 + num2.ToString());
+							string text9 = "Total Messages: ";
+							num2 = 0;
+							Log.WriteLog(text9 + num2.ToString());
+							Log.WriteLog("Status: Skipped");
+							Log.WriteLog("\n");
+							Constants.skippedCount++;
+							Constants.fileCountdisp++;
+							this.fileCount++;
+						}
+						else
+						{
+							if (Constants.stopExport)
+							{
+								break;
+							}
+							int num3 = 0;
+							// In this mode, folders whose path does not contain "sent" (checked
+							// without regard to case) are logged with zero counts and get no
+							// messages read. Their status stays "In progress".
+							if (!node.FullPath.ToLower().Contains("sent") && this.T3C2 && this.T3C21)
+							{
+								Constants.fileCountdisp++;
+								Constants.totExportedCountlist.Insert(this.fileCount, 0);
+								Constants.totFailedCountlist.Insert(this.fileCount, 0);
+								Constants.exportStatlist.Insert(this.fileCount, "In progress");
+								this.BeginInvokeOnMainThread(delegate
+								{
+									this.FailedMessagesLabel.StringValue = string.Concat(new string[]
+									{
+										"Exported Messages: ",
+										Constants.totExportedCountlist[this.fileCount].ToString(),
+										" out of ",
+										Constants.totItemCountlist[this.fileCount].ToString()
+									});
+									this.EmailProgress.IntValue = 0;
+								});
+								// Progress jumps to the end of this folder's share. For example,
+								// with ProgressValue 10 and fileCount 2, the bar reads 10 * 3 =
+								// 30.
+								Constants.Progress = (double)Constants.ProgressValue * (double)(this.fileCount + 1);
+								this.BeginInvokeOnMainThread(delegate
+								{
+									this.Exportpbar.DoubleValue = Constants.Progress;
+								});
+								Log.WriteLog("Folder: " + Constants.mboxfile);
+								Log.WriteLog("Messages Starting Point: " + num.ToString());
+								Log.WriteLog("Converted Messages Count: " + Constants.emailperfolderCount.ToString());
+								string text105 = "Failed Messages Count: ";
+								num2 = Constants.totFailedCountlist[this.fileCount];
+								Log.WriteLog(text105 + num2.ToString());
+								string text106 = "Total Messages: ";
+								num2 = Constants.totItemCountlist[this.fileCount];
+								Log.WriteLog(text106 + num2.ToString());
+								Log.WriteLog("---------------------------------------------------------------");
+								Log.WriteLog("\n");
+								this.fileCount++;
+							}
+							else
+							{
+								string[] array2 = node.FullPath.Split(Path.DirectorySeparatorChar, StringSplitOptions.None);
+								if (Constants.exportType == "OLM")
+								{
+									// The OLM layout starts with a fixed directory chain under the
+									// destination. The folder path from node.Tag is then split on
+									// backslashes and nested inside it.
+									string[] array3 = "/Local/com.microsoft.__Messages/".Split(Path.DirectorySeparatorChar, StringSplitOptions.None);
+									array = array3;
+									for (num2 = 0; num2 < array.Length; num2++)
+									{
+										string text10 = array[num2];
+										text3 = Path.Combine(text3, text10);
+										if (!Directory.Exists(text3))
+										{
+											Directory.CreateDirectory(text3);
+										}
+									}
+									array2 = node.Tag.Split(new string[]
+									{
+										"\\"
+									}, StringSplitOptions.None);
+									array = array2;
+									for (num2 = 0; num2 < array.Length; num2++)
+									{
+										string text10 = array[num2];
+										text3 = Path.Combine(text3, text10);
+										if (!Directory.Exists(text3))
+										{
+											Directory.CreateDirectory(text3);
+										}
+									}
+								}
+								// Mail-account targets get one root folder, created if it does not
+								// exist. Each path segment is then nested under the previous one,
+								// and imapParent always holds the deepest folder.
+								if (Constants.exportType == "Office 365" || Constants.exportType == "Gmail" || Constants.exportType == "G Suite" || Constants.exportType == "Rediffmail" || Constants.exportType == "Yahoo" || Constants.exportType == "Outlook.com")
+								{
+									// The root name for this target is the 16th entry of the
+									// current culture's date and time formats, so its text changes
+									// with the locale.
+									string text12 = DateTime.Now.GetDateTimeFormats()[15];
+									if (Constants.exportType == "Rediffmail")
+									{
+										Constants.rootname = text12;
+									}
+									else if (Constants.exportType == "IMAP" && Constants.destClient.Delimiter == ".")
+									{
+										Constants.rootname = Constants.rootname.Replace(".", "-");
+									}
+									text6 = Constants.rootname;
+									Aspose.Email.Clients.Imap.ImapFolderInfo imapFolderInfo = null;
+									Constants.destClient.ExistFolder(text6, out imapFolderInfo);
+									if (imapFolderInfo == null)
+									{
+										Constants.destClient.CreateFolder(text6);
+										Constants.destClient.ListFolders(text6);
+										this.imapParent = text6;
+									}
+									else
+									{
+										this.imapParent = imapFolderInfo.Name;
+									}
+									array = array2;
+									for (num2 = 0; num2 < array.Length; num2++)
+									{
+										string text11 = array[num2];
+										string text13 = null;
+										// A double space in a segment is collapsed once. "a   b"
+										// becomes "a  b", which still holds a double space.
+										if (text11.Contains("  "))
+										{
+											string text14 = text11.Replace("  ", " ");
+											text13 = this.imapParent + "/" + text14;
+										}
+										else
+										{
+											text13 = this.imapParent + "/" + text11;
+										}
+										Aspose.Email.Clients.Imap.ImapFolderInfo imapFolderInfo2 = null;
+										Constants.destClient.ExistFolder(text13, out imapFolderInfo2);
+										if (imapFolderInfo2 == null)
+										{
+											Constants.destClient.SelectFolder(text6);
+											Constants.destClient.CreateFolder(text13);
+											this.imapParent = text13;
+										}
+										else
+										{
+											this.imapParent = imapFolderInfo2.Name;
+										}
+									}
+								}
+								else if (Constants.exportType == "PST")
+								{
+									array = array2;
+									for (num2 = 0; num2 < array.Length; num2++)
+									{
+										string text15 = array[num2];
+										// The first segment is looked up or added under the PST
+										// root by file name only. Each later segment is nested
+										// under the previous one, and category ends up as the
+										// deepest folder that receives the messages.
+										if (num3 == 0)
+										{
+											Aspose.Email.Storage.Pst.FolderInfo folderInfo = new Aspose.Email.Storage.Pst.FolderInfo();
+											folderInfo = personalStorage.RootFolder.GetSubFolder(Path.GetFileName(text15));
+											if (folderInfo == null)
+											{
+												this.rootfolder = personalStorage.RootFolder.AddSubFolder(Path.GetFileName(text15));
+											}
+											else
+											{
+												this.rootfolder = folderInfo;
+											}
+											this.parentfolder = this.rootfolder;
+											num3++;
+										}
+										else
+										{
+											Aspose.Email.Storage.Pst.FolderInfo folderInfo2 = new Aspose.Email.Storage.Pst.FolderInfo();
+											folderInfo2 = this.parentfolder.GetSubFolder(text15);
+											if (folderInfo2 == null)
+											{
+												this.parentfolder = this.parentfolder.AddSubFolder(text15);
+											}
+											else
+											{
+												this.parentfolder = folderInfo2;
+											}
+											num3++;
+										}
+									}
+									category = this.parentfolder;
+								}
+								else if (Constants.exportType == "MBOX")
+								{
+									// The mbox file takes the last path segment as its name and
+									// sits inside the directory chain built from the full path.
+									// For example, "Inbox/Work" gives ".../Inbox/Work/Work.mbox".
+									string fileNameWithoutExtension = Path.GetFileNameWithoutExtension(node.FullPath);
+									Constants.ext = ".mbox";
+									array = array2;
+									for (num2 = 0; num2 < array.Length; num2++)
+									{
+										string text18 = array[num2];
+										text3 = Path.Combine(text3, text18);
+										if (!Directory.Exists(text3))
+										{
+											Directory.CreateDirectory(text3);
+										}
+									}
+									text4 = text3 + Path.DirectorySeparatorChar.ToString() + fileNameWithoutExtension + Constants.ext;
+								}
+								else if (Constants.exportType == "Thunderbird")
+								{
+									string fileNameWithoutExtension2 = Path.GetFileNameWithoutExtension(node.FullPath);
+									array = array2;
+									for (num2 = 0; num2 < array.Length; num2++)
+									{
+										string text19 = array[num2];
+										// Every segment becomes a ".sbd" directory. The mailbox
+										// file goes beside the last one: ".../Inbox.sbd/Work.sbd"
+										// gives ".../Inbox.sbd//Work" plus the current
+										// Constants.ext, which is not set in this branch.
+										text3 = Path.Combine(text3, text19 + ".sbd");
+										if (!Directory.Exists(text3))
+										{
+											Directory.CreateDirectory(text3);
+										}
+									}
+									text4 = string.Concat(new string[]
+									{
+										text3.Replace(Path.GetFileName(text3), ""),
+										Path.DirectorySeparatorChar.ToString(),
+										fileNameWithoutExtension2,
+										Constants.ext
+									});
+								}
+								else if (Constants.exportType == "CSV")
+								{
+									Constants.ext = ".csv";
+									string fileNameWithoutExtension3 = Path.GetFileNameWithoutExtension(node.FullPath);
+									array = array2;
+									for (num2 = 0; num2 < array.Length; num2++)
+									{
+										string text21 = array[num2];
+										text3 = Path.Combine(text3, text21);
+										if (!Directory.Exists(text3))
+										{
+											Directory.CreateDirectory(text3);
+										}
+									}
+									text5 = string.Concat(new string[]
+									{
+										text3,
+										Path.DirectorySeparatorChar.ToString(),
+										fileNameWithoutExtension3,
+										Constants.ext
+									});
+								}
+								else
+								{
+									array = array2;
+									for (num2 = 0; num2 < array.Length; num2++)
+									{
+										string text22 = array[num2];
+										text3 = Path.Combine(text3, text22);
+										if (!Directory.Exists(text3))
+										{
+											Directory.CreateDirectory(text3);
+										}
+									}
+								}
+								Constants.fileCountdisp++;
+								Constants.totExportedCountlist.Insert(this.fileCount, 0);
+								Constants.totFailedCountlist.Insert(this.fileCount, 0);
+								Constants.exportStatlist.Insert(this.fileCount, "In progress");
+								this.BeginInvokeOnMainThread(delegate
+								{
+									this.FailedMessagesLabel.StringValue = string.Concat(new string[]
+									{
+										"Exported Messages: ",
+										Constants.totExportedCountlist[this.fileCount].ToString(),
+										" out of ",
+										Constants.totItemCountlist[this.fileCount].ToString()
+									});
+									this.EmailProgress.IntValue = 0;
+								});
+								// For the Aspose library, one page of up to 30 messages is listed,
+								// sorted oldest first.
+								int num12 = 30;
+								int num13 = 0;
+								Aspose.Email.Clients.Imap.PageSettings pageSettings = new Aspose.Email.Clients.Imap.PageSettings();
+								Aspose.Email.Clients.Imap.ImapMessageInfoCollection imapMessageInfoCollection = null;
+								// One mbox writer is opened per folder and disposed after the
+								// folder finishes. FileMode.Create overwrites an mbox left by an
+								// earlier run.
+								if (text4 != null)
+								{
+									if (Constants.exportType == "MBOX" || Constants.exportType == "Thunderbird")
+									{
+										try
+										{
+											mboxrdStorageWriter = new MboxrdStorageWriter(new FileStream(text4, System.IO.FileMode.Create, System.IO.FileAccess.Write), false);
+										}
+										catch
+										{
+											if (mboxrdStorageWriter != null)
+											{
+												mboxrdStorageWriter.Dispose();
+											}
+											this.BeginInvokeOnMainThread(delegate
+											{
+												this.ConversionErrLabel.StringValue = "CONVERSION CANCELLED";
+												this.WorkingWaitLabel.StringValue = "MBOX conversion failed. File is either corrupt or busy. Please close the selected file and try again";
+												this.EmailExpProgress.StopAnimation(null);
+												this.EmailExpProgress.Hidden = true;
+												this.ExpConverting.StringValue = "Converting Emails";
+											});
+										}
+									}
+								}
+								try
+								{
+									if (Constants.iLibFlag == 1)
+									{
+										// With the MailBee library, selecting the folder yields a
+										// message count used as the last sequence number. With the
+										// Aspose library, message infos are listed and fetched by
+										// UID.
+										imap.SelectFolder(node.FullPath);
+										num13 = imap.MessageCount;
+									}
+									else if (Constants.iLibFlag == 2)
+									{
+										imapClient.SelectFolder(node.FullPath);
+										pageSettings.AscendingSorting = true;
+										imapMessageInfoCollection = imapClient.ListMessagesByPage(num12, pageSettings).Items;
+									}
+								}
+								catch (Exception ex3)
+								{
+									Console.WriteLine(ex3);
+								}
+								// These counters are per folder and start at zero before the
+								// message loop.
+								Constants.totalmessages = 0;
+								Constants.emailperfolderCount = 0;
+								if (Constants.iLibFlag == 1)
+								{
+									// Sequence numbers are 1-based and inclusive. num is the
+									// resume point, 1 by default. When num13 is 0 because the
+									// select failed or the folder is empty, the loop does not run.
+									for (int i = num; i <= num13; i++)
+									{
+										// The labels are refreshed only on every 10th message, so
+										// the main-thread queue is not flooded with one update per
+										// message.
+										if (i % 10 == 0)
+										{
+											this.BeginInvokeOnMainThread(delegate
+											{
+												this.EmailProgress.IntValue = i;
+												this.Tab3Message[0] = "Exported Messages: " + Constants.totExportedCountlist[0].ToString() + " out of " + Constants.totItemCountlist[0].ToString();
+												this.Tab3Message[1] = "Failed Messages: " + Constants.totFailedCountlist[0].ToString();
+												this.Tab3Message[2] = "Converted Emails: " + Constants.emailCount;
+												this.Tab3Message[3] = "Converting in progress...";
+												for (int j = 0; j < 4; j++)
+												{
+													if (j == 0)
+													{
+														this.FailedMessagesLabel.StringValue = this.Tab3Message[0];
+														this.FailedMessagesLabel.ToolTip = this.Tab3Message[0];
+													}
+													if (j == 1)
+													{
+														this.AtchMsgLabel.StringValue = this.Tab3Message[1];
+														this.AtchMsgLabel.ToolTip = this.Tab3Message[1];
+													}
+													if (j == 2)
+													{
+														this.ConvertedMessagesLabel.StringValue = this.Tab3Message[2];
+														this.ConvertedMessagesLabel.ToolTip = this.Tab3Message[2];
+													}
+													if (j == 3)
+													{
+														this.ExpConverting.StringValue = this.Tab3Message[3];
+														this.ExpConverting.ToolTip = this.Tab3Message[3];
+													}
+												}
+											});
+										}
+										// The stop flag and the 25-message cap for productType "1"
+										// are checked before each download. The cap counts
+										// emailCount across all folders, not per folder.
+										if (Constants.stopExport || (Constants.productType == "1" && Constants.emailCount >= 25))
+										{
+											break;
+										}
+										// This is the snapshot of fileCount that every per-folder
+										// list in this iteration uses. totExportedCountlist,
+										// totFailedCountlist and totItemCountlist must all hold an
+										// entry at this index.
+										int num27 = fileCount;
+										MailMessage mailMessage = null;
+										string fileDest = null;
+										MailBee.Mime.MailMessage message = null;
+										try
+										{
+											message = imap.DownloadEntireMessage(i, false);
+											if (message == null)
+											{
+												Constants.FailedemailCount++;
+												try
+												{
+													int index;
+													Constants.totFailedCountlist[index = num27]++;
+													Constants.FailedList.Add(i);
+													this.BeginInvokeOnMainThread(delegate
+													{
+														this.FailedMessagesLabel.StringValue = "Exported Messages: " + Constants.totExportedCountlist[0].ToString() + " out of " + Constants.totItemCountlist[0].ToString();
+													});
+												}
+												catch (Exception ex4)
+												{
+													string text70 = string.Format("{0} exception caught", ex4);
+													Log.WriteErrorLog(" " + text70 + " in pstmailmsgreading");
+												}
+												continue;
+											}
+										}
+										catch (Exception ex5)
+										{
+											// A failed download first checks connectivity. While
+											// the connection is down, the sheet is shown again
+											// after each answer. If the user declines,
+											// Connection1AlertFlag is false and the whole folder
+											// loop for this library ends.
+											try
+											{
+												while (!this.CheckForInternetConnection1())
+												{
+													this.Connection1AlertResponse = 0;
+													this.BeginInvokeOnMainThread(delegate
+													{
+														this.Connection1PopupWindow.ShowSheet(NSApplication.SharedApplication.KeyWindow);
+													});
+													// The worker thread polls every 100 ms until the
+													// sheet handler on the main thread sets
+													// Connection1AlertResponse to 1. It was reset to 0
+													// just before the sheet was shown.
+													while (this.Connection1AlertResponse != 1)
+													{
+														Thread.Sleep(100);
+													}
+													if (!this.Connection1AlertFlag)
+													{
+														break;
+													}
+												}
+											}
+											catch (Exception ex6)
+											{
+												string text71 = string.Format("{0} exception caught", ex6);
+												Log.WriteErrorLog(" " + text71 + " in connection");
+											}
+											if (!this.Connection1AlertFlag)
+											{
+												break;
+											}
+											string text72 = string.Format("{0} exception caught", ex5);
+											Log.WriteErrorLog(" " + text72 + " in VC.TP01");
+											Log.WriteErrorLog("Message no : " + i.ToString() + ", Folder : " + node.FullPath);
+											Constants.FailedemailCount++;
+											try
+											{
+												int index2;
+												Constants.totFailedCountlist[index2 = num27]++;
+												Constants.FailedList.Add(i);
+												this.BeginInvokeOnMainThread(delegate
+												{
+													this.FailedMessagesLabel.StringValue = "Exported Messages: " + Constants.totExportedCountlist[0].ToString() + " out of " + Constants.totItemCountlist[0].ToString();
+												});
+											}
+											catch
+											{
+											}
+											try
+											{
+												imap.Disconnect();
+											}
+											catch
+											{
+											}
+											// The old session is dropped and a new login is made.
+											// The folder is then selected again, and num13 is read
+											// again because the count may have changed while
+											// disconnected.
+											imap = null;
+											try
+											{
+												this.Tab1NextThread_LoginForLib1(ref imap);
+											}
+											catch (Exception ex7)
+											{
+												string text73 = string.Format("{0} exception caught", ex7);
+												Log.WriteErrorLog(" " + text73 + " in VC.Thread03001");
+												imap = null;
+											}
+											if (imap != null)
+											{
+												Log.WriteErrorLog("Server Connected again");
+												imap.SelectFolder(node.FullPath);
+												num13 = imap.MessageCount;
+											}
+											// The failed sequence number was recorded in
+											// FailedList and is not retried. The loop goes on with
+											// the next number on the new session. If the reconnect
+											// failed, imap stays null.
+											continue;
+										}
+										// The MailBee message is turned into MIME bytes in memory
+										// and loaded as an Aspose MailMessage. All later saving
+										// goes through the Aspose types.
+										MemoryStream memoryStream = new MemoryStream();
+										message.SaveMessage(memoryStream);
+										mailMessage = MailMessage.Load(memoryStream);
+										if (mailMessage == null)
+										{
+											Constants.FailedemailCount++;
+											try
+											{
+												int index3;
+												Constants.totFailedCountlist[index3 = num27]++;
+												Constants.FailedList.Add(i);
+												this.BeginInvokeOnMainThread(delegate
+												{
+													this.FailedMessagesLabel.StringValue = "Exported Messages: " + Constants.totExportedCountlist[0].ToString() + " out of " + Constants.totItemCountlist[0].ToString();
+												});
+												continue;
+											}
+											catch
+											{
+												continue;
+											}
+										}
+										this.BeginInvokeOnMainThread(delegate
+										{
+											this.EmailProgress.IntValue = i;
+										});
+										bool flag9 = true;
+										if (this.T3C1)
+										{
+											// Messages rejected by the filter are neither exported
+											// nor failed. Skipping them with continue also leaves
+											// emailperfolderCount unchanged.
+											flag9 = this.CheckMessageSave(mailMessage.From.ToString(), mailMessage.To.ToString(), mailMessage.Subject.ToString(), mailMessage.Date);
+										}
+										if (!flag9)
+										{
+											continue;
+										}
+										try
+										{
+											try
+											{
+												// UTF-8 is set so the saved output encodes the body
+												// text as UTF-8. A failure is only logged.
+												mailMessage.BodyEncoding = System.Text.Encoding.UTF8;
+											}
+											catch (Exception ex8)
+											{
+												string text74 = string.Format("{0} exception caught", ex8);
+												Log.WriteErrorLog(" " + text74 + " in VC.TP03");
+											}
+											// With both options set, the body text, HTML body,
+											// attachments and inline resources are cleared before
+											// saving, so only headers and the empty message are
+											// written. Each clear is guarded on its own so one
+											// failure does not stop the others.
+											if (this.T3C2 && this.T3C22)
+											{
+												try
+												{
+													mailMessage.Body = "";
+													mailMessage.HtmlBody = "";
+												}
+												catch (Exception ex9)
+												{
+													string text75 = string.Format("{0} exception caught", ex9);
+													Log.WriteErrorLog(" " + text75 + " in VC.TP04");
+												}
+												try
+												{
+													if (mailMessage.Attachments != null && mailMessage.Attachments.Count > 0)
+													{
+														mailMessage.Attachments.Clear();
+													}
+												}
+												catch (Exception ex10)
+												{
+													string text76 = string.Format("{0} exception caught", ex10);
+													Log.WriteErrorLog(" " + text76 + " in VC.TP05");
+												}
+												try
+												{
+													if (mailMessage.LinkedResources != null && mailMessage.LinkedResources.Count > 0)
+													{
+														mailMessage.LinkedResources.Clear();
+													}
+												}
+												catch (Exception ex11)
+												{
+													string text77 = string.Format("{0} exception caught", ex11);
+													Log.WriteErrorLog(" " + text77 + " in VC.TP06");
+												}
+											}
+											MapiMessage mapiMessage3 = null;
+											try
+											{
+												// The MAPI form provides attachments, names and CSV
+												// fields for the outputs below. When it is null or
+												// throws, a failure is counted but processing goes
+												// on. Any later use that throws is swallowed by the
+												// surrounding catch.
+												mapiMessage3 = MapiMessage.FromMailMessage(mailMessage, Aspose.Email.Mapi.MapiConversionOptions.UnicodeFormat);
+												if (mapiMessage3 == null)
+												{
+													Log.WriteErrorLog("mapimessage is null");
+													Constants.FailedemailCount++;
+													try
+													{
+														int index4;
+														Constants.totFailedCountlist[index4 = num27]++;
+														this.BeginInvokeOnMainThread(delegate
+														{
+															this.FailedMessagesLabel.StringValue = "Exported Messages: " + Constants.totExportedCountlist[0].ToString() + " out of " + Constants.totItemCountlist[0].ToString();
+														});
+													}
+													catch
+													{
+													}
+												}
+											}
+											catch (Exception ex12)
+											{
+												Log.WriteErrorLog(string.Format("{0} Exception caught", ex12) + " in");
+												Constants.FailedemailCount++;
+												try
+												{
+													int index5;
+													Constants.totFailedCountlist[index5 = num27]++;
+													this.BeginInvokeOnMainThread(delegate
+													{
+														this.FailedMessagesLabel.StringValue = "Exported Messages: " + Constants.totExportedCountlist[0].ToString() + " out of " + Constants.totItemCountlist[0].ToString();
+													});
+												}
+												catch
+												{
+												}
+											}
+											if (Constants.exportType == "Office 365" || Constants.exportType == "Gmail" || Constants.exportType == "G Suite" || Constants.exportType == "Rediffmail" || Constants.exportType == "Yahoo" || Constants.exportType == "Outlook.com")
+											{
+												try
+												{
+													Constants.destClient.AppendMessage(imapParent, mailMessage);
+												}
+												catch
+												{
+													Constants.FailedemailCount++;
+													try
+													{
+														int index6;
+														Constants.totFailedCountlist[index6 = num27]++;
+														this.BeginInvokeOnMainThread(delegate
+														{
+															this.FailedMessagesLabel.StringValue = "Exported Messages: " + Constants.totExportedCountlist[0].ToString() + " out of " + Constants.totItemCountlist[0].ToString();
+														});
+													}
+													catch
+													{
+													}
+												}
+												try
+												{
+													int index7;
+													Constants.totExportedCountlist[index7 = num27]++;
+													Constants.emailCount++;
+													this.BeginInvokeOnMainThread(delegate
+													{
+														this.ConvertedMessagesLabel.StringValue = "Converted Emails: " + Constants.emailCount.ToString();
+													});
+												}
+												catch
+												{
+												}
+											}
+											if (Constants.exportType == "OLM")
+											{
+												// Each OLM message gets its own XML file numbered by
+												// the per-folder counter, for example message_0.xml
+												// or message_1.xml, inside the OLM folder built
+												// above.
+												string filename = Path.Combine(text3, "message_" + Constants.emailperfolderCount.ToString() + ".xml");
+												try
+												{
+													this.CreateXMLFile(mailMessage, mapiMessage3, filename, text3);
+												}
+												catch
+												{
+													Constants.FailedemailCount++;
+													try
+													{
+														int index8;
+														Constants.totFailedCountlist[index8 = num27]++;
+														this.BeginInvokeOnMainThread(delegate
+														{
+															this.FailedMessagesLabel.StringValue = "Exported Messages: " + Constants.totExportedCountlist[0].ToString() + " out of " + Constants.totItemCountlist[0].ToString();
+														});
+													}
+													catch
+													{
+													}
+												}
+												try
+												{
+													int index9;
+													Constants.totExportedCountlist[index9 = num27]++;
+													Constants.emailCount++;
+													this.BeginInvokeOnMainThread(delegate
+													{
+														this.ConvertedMessagesLabel.StringValue = "Converted Emails: " + Constants.emailCount.ToString();
+													});
+												}
+												catch
+												{
+												}
+											}
+											if (Constants.exportType == "PST")
+											{
+												try
+												{
+													category.AddMessage(mapiMessage3);
+												}
+												catch
+												{
+													Constants.FailedemailCount++;
+													try
+													{
+														int index10;
+														Constants.totFailedCountlist[index10 = num27]++;
+														this.BeginInvokeOnMainThread(delegate
+														{
+															this.FailedMessagesLabel.StringValue = "Exported Messages: " + Constants.totExportedCountlist[0].ToString() + " out of " + Constants.totItemCountlist[0].ToString();
+														});
+													}
+													catch
+													{
+													}
+												}
+												try
+												{
+													int index11;
+													Constants.totExportedCountlist[index11 = num27]++;
+													Constants.emailCount++;
+													this.BeginInvokeOnMainThread(delegate
+													{
+														this.ConvertedMessagesLabel.StringValue = "Converted Emails: " + Constants.emailCount.ToString();
+													});
+												}
+												catch
+												{
+												}
+											}
+											if (Constants.exportType == "CSV")
+											{
+												string text78 = null;
+												// The Attachments subfolder is created only when the
+												// message has at least one attachment. Otherwise
+												// null is passed and no path is set up.
+												if (mapiMessage3.Attachments.Count > 0)
+												{
+													text78 = Path.Combine(text3, "Attachments");
+													if (!Directory.Exists(text78))
+													{
+														Directory.CreateDirectory(text78);
+													}
+												}
+												try
+												{
+													// The header row is written only when the CSV file
+													// does not exist yet. Later messages in the same
+													// folder only append rows.
+													if (!File.Exists(text5))
+													{
+														string contents = "\"Date\",\"Subject\",\"Body\",\"From:\",\"To:\",\"CC:\",\"Attachments:\",\"Attachments Path:\"";
+														File.WriteAllText(text5, contents, System.Text.Encoding.UTF8);
+													}
+												}
+												catch
+												{
+												}
+												string text79 = string.Empty;
+												try
+												{
+													text79 = this.GetCSVStringFromEmail(mapiMessage3, mailMessage, text78);
+													Constants.item = message.Subject;
+													// Each row is preceded by CRLF. The header itself
+													// has no line break at its end, so each record
+													// starts on a new line.
+													File.AppendAllText(text5, "\r\n");
+													File.AppendAllText(text5, text79);
+												}
+												catch
+												{
+													Constants.FailedemailCount++;
+													try
+													{
+														int index12;
+														Constants.totFailedCountlist[index12 = num27]++;
+														this.BeginInvokeOnMainThread(delegate
+														{
+															this.FailedMessagesLabel.StringValue = "Exported Messages: " + Constants.totExportedCountlist[0].ToString() + " out of " + Constants.totItemCountlist[0].ToString();
+														});
+													}
+													catch
+													{
+													}
+												}
+												try
+												{
+													int index13;
+													Constants.totExportedCountlist[index13 = num27]++;
+													Constants.emailCount++;
+													this.BeginInvokeOnMainThread(delegate
+													{
+														this.ConvertedMessagesLabel.StringValue = "Converted Emails: " + Constants.emailCount.ToString();
+													});
+												}
+												catch
+												{
+												}
+											}
+											if (Constants.exportType == "EML" || Constants.exportType == "MSG" || Constants.exportType == "EMLx" || Constants.exportType == "Dropbox" || Constants.exportType == "GoogleDrive")
+											{
+												// Cloud targets save as EML locally first. Files
+												// targets use the export type as the extension, for
+												// example ".msg".
+												if (Constants.exportType == "GoogleDrive" || Constants.exportType == "Dropbox")
+												{
+													Constants.ext = ".eml";
+												}
+												else
+												{
+													Constants.ext = "." + Constants.exportType.ToLower();
+												}
+												// EML-type files are named from the per-folder
+												// counter. HTML and MHT below use the overall
+												// emailCount.
+												fileDest = this.get_email_file_path_using_message(mapiMessage3, Constants.emailperfolderCount, text3);
+												try
+												{
+													mailMessage.Save(fileDest, SaveOptions.DefaultEml);
+												}
+												catch
+												{
+													Constants.FailedemailCount++;
+													try
+													{
+														int index14;
+														Constants.totFailedCountlist[index14 = num27]++;
+														this.BeginInvokeOnMainThread(delegate
+														{
+															this.FailedMessagesLabel.StringValue = "Exported Messages: " + Constants.totExportedCountlist[0].ToString() + " out of " + Constants.totItemCountlist[0].ToString();
+														});
+													}
+													catch
+													{
+													}
+												}
+												// For cloud targets only driveemailcount goes up
+												// here. The exported and converted counters are left
+												// unchanged.
+												if (Constants.exportType == "GoogleDrive" || Constants.exportType == "Dropbox")
+												{
+													int driveemailcount = Constants.driveemailcount;
+													Constants.driveemailcount = driveemailcount + 1;
+												}
+												else
+												{
+													int index15;
+													Constants.totExportedCountlist[index15 = num27]++;
+													Constants.emailCount++;
+												}
+												// Cloud targets upload in batches. Once 10 files
+												// have been saved and no upload thread is running,
+												// every .eml under the destination is listed and a
+												// background upload starts. Files saved meanwhile
+												// are picked up by the next batch or by the final
+												// upload.
+												if (Constants.driveemailcount >= 10 && !Constants.uploadrunning)
+												{
+													if (Constants.exportType == "GoogleDrive")
+													{
+														Constants.lUploadFiles.Clear();
+														// iLastUpload 0 marks a batch upload. The final
+														// upload after the folder sets it to 1.
+														Constants.iLastUpload = 0;
+														string text80 = Constants.destination;
+														string searchPattern = "*.eml";
+														SearchOption searchOption = SearchOption.AllDirectories;
+														IEnumerator<string> enumerator3 = Directory.EnumerateFiles(text80, searchPattern, searchOption).GetEnumerator();
+														try
+														{
+															while (enumerator3.MoveNext())
+															{
+																string item = enumerator3.Current;
+																Constants.lUploadFiles.Add(item);
+															}
+														}
+														finally
+														{
+															if (enumerator3 != null)
+															{
+																enumerator3.Dispose();
+															}
+														}
+														// uploadrunning is set before the thread starts, so
+														// the next message cannot start a second upload. The
+														// counter is then reset so the next batch waits for
+														// another 10 files.
+														Constants.uploadrunning = true;
+														new Thread(new ThreadStart(this.ThreadGDUpload)).Start();
+														Constants.driveemailcount = 0;
+													}
+													else if (Constants.exportType == "Dropbox")
+													{
+														Constants.lUploadFiles.Clear();
+														Constants.iLastUpload = 0;
+														string text81 = Constants.destination;
+														string searchPattern2 = "*.eml";
+														SearchOption searchOption = SearchOption.AllDirectories;
+														IEnumerator<string> enumerator3 = Directory.EnumerateFiles(text81, searchPattern2, searchOption).GetEnumerator();
+														try
+														{
+															while (enumerator3.MoveNext())
+															{
+																string item2 = enumerator3.Current;
+																Constants.lUploadFiles.Add(item2);
+															}
+														}
+														finally
+														{
+															if (enumerator3 != null)
+															{
+																enumerator3.Dispose();
+															}
+														}
+														Constants.uploadrunning = true;
+														new Thread(new ThreadStart(this.ThreadDBUpload)).Start();
+														Constants.driveemailcount = 0;
+													}
+												}
+												try
+												{
+													this.BeginInvokeOnMainThread(delegate
+													{
+														this.ConvertedMessagesLabel.StringValue = "Converted Emails: " + Constants.emailCount.ToString();
+													});
+												}
+												catch
+												{
+												}
+											}
+											if (Constants.exportType == "HTML" || Constants.exportType == "TXT" || Constants.exportType == "PDF" || Constants.exportType == "DOC")
+											{
+												// HTML is the intermediate form for TXT, PDF and DOC
+												// as well. Each of those is converted from the saved
+												// .html file, which is then deleted.
+												Constants.ext = ".html";
+												HtmlSaveOptions htmlSaveOptions = new HtmlSaveOptions();
+												htmlSaveOptions.HtmlFormatOptions = (Aspose.Email.HtmlFormatOptions)65;
+												htmlSaveOptions.CheckBodyContentEncoding = true;
+												fileDest = this.get_email_file_path_using_message(mapiMessage3, Constants.emailCount, text3);
+												try
+												{
+													mailMessage.Save(fileDest, htmlSaveOptions);
+												}
+												catch
+												{
+													Constants.FailedemailCount++;
+													try
+													{
+														int index16;
+														Constants.totFailedCountlist[index16 = num27]++;
+														this.BeginInvokeOnMainThread(delegate
+														{
+															this.FailedMessagesLabel.StringValue = "Exported Messages: " + Constants.totExportedCountlist[0].ToString() + " out of " + Constants.totItemCountlist[0].ToString();
+														});
+													}
+													catch
+													{
+													}
+												}
+												string text82 = string.Empty;
+												string text83 = null;
+												try
+												{
+													foreach (MapiAttachment mapiAttachment in mapiMessage3.Attachments)
+													{
+														string text84 = string.Empty;
+														// The name comes from the first of LongFileName,
+														// DisplayName and FileName that is not null. If all
+														// three are null the name stays empty and is left
+														// out of the list in text82.
+														if (mapiAttachment.LongFileName != null)
+														{
+															text84 = mapiAttachment.LongFileName;
+														}
+														else if (mapiAttachment.DisplayName != null)
+														{
+															text84 = mapiAttachment.DisplayName;
+														}
+														else if (mapiAttachment.FileName != null)
+														{
+															text84 = mapiAttachment.FileName;
+														}
+														if (text84.Length > 0)
+														{
+															text82 += text84;
+															text82 += "; ";
+														}
+														text84.Trim();
+														// Characters that are path separators or control
+														// characters in a file name become "_". A name like
+														// "a/b:c" cannot then create subfolders or a bad
+														// path.
+														text84 = text84.Replace(':', '_');
+														text84 = text84.Replace('*', '_');
+														text84 = text84.Replace('?', '_');
+														text84 = text84.Replace('>', '_');
+														text84 = text84.Replace('<', '_');
+														text84 = text84.Replace('|', '_');
+														text84 = text84.Replace('"', '_');
+														text84 = text84.Replace('\\', '_');
+														text84 = text84.Replace('/', '_');
+														text84 = text84.Replace('\t', '_');
+														text84 = text84.Replace('\n', '_');
+														text83 = Path.Combine(text3, "Attachments");
+														if (!Directory.Exists(text83))
+														{
+															Directory.CreateDirectory(text83);
+														}
+														string text85 = Path.Combine(text83, text84);
+														string extension = new FileInfo(text85).Extension;
+														string text86 = text84;
+														if (extension.Length > 0)
+														{
+															text86 = text84.Substring(0, text84.Length - extension.Length);
+														}
+														else
+														{
+															extension = "";
+														}
+														// Attachment names are made unique inside the shared
+														// Attachments folder. If "report.txt" exists, the
+														// tries run "report_0.txt", "report_1.txt", and so
+														// on, keeping the extension last.
+														int num28 = 0;
+														while (File.Exists(text85))
+														{
+															text85 = text83 + "/" + text86 + "_" + num28.ToString() + extension;
+															num28++;
+														}
+														mapiAttachment.Save(text85);
+													}
+												}
+												catch
+												{
+												}
+												if (Constants.exportType == "PDF")
+												{
+													// The HTML path ends in ".html". Dropping the last 4
+													// characters leaves the dot, so "dir/mail.html"
+													// becomes "dir/mail." and then "dir/mail.pdf".
+													int num29 = fileDest.Length;
+													string text87 = "";
+													try
+													{
+														text87 = fileDest.Substring(0, num29 - 4);
+														text87 += "pdf";
+														// Above 250 characters, the first 250 characters of
+														// the HTML path are kept and "pdf" is appended
+														// directly. So the cut can fall anywhere in the
+														// name, with no dot added.
+														if (text87.Length > 250)
+														{
+															text87 = fileDest.Remove(250, fileDest.Length - 250);
+															text87 += "pdf";
+														}
+														int num30 = 0;
+														// On a name clash the suffix goes on the full HTML
+														// path. Tries run "dir/mail.html_0.pdf",
+														// "dir/mail.html_1.pdf", and so on until a free name
+														// is found.
+														while (File.Exists(text87))
+														{
+															text87 = fileDest + "_" + num30.ToString() + ".pdf";
+															num30++;
+														}
+													}
+													catch
+													{
+														if (File.Exists(fileDest))
+														{
+															File.Delete(fileDest);
+														}
+														continue;
+													}
+													// The HTML file is read back as UTF-8 and handed to
+													// Aspose.Words with a UTF-8 load option. This keeps
+													// non-ASCII text in the converted document.
+													byte[] bytes = File.ReadAllBytes(fileDest);
+													string @string = System.Text.Encoding.UTF8.GetString(bytes);
+													MemoryStream memoryStream2 = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(@string));
+													StreamWriter streamWriter = new StreamWriter(memoryStream2);
+													streamWriter.Write(@string);
+													streamWriter.Flush();
+													LoadOptions loadOptions = new LoadOptions();
+													loadOptions.Encoding = System.Text.Encoding.UTF8;
+													new Aspose.Words.Document(memoryStream2, loadOptions).Save(text87, Aspose.Words.SaveFormat.Pdf);
+													// The iText pass needs a second file, because it
+													// reads text87 while writing the new one.
+													// "dir/mail.pdf" becomes "dir/mail1.pdf", which
+													// later replaces text87 through delete then move.
+													string oldFileName = text87.Remove(text87.Length - 4);
+													oldFileName += "1.pdf";
+													if (File.Exists(fileDest))
+													{
+														File.Delete(fileDest);
+													}
+													// The PDF written by Aspose.Words is reopened and
+													// written again as PDF 2.0, so the saved attachments
+													// can be embedded in it.
+													iText.Kernel.Pdf.PdfReader pdfReader = new iText.Kernel.Pdf.PdfReader(text87);
+													PdfWriter pdfWriter = new PdfWriter(oldFileName, new WriterProperties().SetPdfVersion(iText.Kernel.Pdf.PdfVersion.PDF_2_0));
+													PdfDocument pdfDocument = new PdfDocument(pdfReader, pdfWriter);
+													new iText.Layout.Document(pdfDocument);
+													if (text82.Length > 0)
+													{
+														// Each file in the Attachments folder is embedded in
+														// the PDF and then deleted from disk. This must
+														// finish before the non-recursive Directory.Delete
+														// below, which needs an empty folder.
+														IEnumerator<string> enumerator3 = Directory.EnumerateFiles(text83, ".", SearchOption.AllDirectories).GetEnumerator();
+														try
+														{
+															while (enumerator3.MoveNext())
+															{
+																string text88 = enumerator3.Current;
+																FileInfo fileInfo = new FileInfo(text88);
+																byte[] contents2 = File.ReadAllBytes(text88);
+																PdfFileSpec pdfFileSpec = PdfFileSpec.CreateEmbeddedFileSpec(pdfDocument, contents2, null, fileInfo.Name, null, null, null);
+																pdfDocument.AddFileAttachment(fileInfo.Name, pdfFileSpec);
+																if (File.Exists(text88))
+																{
+																	File.Delete(text88);
+																}
+															}
+														}
+														finally
+														{
+															if (enumerator3 != null)
+															{
+																enumerator3.Dispose();
+															}
+														}
+														if (Directory.Exists(text83))
+														{
+															Directory.Delete(text83);
+														}
+													}
+													// Close must come before the file swap. Until then,
+													// text87 is held open by the reader and oldFileName
+													// by the writer.
+													pdfDocument.Close();
+													File.Delete(text87);
+													// After the move, oldFileName no longer exists, so
+													// the Delete that follows has nothing left to
+													// remove.
+													File.Move(oldFileName, text87);
+													File.Delete(oldFileName);
+													// For productType "1", a watermark is applied to the
+													// final PDF after the file swap.
+													if (Constants.productType == "1")
+													{
+														this.WaterMarkPdf(text87);
+													}
+												}
+												if (Constants.exportType == "DOC")
+												{
+													int num31 = fileDest.Length;
+													string text89 = "";
+													// Same derivation as the PDF case: "dir/mail.html"
+													// becomes "dir/mail.doc". The intermediate HTML file
+													// is deleted only when the conversion succeeded.
+													text89 = fileDest.Substring(0, num31 - 4);
+													text89 += "doc";
+													if (text89.Length > 250)
+													{
+														text89 = fileDest.Remove(250, fileDest.Length - 250);
+														text89 += "doc";
+													}
+													int num32 = 0;
+													while (File.Exists(text89))
+													{
+														text89 = fileDest + "_" + num32.ToString() + ".doc";
+														num32++;
+													}
+													try
+													{
+														byte[] bytes2 = File.ReadAllBytes(fileDest);
+														string string2 = System.Text.Encoding.UTF8.GetString(bytes2);
+														MemoryStream memoryStream3 = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(string2));
+														StreamWriter streamWriter2 = new StreamWriter(memoryStream3);
+														streamWriter2.Write(string2);
+														streamWriter2.Flush();
+														LoadOptions loadOptions2 = new LoadOptions();
+														loadOptions2.Encoding = System.Text.Encoding.UTF8;
+														new Aspose.Words.Document(memoryStream3, loadOptions2).Save(text89, Aspose.Words.SaveFormat.Doc);
+														if (File.Exists(fileDest))
+														{
+															File.Delete(fileDest);
+														}
+													}
+													catch (Exception ex13)
+													{
+														Console.WriteLine(ex13);
+													}
+												}
+												if (Constants.exportType == "TXT")
+												{
+													int num33 = fileDest.Length;
+													string text90 = "";
+													// Same derivation again: "dir/mail.html" becomes
+													// "dir/mail.txt". If the conversion fails, the HTML
+													// file stays on disk.
+													text90 = fileDest.Substring(0, num33 - 4);
+													text90 += "txt";
+													if (text90.Length > 250)
+													{
+														text90 = fileDest.Remove(250, fileDest.Length - 250);
+														text90 += "txt";
+													}
+													int num34 = 0;
+													while (File.Exists(text90))
+													{
+														text90 = fileDest + "_" + num34.ToString() + ".txt";
+														num34++;
+													}
+													try
+													{
+														byte[] bytes3 = File.ReadAllBytes(fileDest);
+														string string3 = System.Text.Encoding.UTF8.GetString(bytes3);
+														MemoryStream memoryStream4 = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(string3));
+														StreamWriter streamWriter3 = new StreamWriter(memoryStream4);
+														streamWriter3.Write(string3);
+														streamWriter3.Flush();
+														LoadOptions loadOptions3 = new LoadOptions();
+														loadOptions3.Encoding = System.Text.Encoding.UTF8;
+														new Aspose.Words.Document(memoryStream4, loadOptions3).Save(text90, Aspose.Words.SaveFormat.Text);
+														if (File.Exists(fileDest))
+														{
+															File.Delete(fileDest);
+														}
+													}
+													catch (Exception)
+													{
+													}
+												}
+												try
+												{
+													int index17;
+													Constants.totExportedCountlist[index17 = num27]++;
+													Constants.emailCount++;
+													this.BeginInvokeOnMainThread(delegate
+													{
+														this.ConvertedMessagesLabel.StringValue = "Converted Emails: " + Constants.emailCount.ToString();
+													});
+												}
+												catch
+												{
+												}
+											}
+											if (Constants.exportType == "MHT")
+											{
+												Constants.ext = ".mht";
+												MhtSaveOptions mhtSaveOptions = new MhtSaveOptions();
+												mhtSaveOptions.MhtFormatOptions = (Aspose.Email.MhtFormatOptions)4097;
+												mhtSaveOptions.CheckBodyContentEncoding = true;
+												fileDest = this.get_email_file_path_using_message(mapiMessage3, Constants.emailCount, text3);
+												try
+												{
+													mailMessage.Save(fileDest, mhtSaveOptions);
+												}
+												catch
+												{
+													Constants.FailedemailCount++;
+													try
+													{
+														int index18;
+														Constants.totFailedCountlist[index18 = num27]++;
+														this.BeginInvokeOnMainThread(delegate
+														{
+															this.FailedMessagesLabel.StringValue = "Exported Messages: " + Constants.totExportedCountlist[0].ToString() + " out of " + Constants.totItemCountlist[0].ToString();
+														});
+													}
+													catch
+													{
+													}
+												}
+												string text91 = string.Empty;
+												string text92 = null;
+												try
+												{
+													foreach (MapiAttachment mapiAttachment2 in mapiMessage3.Attachments)
+													{
+														string text95 = string.Empty;
+														if (mapiAttachment2.LongFileName != null)
+														{
+															text95 = mapiAttachment2.LongFileName;
+														}
+														else if (mapiAttachment2.DisplayName != null)
+														{
+															text95 = mapiAttachment2.DisplayName;
+														}
+														else if (mapiAttachment2.FileName != null)
+														{
+															text95 = mapiAttachment2.FileName;
+														}
+														if (text95.Length > 0)
+														{
+															text91 += text95;
+															text91 += "; ";
+														}
+														text95.Trim();
+														text95 = text95.Replace(':', '_');
+														text95 = text95.Replace('*', '_');
+														text95 = text95.Replace('?', '_');
+														text95 = text95.Replace('>', '_');
+														text95 = text95.Replace('<', '_');
+														text95 = text95.Replace('|', '_');
+														text95 = text95.Replace('"', '_');
+														text95 = text95.Replace('\\', '_');
+														text95 = text95.Replace('/', '_');
+														text95 = text95.Replace('\t', '_');
+														text95 = text95.Replace('\n', '_');
+														text92 = Path.Combine(text3, "Attachments");
+														if (!Directory.Exists(text92))
+														{
+															Directory.CreateDirectory(text92);
+														}
+														string text96 = Path.Combine(text92, text95);
+														string extension2 = new FileInfo(text96).Extension;
+														string text97 = text95;
+														if (extension2.Length > 0)
+														{
+															text97 = text95.Substring(0, text95.Length - extension2.Length);
+														}
+														else
+														{
+															extension2 = "";
+														}
+														int num35 = 0;
+														while (File.Exists(text96))
+														{
+															text96 = text92 + "/" + text97 + "_" + num35.ToString() + extension2;
+															num35++;
+														}
+														mapiAttachment2.Save(text96);
+													}
+												}
+												catch
+												{
+												}
+												try
+												{
+													int index19;
+													Constants.totExportedCountlist[index19 = num27]++;
+													Constants.emailCount++;
+													this.BeginInvokeOnMainThread(delegate
+													{
+														this.ConvertedMessagesLabel.StringValue = "Converted Emails: " + Constants.emailCount.ToString();
+													});
+												}
+												catch
+												{
+												}
+											}
+											if (Constants.exportType == "MBOX" || Constants.exportType == "Thunderbird")
+											{
+												try
+												{
+													mboxrdStorageWriter.WriteMessage(mailMessage);
+												}
+												catch
+												{
+													Constants.FailedemailCount++;
+													try
+													{
+														int index20;
+														Constants.totFailedCountlist[index20 = num27]++;
+														this.BeginInvokeOnMainThread(delegate
+														{
+															this.FailedMessagesLabel.StringValue = "Exported Messages: " + Constants.totExportedCountlist[0].ToString() + " out of " + Constants.totItemCountlist[0].ToString();
+														});
+													}
+													catch
+													{
+													}
+												}
+												try
+												{
+													int index21;
+													Constants.totExportedCountlist[index21 = num27]++;
+													Constants.emailCount++;
+													this.BeginInvokeOnMainThread(delegate
+													{
+														this.ConvertedMessagesLabel.StringValue = "Converted Emails: " + Constants.emailCount.ToString();
+													});
+												}
+												catch
+												{
+												}
+											}
+											try
+											{
+												if (Constants.exportType != "GoogleDrive" || Constants.exportType != "Dropbox")
+												{
+													// Progress is the finished folders' share plus this
+													// folder's share so far. For example, with
+													// ProgressValue 10, num27 2, i 5 and 20 items: 2*10
+													// + 5*(10/20) = 22.5. The division is done in
+													// double, so a zero item count gives Infinity or NaN
+													// instead of throwing.
+													Constants.IntermediateProgress = (double)num27 * Constants.ProgressValue + (double)i * (Constants.ProgressValue / (double)Constants.totItemCountlist[num27]);
+													this.BeginInvokeOnMainThread(delegate
+													{
+														this.Exportpbar.DoubleValue = Constants.IntermediateProgress;
+													});
+												}
+											}
+											catch (Exception ex15)
+											{
+												string text93 = string.Format("{0} exception caught", ex15);
+												Log.WriteErrorLog(" " + text93 + " in VC.TP94-01");
+											}
+											if (Constants.stopExport)
+											{
+												break;
+											}
+										}
+										catch
+										{
+										}
+										// The per-folder counter goes up once for each message
+										// that got past loading and filtering, whether or not its
+										// save succeeded. OLM file names and EML names use this
+										// counter.
+										Constants.emailperfolderCount++;
+									}
+								}
+								else if (Constants.iLibFlag == 2)
+								{
+									foreach (Aspose.Email.Clients.Imap.ImapMessageInfo imapMessageInfo in imapMessageInfoCollection)
+									{
+										if (Constants.stopExport || (Constants.productType == "1" && Constants.emailCount >= 25))
+										{
+											break;
+										}
+										bool flag12 = true;
+										if (this.T3C1)
+										{
+											flag12 = this.CheckMessageSave(imapMessageInfo.From.ToString(), imapMessageInfo.To.ToString(), imapMessageInfo.Subject.ToString(), imapMessageInfo.Date);
+										}
+										if (flag12)
+										{
+											// fileCount is captured as the index into the
+											// per-folder count lists for the current message.
+											int index22 = this.fileCount;
+											MailMessage mailMessage2 = null;
+											string fileDest2 = null;
+											try
+											{
+												// Messages are fetched by UID. A null result or an
+												// exception counts as one failure, and the loop
+												// moves on to the next message.
+												mailMessage2 = imapClient.FetchMessage(imapMessageInfo.UniqueId);
+												if (mailMessage2 == null)
+												{
+													Constants.FailedemailCount++;
+													try
+													{
+														int index23;
+														Constants.totFailedCountlist[index23 = index22]++;
+														this.BeginInvokeOnMainThread(delegate
+														{
+															this.FailedMessagesLabel.StringValue = "Exported Messages: " + Constants.totExportedCountlist[0].ToString() + " out of " + Constants.totItemCountlist[0].ToString();
+														});
+													}
+													catch (Exception ex16)
+													{
+														string text94 = string.Format("{0} exception caught", ex16);
+														Log.WriteErrorLog(" " + text94 + " in pstmailmsgreading");
+													}
+													continue;
+												}
+											}
+											catch (Exception)
+											{
+												Constants.FailedemailCount++;
+												try
+												{
+													int index24;
+													Constants.totFailedCountlist[index24 = index22]++;
+													this.BeginInvokeOnMainThread(delegate
+													{
+														this.FailedMessagesLabel.StringValue = "Exported Messages: " + Constants.totExportedCountlist[0].ToString() + " out of " + Constants.totItemCountlist[0].ToString();
+													});
+												}
+												catch
+												{
+												}
+												continue;
+											}
+											try
+											{
+												mailMessage2.BodyEncoding = System.Text.Encoding.UTF8;
+											}
+											catch
+											{
+											}
+											if (this.T3C2 && this.T3C22)
+											{
+												try
+												{
+													mailMessage2.Body = "";
+													mailMessage2.HtmlBody = "";
+												}
+												catch (Exception ex18)
+												{
+													string text95 = string.Format("{0} exception caught", ex18);
+													Log.WriteErrorLog(" " + text95 + " in VC.TP04");
+												}
+												try
+												{
+													if (mailMessage2.Attachments != null && mailMessage2.Attachments.Count > 0)
+													{
+														mailMessage2.Attachments.Clear();
+													}
+												}
+												catch (Exception ex19)
+												{
+													string text96 = string.Format("{0} exception caught", ex19);
+													Log.WriteErrorLog(" " + text96 + " in VC.TP05");
+												}
+												try
+												{
+													if (mailMessage2.LinkedResources != null && mailMessage2.LinkedResources.Count > 0)
+													{
+														mailMessage2.LinkedResources.Clear();
+													}
+												}
+												catch (Exception ex20)
+												{
+													string text97 = string.Format("{0} exception caught", ex20);
+													Log.WriteErrorLog(" " + text97 + " in VC.TP06");
+												}
+											}
+											if (this.T3C2 && this.T3C21 && category != null && !category.DisplayName.Contains("Sent"))
+											{
+												return;
+											}
+											if (Constants.stopExport)
+											{
+												break;
+											}
+											MapiMessage mapiMessage5 = null;
+											try
+											{
+												mapiMessage5 = MapiMessage.FromMailMessage(mailMessage2, Aspose.Email.Mapi.MapiConversionOptions.UnicodeFormat);
+												if (mapiMessage5 == null)
+												{
+													Log.WriteErrorLog("mapimessage is null");
+													Constants.FailedemailCount++;
+													try
+													{
+														int index25;
+														Constants.totFailedCountlist[index25 = index22]++;
+														this.BeginInvokeOnMainThread(delegate
+														{
+															this.FailedMessagesLabel.StringValue = "Exported Messages: " + Constants.totExportedCountlist[0].ToString() + " out of " + Constants.totItemCountlist[0].ToString();
+														});
+													}
+													catch
+													{
+													}
+												}
+											}
+											catch (Exception ex21)
+											{
+												Log.WriteErrorLog(string.Format("{0} Exception caught", ex21) + " in");
+												Constants.FailedemailCount++;
+												try
+												{
+													int index26;
+													Constants.totFailedCountlist[index26 = index22]++;
+													this.BeginInvokeOnMainThread(delegate
+													{
+														this.FailedMessagesLabel.StringValue = "Exported Messages: " + Constants.totExportedCountlist[0].ToString() + " out of " + Constants.totItemCountlist[0].ToString();
+													});
+												}
+												catch
+												{
+												}
+											}
+											if (Constants.exportType == "Office 365" || Constants.exportType == "Gmail" || Constants.exportType == "G Suite" || Constants.exportType == "Rediffmail" || Constants.exportType == "Yahoo" || Constants.exportType == "Outlook.com")
+											{
+												try
+												{
+													Constants.destClient.AppendMessage(imapParent, mailMessage2);
+												}
+												catch
+												{
+													Constants.FailedemailCount++;
+													try
+													{
+														int index27;
+														Constants.totFailedCountlist[index27 = index22]++;
+														this.BeginInvokeOnMainThread(delegate
+														{
+															this.FailedMessagesLabel.StringValue = "Exported Messages: " + Constants.totExportedCountlist[0].ToString() + " out of " + Constants.totItemCountlist[0].ToString();
+														});
+													}
+													catch
+													{
+													}
+												}
+												try
+												{
+													int index28;
+													Constants.totExportedCountlist[index28 = index22]++;
+													Constants.emailCount++;
+													this.BeginInvokeOnMainThread(delegate
+													{
+														this.ConvertedMessagesLabel.StringValue = "Converted Emails: " + Constants.emailCount.ToString();
+													});
+												}
+												catch
+												{
+												}
+											}
+											if (Constants.exportType == "OLM")
+											{
+												string filename2 = Path.Combine(text3, "message_" + Constants.emailperfolderCount.ToString() + ".xml");
+												try
+												{
+													this.CreateXMLFile(mailMessage2, mapiMessage5, filename2, text3);
+												}
+												catch
+												{
+													Constants.FailedemailCount++;
+													try
+													{
+														int index29;
+														Constants.totFailedCountlist[index29 = index22]++;
+														this.BeginInvokeOnMainThread(delegate
+														{
+															this.FailedMessagesLabel.StringValue = "Exported Messages: " + Constants.totExportedCountlist[0].ToString() + " out of " + Constants.totItemCountlist[0].ToString();
+														});
+													}
+													catch
+													{
+													}
+												}
+												try
+												{
+													int index30;
+													Constants.totExportedCountlist[index30 = index22]++;
+													Constants.emailCount++;
+													this.BeginInvokeOnMainThread(delegate
+													{
+														this.ConvertedMessagesLabel.StringValue = "Converted Emails: " + Constants.emailCount.ToString();
+													});
+												}
+												catch
+												{
+												}
+											}
+											if (Constants.exportType == "PST")
+											{
+												try
+												{
+													category.AddMessage(mapiMessage5);
+												}
+												catch
+												{
+													Constants.FailedemailCount++;
+													try
+													{
+														int index31;
+														Constants.totFailedCountlist[index31 = index22]++;
+														this.BeginInvokeOnMainThread(delegate
+														{
+															this.FailedMessagesLabel.StringValue = "Exported Messages: " + Constants.totExportedCountlist[0].ToString() + " out of " + Constants.totItemCountlist[0].ToString();
+														});
+													}
+													catch
+													{
+													}
+												}
+												try
+												{
+													int index32;
+													Constants.totExportedCountlist[index32 = index22]++;
+													Constants.emailCount++;
+													this.BeginInvokeOnMainThread(delegate
+													{
+														this.ConvertedMessagesLabel.StringValue = "Converted Emails: " + Constants.emailCount.ToString();
+													});
+												}
+												catch
+												{
+												}
+											}
+											if (Constants.exportType == "CSV")
+											{
+												string text98 = null;
+												if (mapiMessage5.Attachments.Count > 0)
+												{
+													text98 = Path.Combine(text3, "Attachments");
+													if (!Directory.Exists(text98))
+													{
+														Directory.CreateDirectory(text98);
+													}
+												}
+												try
+												{
+													if (!File.Exists(text5))
+													{
+														string contents3 = "\"Date\",\"Subject\",\"Body\",\"From:\",\"To:\",\"CC:\",\"Attachments:\",\"Attachments Path:\"";
+														File.WriteAllText(text5, contents3, System.Text.Encoding.UTF8);
+													}
+												}
+												catch
+												{
+												}
+												string text100 = string.Empty;
+												try
+												{
+													text100 = this.GetCSVStringFromEmail(mapiMessage5, mailMessage2, text98);
+													Constants.item = mailMessage2.Subject;
+													File.AppendAllText(text5, "\r\n");
+													File.AppendAllText(text5, text100);
+												}
+												catch
+												{
+													Constants.FailedemailCount++;
+													try
+													{
+														int index33;
+														Constants.totFailedCountlist[index33 = index22]++;
+														this.BeginInvokeOnMainThread(delegate
+														{
+															this.FailedMessagesLabel.StringValue = "Exported Messages: " + Constants.totExportedCountlist[0].ToString() + " out of " + Constants.totItemCountlist[0].ToString();
+														});
+													}
+													catch
+													{
+													}
+												}
+												try
+												{
+													int index34;
+													Constants.totExportedCountlist[index34 = index22]++;
+													Constants.emailCount++;
+													this.BeginInvokeOnMainThread(delegate
+													{
+														this.ConvertedMessagesLabel.StringValue = "Converted Emails: " + Constants.emailCount.ToString();
+													});
+												}
+												catch
+												{
+												}
+											}
+											if (Constants.exportType == "EML" || Constants.exportType == "MSG" || Constants.exportType == "EMLx")
+											{
+												Constants.ext = "." + Constants.exportType.ToLower();
+												// Here the extension always follows the export type,
+												// since cloud targets are not handled in this
+												// library's path.
+												fileDest2 = this.get_email_file_path_using_message(mapiMessage5, Constants.emailperfolderCount, text3);
+												try
+												{
+													mailMessage2.Save(fileDest2, SaveOptions.DefaultEml);
+												}
+												catch
+												{
+													Constants.FailedemailCount++;
+													try
+													{
+														int index35;
+														Constants.totFailedCountlist[index35 = index22]++;
+														this.BeginInvokeOnMainThread(delegate
+														{
+															this.FailedMessagesLabel.StringValue = "Exported Messages: " + Constants.totExportedCountlist[0].ToString() + " out of " + Constants.totItemCountlist[0].ToString();
+														});
+													}
+													catch
+													{
+													}
+												}
+												int index36;
+												Constants.totExportedCountlist[index36 = index22]++;
+												Constants.emailCount++;
+												try
+												{
+													this.BeginInvokeOnMainThread(delegate
+													{
+														this.ConvertedMessagesLabel.StringValue = "Converted Emails: " + Constants.emailCount.ToString();
+													});
+												}
+												catch
+												{
+												}
+											}
+											if (Constants.exportType == "HTML" || Constants.exportType == "TXT" || Constants.exportType == "PDF" || Constants.exportType == "DOC")
+											{
+												Constants.ext = ".html";
+												HtmlSaveOptions htmlSaveOptions2 = new HtmlSaveOptions();
+												htmlSaveOptions2.HtmlFormatOptions = (Aspose.Email.HtmlFormatOptions)65;
+												htmlSaveOptions2.CheckBodyContentEncoding = true;
+												fileDest2 = this.get_email_file_path_using_message(mapiMessage5, Constants.emailCount, text3);
+												try
+												{
+													mailMessage2.Save(fileDest2, htmlSaveOptions2);
+												}
+												catch
+												{
+													Constants.FailedemailCount++;
+													try
+													{
+														int index37;
+														Constants.totFailedCountlist[index37 = index22]++;
+														this.BeginInvokeOnMainThread(delegate
+														{
+															this.FailedMessagesLabel.StringValue = "Exported Messages: " + Constants.totExportedCountlist[0].ToString() + " out of " + Constants.totItemCountlist[0].ToString();
+														});
+													}
+													catch
+													{
+													}
+												}
+												string text101 = string.Empty;
+												string text102 = null;
+												try
+												{
+													foreach (MapiAttachment mapiAttachment3 in mapiMessage5.Attachments)
+													{
+														string text105 = string.Empty;
+														if (mapiAttachment3.LongFileName != null)
+														{
+															text105 = mapiAttachment3.LongFileName;
+														}
+														else if (mapiAttachment3.DisplayName != null)
+														{
+															text105 = mapiAttachment3.DisplayName;
+														}
+														else if (mapiAttachment3.FileName != null)
+														{
+															text105 = mapiAttachment3.FileName;
+														}
+														if (text105.Length > 0)
+														{
+															text101 += text105;
+															text101 += "; ";
+														}
+														text105.Trim();
+														text105 = text105.Replace(':', '_');
+														text105 = text105.Replace('*', '_');
+														text105 = text105.Replace('?', '_');
+														text105 = text105.Replace('>', '_');
+														text105 = text105.Replace('<', '_');
+														text105 = text105.Replace('|', '_');
+														text105 = text105.Replace('"', '_');
+														text105 = text105.Replace('\\', '_');
+														text105 = text105.Replace('/', '_');
+														text105 = text105.Replace('\t', '_');
+														text105 = text105.Replace('\n', '_');
+														text102 = Path.Combine(text3, "Attachments");
+														if (!Directory.Exists(text102))
+														{
+															Directory.CreateDirectory(text102);
+														}
+														string text106 = Path.Combine(text102, text105);
+														FileInfo fileInfo2 = new FileInfo(text106);
+														string extension3 = fileInfo2.Extension;
+														string text107 = text105;
+														if (extension3.Length > 0)
+														{
+															text107 = text105.Substring(0, text105.Length - extension3.Length);
+														}
+														else
+														{
+															extension3 = "";
+														}
+														int num36 = 0;
+														while (File.Exists(text106))
+														{
+															text106 = text102 + "/" + text107 + "_" + num36.ToString() + extension3;
+															num36++;
+														}
+														mapiAttachment3.Save(text106);
+													}
+												}
+												catch
+												{
+												}
+												if (Constants.exportType == "PDF")
+												{
+													int num37 = fileDest2.Length;
+													string text108 = "";
+													try
+													{
+														text108 = fileDest2.Substring(0, num37 - 4);
+														text108 += "pdf";
+														if (text108.Length > 250)
+														{
+															text108 = fileDest2.Remove(250, fileDest2.Length - 250);
+															text108 += "pdf";
+														}
+														int num38 = 0;
+														while (File.Exists(text108))
+														{
+															text108 = fileDest2 + "_" + num38.ToString() + ".pdf";
+															num38++;
+														}
+													}
+													catch
+													{
+														if (File.Exists(fileDest2))
+														{
+															File.Delete(fileDest2);
+														}
+														continue;
+													}
+													byte[] bytes4 = File.ReadAllBytes(fileDest2);
+													string @string = System.Text.Encoding.UTF8.GetString(bytes4);
+													MemoryStream memoryStream5 = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(@string));
+													StreamWriter streamWriter4 = new StreamWriter(memoryStream5);
+													streamWriter4.Write(@string);
+													streamWriter4.Flush();
+													LoadOptions loadOptions4 = new LoadOptions();
+													loadOptions4.Encoding = System.Text.Encoding.UTF8;
+													new Aspose.Words.Document(memoryStream5, loadOptions4).Save(text108, Aspose.Words.SaveFormat.Pdf);
+													string oldFileName2 = text108.Remove(text108.Length - 4);
+													oldFileName2 += "1.pdf";
+													if (File.Exists(fileDest2))
+													{
+														File.Delete(fileDest2);
+													}
+													iText.Kernel.Pdf.PdfReader pdfReader2 = new iText.Kernel.Pdf.PdfReader(text108);
+													PdfWriter pdfWriter2 = new PdfWriter(oldFileName2, new WriterProperties().SetPdfVersion(iText.Kernel.Pdf.PdfVersion.PDF_2_0));
+													PdfDocument pdfDocument2 = new PdfDocument(pdfReader2, pdfWriter2);
+													new iText.Layout.Document(pdfDocument2);
+													if (text101.Length > 0)
+													{
+														IEnumerator<string> enumerator3 = Directory.EnumerateFiles(text102, ".", SearchOption.AllDirectories).GetEnumerator();
+														try
+														{
+															while (enumerator3.MoveNext())
+															{
+																string text109 = enumerator3.Current;
+																FileInfo fileInfo3 = new FileInfo(text109);
+																byte[] contents4 = File.ReadAllBytes(text109);
+																PdfFileSpec pdfFileSpec2 = PdfFileSpec.CreateEmbeddedFileSpec(pdfDocument2, contents4, null, fileInfo3.Name, null, null, null);
+																pdfDocument2.AddFileAttachment(fileInfo3.Name, pdfFileSpec2);
+																if (File.Exists(text109))
+																{
+																	File.Delete(text109);
+																}
+															}
+														}
+														finally
+														{
+															if (enumerator3 != null)
+															{
+																enumerator3.Dispose();
+															}
+														}
+														if (Directory.Exists(text102))
+														{
+															Directory.Delete(text102);
+														}
+													}
+													pdfDocument2.Close();
+													File.Delete(text108);
+													File.Move(oldFileName2, text108);
+													File.Delete(oldFileName2);
+													if (Constants.productType == "1")
+													{
+														this.WaterMarkPdf(text108);
+													}
+												}
+												if (Constants.exportType == "DOC")
+												{
+													int num39 = fileDest2.Length;
+													string text110 = "";
+													text110 = fileDest2.Substring(0, num39 - 4);
+													text110 += "doc";
+													if (text110.Length > 250)
+													{
+														text110 = fileDest2.Remove(250, fileDest2.Length - 250);
+														text110 += "doc";
+													}
+													int num40 = 0;
+													while (File.Exists(text110))
+													{
+														text110 = fileDest2 + "_" + num40.ToString() + ".doc";
+														num40++;
+													}
+													try
+													{
+														byte[] bytes5 = File.ReadAllBytes(fileDest2);
+														string string4 = System.Text.Encoding.UTF8.GetString(bytes5);
+														MemoryStream memoryStream6 = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(string4));
+														StreamWriter streamWriter5 = new StreamWriter(memoryStream6);
+														streamWriter5.Write(string4);
+														streamWriter5.Flush();
+														LoadOptions loadOptions5 = new LoadOptions();
+														loadOptions5.Encoding = System.Text.Encoding.UTF8;
+														new Aspose.Words.Document(memoryStream6, loadOptions5).Save(text110, Aspose.Words.SaveFormat.Doc);
+														if (File.Exists(fileDest2))
+														{
+															File.Delete(fileDest2);
+														}
+													}
+													catch (Exception ex22)
+													{
+														Console.WriteLine(ex22);
+													}
+												}
+												if (Constants.exportType == "TXT")
+												{
+													int num41 = fileDest2.Length;
+													string text111 = "";
+													text111 = fileDest2.Substring(0, num41 - 4);
+													text111 += "txt";
+													if (text111.Length > 250)
+													{
+														text111 = fileDest2.Remove(250, fileDest2.Length - 250);
+														text111 += "txt";
+													}
+													int num42 = 0;
+													while (File.Exists(text111))
+													{
+														text111 = fileDest2 + "_" + num42.ToString() + ".txt";
+														num42++;
+													}
+													try
+													{
+														byte[] bytes6 = File.ReadAllBytes(fileDest2);
+														string string5 = System.Text.Encoding.UTF8.GetString(bytes6);
+														MemoryStream memoryStream7 = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(string5));
+														StreamWriter streamWriter6 = new StreamWriter(memoryStream7);
+														streamWriter6.Write(string5);
+														streamWriter6.Flush();
+														LoadOptions loadOptions6 = new LoadOptions();
+														loadOptions6.Encoding = System.Text.Encoding.UTF8;
+														new Aspose.Words.Document(memoryStream7, loadOptions6).Save(text111, Aspose.Words.SaveFormat.Text);
+														if (File.Exists(fileDest2))
+														{
+															File.Delete(fileDest2);
+														}
+													}
+													catch (Exception)
+													{
+													}
+												}
+												try
+												{
+													int index38;
+													Constants.totExportedCountlist[index38 = index22]++;
+													Constants.emailCount++;
+													this.BeginInvokeOnMainThread(delegate
+													{
+														this.ConvertedMessagesLabel.StringValue = "Converted Emails: " + Constants.emailCount.ToString();
+													});
+												}
+												catch
+												{
+												}
+											}
+											if (Constants.exportType == "MHT")
+											{
+												Constants.ext = ".mht";
+												MhtSaveOptions mhtSaveOptions2 = new MhtSaveOptions();
+												mhtSaveOptions2.MhtFormatOptions = (Aspose.Email.MhtFormatOptions)4097;
+												mhtSaveOptions2.CheckBodyContentEncoding = true;
+												fileDest2 = this.get_email_file_path_using_message(mapiMessage5, Constants.emailCount, text3);
+												try
+												{
+													mailMessage2.Save(fileDest2, mhtSaveOptions2);
+												}
+												catch
+												{
+													Constants.FailedemailCount++;
+													try
+													{
+														int index39;
+														Constants.totFailedCountlist[index39 = index22]++;
+														this.BeginInvokeOnMainThread(delegate
+														{
+															this.FailedMessagesLabel.StringValue = "Exported Messages: " + Constants.totExportedCountlist[0].ToString() + " out of " + Constants.totItemCountlist[0].ToString();
+														});
+													}
+													catch
+													{
+													}
+												}
+												string text112 = string.Empty;
+												string text113 = null;
+												try
+												{
+													IEnumerator<MapiAttachment> enumerator3 = mapiMessage5.Attachments.GetEnumerator();
+													try
+													{
+														while (enumerator3.MoveNext())
+														{
+															MapiAttachment mapiAttachment4 = enumerator3.Current;
+															string text116 = string.Empty;
+															if (mapiAttachment4.LongFileName != null)
+															{
+																text116 = mapiAttachment4.LongFileName;
+															}
+															else if (mapiAttachment4.DisplayName != null)
+															{
+																text116 = mapiAttachment4.DisplayName;
+															}
+															else if (mapiAttachment4.FileName != null)
+															{
+																text116 = mapiAttachment4.FileName;
+															}
+															if (text116.Length > 0)
+															{
+																text112 += text116;
+																text112 += "; ";
+															}
+															text116.Trim();
+															text116 = text116.Replace(':', '_');
+															text116 = text116.Replace('*', '_');
+															text116 = text116.Replace('?', '_');
+															text116 = text116.Replace('>', '_');
+															text116 = text116.Replace('<', '_');
+															text116 = text116.Replace('|', '_');
+															text116 = text116.Replace('"', '_');
+															text116 = text116.Replace('\\', '_');
+															text116 = text116.Replace('/', '_');
+															text116 = text116.Replace('\t', '_');
+															text116 = text116.Replace('\n', '_');
+															text113 = Path.Combine(text3, "Attachments");
+															if (!Directory.Exists(text113))
+															{
+																Directory.CreateDirectory(text113);
+															}
+															string text117 = Path.Combine(text113, text116);
+															FileInfo fileInfo4 = new FileInfo(text117);
+															string extension4 = fileInfo4.Extension;
+															string text118 = text116;
+															if (extension4.Length > 0)
+															{
+																text118 = text116.Substring(0, text116.Length - extension4.Length);
+															}
+															else
+															{
+																extension4 = "";
+															}
+															int num43 = 0;
+															while (File.Exists(text117))
+															{
+																text117 = text113 + "/" + text118 + "_" + num43.ToString() + extension4;
+																num43++;
+															}
+															mapiAttachment4.Save(text117);
+														}
+													}
+													finally
+													{
+														if (enumerator3 != null)
+														{
+															enumerator3.Dispose();
+														}
+													}
+												}
+												catch
+												{
+												}
+												try
+												{
+													int index40;
+													Constants.totExportedCountlist[index40 = index22]++;
+													Constants.emailCount++;
+													this.BeginInvokeOnMainThread(delegate
+													{
+														this.ConvertedMessagesLabel.StringValue = "Converted Emails: " + Constants.emailCount.ToString();
+													});
+												}
+												catch
+												{
+												}
+											}
+											if (Constants.exportType == "MBOX" || Constants.exportType == "Thunderbird")
+											{
+												try
+												{
+													mboxrdStorageWriter.WriteMessage(mailMessage2);
+												}
+												catch
+												{
+													Constants.FailedemailCount++;
+													try
+													{
+														int index41;
+														Constants.totFailedCountlist[index41 = index22]++;
+														this.BeginInvokeOnMainThread(delegate
+														{
+															this.FailedMessagesLabel.StringValue = "Exported Messages: " + Constants.totExportedCountlist[0].ToString() + " out of " + Constants.totItemCountlist[0].ToString();
+														});
+													}
+													catch
+													{
+													}
+												}
+												try
+												{
+													int index42;
+													Constants.totExportedCountlist[index42 = index22]++;
+													Constants.emailCount++;
+													this.BeginInvokeOnMainThread(delegate
+													{
+														this.ConvertedMessagesLabel.StringValue = "Converted Emails: " + Constants.emailCount.ToString();
+													});
+												}
+												catch
+												{
+												}
+											}
+											try
+											{
+												// Same formula as the sequence-number path, but it
+												// uses the folder's exported count instead of a
+												// message position. With ProgressValue 10, index22
+												// 1, 8 exported and 16 items: 10 + 8*(10/16) = 15.
+												Constants.IntermediateProgress = (double)index22 * Constants.ProgressValue + (double)Constants.totExportedCountlist[index22] * (Constants.ProgressValue / (double)Constants.totItemCountlist[index22]);
+												this.BeginInvokeOnMainThread(delegate
+												{
+													this.Exportpbar.DoubleValue = Constants.IntermediateProgress;
+												});
+											}
+											catch (Exception ex24)
+											{
+												string text99 = string.Format("{0} exception caught", ex24);
+												Log.WriteErrorLog(" " + text99 + " in VC.TP94-01");
+											}
+											if (Constants.stopExport)
+											{
+												break;
+											}
+											Constants.emailperfolderCount++;
+										}
+									}
+								}
+								if (Constants.exportType == "GoogleDrive")
+								{
+									int num44;
+									// Waits for a running batch upload to finish, checking every
+									// 500 ms for at most 1001 checks (about 500 seconds). The
+									// final upload then runs on this thread.
+									for (num44 = 0; Constants.uploadrunning && num44 <= 1000; num44++)
+									{
+										Thread.Sleep(500);
+									}
+									Constants.iLastUpload = 1;
+									GoogleDrive.upload();
+									Constants.nSObject = this;
+									IEnumerable<string> enumerable2 = Directory.EnumerateFiles(Constants.destination, "*.failed");
+									int num47 = 0;
+									foreach (string item3 in enumerable2)
+									{
+										if (File.Exists(item3))
+										{
+											string text102 = item3;
+											// Files the upload marked as failed end in ".failed",
+											// which is 7 characters. Dropping it restores the
+											// name: "a.eml.failed" becomes "a.eml".
+											text102 = item3.Remove(item3.Length - 7);
+											File.Move(item3, text102);
+											num47++;
+										}
+									}
+									// The local copy is removed in full only when no file was left
+									// marked as failed. Otherwise the restored files stay for
+									// another try.
+									if (num47 == 0)
+									{
+										Directory.Delete(Constants.destination, true);
+									}
+								}
+								if (Constants.exportType == "Dropbox")
+								{
+									int num45;
+									for (num45 = 0; Constants.uploadrunning && num45 <= 1000; num45++)
+									{
+										Thread.Sleep(500);
+									}
+									Constants.iLastUpload = 1;
+									DropBox.StartDropBoxSaving();
+									Constants.nSObject = this;
+									IEnumerable<string> enumerable = Directory.EnumerateFiles(Constants.destination, "*.failed");
+									int num46 = 0;
+									foreach (string item4 in enumerable)
+									{
+										if (File.Exists(item4))
+										{
+											string text102 = item4;
+											// Same handling as Google Drive: ".failed" is 7
+											// characters, and removing it restores the original
+											// file name.
+											text102 = item4.Remove(item4.Length - 7);
+											File.Move(item4, text102);
+											num46++;
+										}
+									}
+									// The destination folder is deleted recursively, and only when
+									// every upload went through.
+									if (num46 == 0)
+									{
+										Directory.Delete(Constants.destination, true);
+									}
+								}
+								// The folder's final status depends on whether a stop was
+								// requested during it. A folder that was only partly exported is
+								// marked "Aborted".
+								if (Constants.stopExport)
+								{
+									Constants.exportStatlist[this.fileCount] = "Aborted";
+								}
+								else
+								{
+									Constants.exportStatlist[this.fileCount] = "Completed";
+								}
+								try
+								{
+									this.BeginInvokeOnMainThread(delegate
+									{
+										this.ExportingFolderLabel.ToolTip = "Exporting " + Constants.fileCountdisp.ToString() + " of " + Constants.mboxfilesList.Count.ToString();
+									});
+								}
+								catch
+								{
+								}
+								// fileCount is still the current folder's index here. It is
+								// incremented only after the log lines read its counts.
+								Constants.Progress = (double)Constants.ProgressValue * (double)(this.fileCount + 1);
+								this.BeginInvokeOnMainThread(delegate
+								{
+									this.Exportpbar.DoubleValue = Constants.Progress;
+								});
+								Log.WriteLog("Folder: " + Constants.mboxfile);
+								Log.WriteLog("Messages Starting Point: " + num.ToString());
+								Log.WriteLog("Converted Messages Count: " + Constants.emailperfolderCount.ToString());
+								string text103 = "Failed Messages Count: ";
+								num2 = Constants.totFailedCountlist[this.fileCount];
+								Log.WriteLog(text103 + num2.ToString());
+								string text104 = "Total Messages: ";
+								num2 = Constants.totItemCountlist[this.fileCount];
+								Log.WriteLog(text104 + num2.ToString());
+								Log.WriteLog("---------------------------------------------------------------");
+								Log.WriteLog("\n");
+								this.fileCount++;
+								Constants.iCurMsgFilesCount++;
+								// The writer is disposed after each folder. The next folder opens
+								// its own file, and the reference stays set until it is replaced.
+								if (mboxrdStorageWriter != null)
+								{
+									mboxrdStorageWriter.Dispose();
+								}
+							}
+						}
+					}
+				}
+				try
+				{
+					// Only the library recorded in iLibFlag is closed. Errors on disconnect are
+					// ignored, so the finish steps below always run.
+					if (Constants.iLibFlag == 1)
+					{
+						imap.Disconnect();
+					}
+					if (Constants.iLibFlag == 2)
+					{
+						imapClient.Dispose();
+					}
+				}
+				catch
+				{
+				}
+				// conversionFinish is set before the UI reset is queued, so code that checks the
+				// flag sees the run as over.
+				Constants.conversionFinish = true;
+				this.BeginInvokeOnMainThread(delegate
+				{
+					this.resetFunctiononMainUI();
+				});
+				this.BeginInvokeOnMainThread(delegate
+				{
+					this.Tab3NextButton.Enabled = true;
+				});
+				this.BeginInvokeOnMainThread(delegate
+				{
+					this.Tab3BackButton.Enabled = true;
+				});
+			}
+			catch (Exception)
+			{
+			}
+		}
+	}
+}
