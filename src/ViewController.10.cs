@@ -75,29 +75,29 @@ namespace IxvaNex
             switch (Constants.selectedSource)
             {
                 case "GMX":
-                    Process.Start(Constants.GMX_HELP_LINK);
+                    Process.Start(new ProcessStartInfo(Constants.GMX_HELP_LINK) { UseShellExecute = true });
                     break;
                 case "AOL":
-                    Process.Start(Constants.AOL_HELP_LINK);
+                    Process.Start(new ProcessStartInfo(Constants.AOL_HELP_LINK) { UseShellExecute = true });
                     break;
                 case "G Suite":
                 case "Gmail":
-                    Process.Start(Constants.GMAIL_HELP_LINK);
+                    Process.Start(new ProcessStartInfo(Constants.GMAIL_HELP_LINK) { UseShellExecute = true });
                     break;
                 case "Proton Mail":
-                    Process.Start(Constants.PROTON_HELP_LINK);
+                    Process.Start(new ProcessStartInfo(Constants.PROTON_HELP_LINK) { UseShellExecute = true });
                     break;
                 case "Yahoo Mail":
-                    Process.Start(Constants.YAHOO_HELP_LINK);
+                    Process.Start(new ProcessStartInfo(Constants.YAHOO_HELP_LINK) { UseShellExecute = true });
                     break;
                 case "Yahoo Small Business Mail":
-                    Process.Start(Constants.YAHOO_HELP_LINK);
+                    Process.Start(new ProcessStartInfo(Constants.YAHOO_HELP_LINK) { UseShellExecute = true });
                     break;
                 case "Yandex":
-                    Process.Start(Constants.YANDEX_HELP_LINK);
+                    Process.Start(new ProcessStartInfo(Constants.YANDEX_HELP_LINK) { UseShellExecute = true });
                     break;
                 default:
-                    Process.Start(Constants.IMAPHELPURL);
+                    Process.Start(new ProcessStartInfo(Constants.IMAPHELPURL) { UseShellExecute = true });
                     break;
             }
         }
@@ -347,7 +347,7 @@ namespace IxvaNex
 
         partial void helpBtn(NSObject sender)
         {
-            Process.Start("https://www.minenix.example/email-backup/");
+            Process.Start(new ProcessStartInfo("https://www.minenix.example/email-backup/") { UseShellExecute = true });
         }
 
         partial void LoginClick(NSObject sender)
@@ -1616,7 +1616,7 @@ namespace IxvaNex
             // stopping the backup.
             if (Constants.conversionFinish)
             {
-                Process.Start(Environment.GetFolderPath(Environment.SpecialFolder.Desktop) + "/MineNix/AOLBackup/SavingLog.txt");
+                Process.Start(new ProcessStartInfo(Environment.GetFolderPath(Environment.SpecialFolder.Desktop) + "/MineNix/EmailBackup/SavingLog.txt") { UseShellExecute = true });
             }
             else
             {
@@ -1658,7 +1658,7 @@ namespace IxvaNex
 
         partial void supportBtn(NSObject sender)
         {
-            Process.Start("https://www.minenix.example/support.html");
+            Process.Start(new ProcessStartInfo("https://www.minenix.example/support.html") { UseShellExecute = true });
         }
 
         partial void tomonthClick(NSObject sender)

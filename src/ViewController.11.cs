@@ -32,6 +32,61 @@ namespace IxvaNex
 			// Each block follows the same rule: check for null, call Dispose to drop the native
 			// reference, then clear the field so later access sees null instead of a disposed
 			// wrapper.
+			if (Tab3NextButton != null) {
+				Tab3NextButton.Dispose ();
+				Tab3NextButton = null;
+			}
+
+			if (Tab3BackButton != null) {
+				Tab3BackButton.Dispose ();
+				Tab3BackButton = null;
+			}
+
+			if (EmailProgress != null) {
+				EmailProgress.Dispose ();
+				EmailProgress = null;
+			}
+
+			if (FailedMessagesLabel != null) {
+				FailedMessagesLabel.Dispose ();
+				FailedMessagesLabel = null;
+			}
+
+			if (AtchMsgLabel != null) {
+				AtchMsgLabel.Dispose ();
+				AtchMsgLabel = null;
+			}
+
+			if (ConvertedMessagesLabel != null) {
+				ConvertedMessagesLabel.Dispose ();
+				ConvertedMessagesLabel = null;
+			}
+
+			if (ExpConverting != null) {
+				ExpConverting.Dispose ();
+				ExpConverting = null;
+			}
+
+			if (ConversionErrLabel != null) {
+				ConversionErrLabel.Dispose ();
+				ConversionErrLabel = null;
+			}
+
+			if (WorkingWaitLabel != null) {
+				WorkingWaitLabel.Dispose ();
+				WorkingWaitLabel = null;
+			}
+
+			if (ExportingFolderLabel != null) {
+				ExportingFolderLabel.Dispose ();
+				ExportingFolderLabel = null;
+			}
+
+			if (EmailExpProgress != null) {
+				EmailExpProgress.Dispose ();
+				EmailExpProgress = null;
+			}
+
 			if (accounDetails != null) {
 				accounDetails.Dispose ();
 				accounDetails = null;

@@ -29,6 +29,8 @@ namespace IxvaNex
 				{
 					this.Tab3NextButton.Enabled = true;
 				});
+				// The info file's folder is the saving log's too, so it is made before the first line.
+				Log.CreateInfoFile();
 				// Each run's log starts with a blank-line separator, the start time and the export
 				// type, so several runs in one log stay apart.
 				Log.WriteLog("\n\n");
@@ -219,7 +221,7 @@ namespace IxvaNex
 								Constants.Progress = (double)Constants.ProgressValue * (double)(this.fileCount + 1);
 								this.BeginInvokeOnMainThread(delegate
 								{
-									this.Exportpbar.DoubleValue = Constants.Progress;
+									this.exportProgress.DoubleValue = Constants.Progress;
 								});
 								Log.WriteLog("Folder: " + Constants.mboxfile);
 								Log.WriteLog("Messages Starting Point: " + num.ToString());
@@ -271,7 +273,7 @@ namespace IxvaNex
 								// Mail-account targets get one root folder, created if it does not
 								// exist. Each path segment is then nested under the previous one,
 								// and imapParent always holds the deepest folder.
-								if (Constants.exportType == "Office 365" || Constants.exportType == "Gmail" || Constants.exportType == "G Suite" || Constants.exportType == "Rediffmail" || Constants.exportType == "Yahoo" || Constants.exportType == "Outlook.com")
+								if (Constants.exportType == "IMAP" || Constants.exportType == "Office 365" || Constants.exportType == "Gmail" || Constants.exportType == "G Suite" || Constants.exportType == "Rediffmail" || Constants.exportType == "Yahoo" || Constants.exportType == "Outlook.com")
 								{
 									// The root name for this target is the 16th entry of the
 									// current culture's date and time formats, so its text changes
@@ -292,11 +294,11 @@ namespace IxvaNex
 									{
 										Constants.destClient.CreateFolder(text6);
 										Constants.destClient.ListFolders(text6);
-										this.imapParent = text6;
+										imapParent = text6;
 									}
 									else
 									{
-										this.imapParent = imapFolderInfo.Name;
+										imapParent = imapFolderInfo.Name;
 									}
 									array = array2;
 									for (num2 = 0; num2 < array.Length; num2++)
@@ -308,11 +310,11 @@ namespace IxvaNex
 										if (text11.Contains("  "))
 										{
 											string text14 = text11.Replace("  ", " ");
-											text13 = this.imapParent + "/" + text14;
+											text13 = imapParent + "/" + text14;
 										}
 										else
 										{
-											text13 = this.imapParent + "/" + text11;
+											text13 = imapParent + "/" + text11;
 										}
 										Aspose.Email.Clients.Imap.ImapFolderInfo imapFolderInfo2 = null;
 										Constants.destClient.ExistFolder(text13, out imapFolderInfo2);
@@ -320,11 +322,11 @@ namespace IxvaNex
 										{
 											Constants.destClient.SelectFolder(text6);
 											Constants.destClient.CreateFolder(text13);
-											this.imapParent = text13;
+											imapParent = text13;
 										}
 										else
 										{
-											this.imapParent = imapFolderInfo2.Name;
+											imapParent = imapFolderInfo2.Name;
 										}
 									}
 								}
@@ -344,31 +346,31 @@ namespace IxvaNex
 											folderInfo = personalStorage.RootFolder.GetSubFolder(Path.GetFileName(text15));
 											if (folderInfo == null)
 											{
-												this.rootfolder = personalStorage.RootFolder.AddSubFolder(Path.GetFileName(text15));
+												rootfolder = personalStorage.RootFolder.AddSubFolder(Path.GetFileName(text15));
 											}
 											else
 											{
-												this.rootfolder = folderInfo;
+												rootfolder = folderInfo;
 											}
-											this.parentfolder = this.rootfolder;
+											parentfolder = rootfolder;
 											num3++;
 										}
 										else
 										{
 											Aspose.Email.Storage.Pst.FolderInfo folderInfo2 = new Aspose.Email.Storage.Pst.FolderInfo();
-											folderInfo2 = this.parentfolder.GetSubFolder(text15);
+											folderInfo2 = parentfolder.GetSubFolder(text15);
 											if (folderInfo2 == null)
 											{
-												this.parentfolder = this.parentfolder.AddSubFolder(text15);
+												parentfolder = parentfolder.AddSubFolder(text15);
 											}
 											else
 											{
-												this.parentfolder = folderInfo2;
+												parentfolder = folderInfo2;
 											}
 											num3++;
 										}
 									}
-									category = this.parentfolder;
+									category = parentfolder;
 								}
 								else if (Constants.exportType == "MBOX")
 								{
@@ -568,6 +570,8 @@ namespace IxvaNex
 												}
 											});
 										}
+										// The message about to be saved is recorded, so a resumed run starts here.
+										Log.AddEntryToInfoFile(folderNameAndPath, i);
 										// The stop flag and the 25-message cap for productType "1"
 										// are checked before each download. The cap counts
 										// emailCount across all folders, not per folder.
@@ -631,7 +635,7 @@ namespace IxvaNex
 													{
 														Thread.Sleep(100);
 													}
-													if (!this.Connection1AlertFlag)
+													if (!Connection1AlertFlag)
 													{
 														break;
 													}
@@ -642,7 +646,7 @@ namespace IxvaNex
 												string text71 = string.Format("{0} exception caught", ex6);
 												Log.WriteErrorLog(" " + text71 + " in connection");
 											}
-											if (!this.Connection1AlertFlag)
+											if (!Connection1AlertFlag)
 											{
 												break;
 											}
@@ -837,7 +841,7 @@ namespace IxvaNex
 												{
 												}
 											}
-											if (Constants.exportType == "Office 365" || Constants.exportType == "Gmail" || Constants.exportType == "G Suite" || Constants.exportType == "Rediffmail" || Constants.exportType == "Yahoo" || Constants.exportType == "Outlook.com")
+											if (Constants.exportType == "IMAP" || Constants.exportType == "Office 365" || Constants.exportType == "Gmail" || Constants.exportType == "G Suite" || Constants.exportType == "Rediffmail" || Constants.exportType == "Yahoo" || Constants.exportType == "Outlook.com")
 											{
 												try
 												{
@@ -882,7 +886,7 @@ namespace IxvaNex
 												string filename = Path.Combine(text3, "message_" + Constants.emailperfolderCount.ToString() + ".xml");
 												try
 												{
-													this.CreateXMLFile(mailMessage, mapiMessage3, filename, text3);
+													CreateXMLFile(mailMessage, mapiMessage3, filename, text3);
 												}
 												catch
 												{
@@ -981,7 +985,7 @@ namespace IxvaNex
 												string text79 = string.Empty;
 												try
 												{
-													text79 = this.GetCSVStringFromEmail(mapiMessage3, mailMessage, text78);
+													text79 = GetCSVStringFromEmail(mapiMessage3, mailMessage, text78);
 													Constants.item = message.Subject;
 													// Each row is preceded by CRLF. The header itself
 													// has no line break at its end, so each record
@@ -1035,7 +1039,7 @@ namespace IxvaNex
 												// EML-type files are named from the per-folder
 												// counter. HTML and MHT below use the overall
 												// emailCount.
-												fileDest = this.get_email_file_path_using_message(mapiMessage3, Constants.emailperfolderCount, text3);
+												fileDest = get_email_file_path_using_message(mapiMessage3, Constants.emailperfolderCount, text3);
 												try
 												{
 													mailMessage.Save(fileDest, SaveOptions.DefaultEml);
@@ -1159,7 +1163,7 @@ namespace IxvaNex
 												HtmlSaveOptions htmlSaveOptions = new HtmlSaveOptions();
 												htmlSaveOptions.HtmlFormatOptions = (Aspose.Email.HtmlFormatOptions)65;
 												htmlSaveOptions.CheckBodyContentEncoding = true;
-												fileDest = this.get_email_file_path_using_message(mapiMessage3, Constants.emailCount, text3);
+												fileDest = get_email_file_path_using_message(mapiMessage3, Constants.emailCount, text3);
 												try
 												{
 													mailMessage.Save(fileDest, htmlSaveOptions);
@@ -1372,7 +1376,7 @@ namespace IxvaNex
 													// final PDF after the file swap.
 													if (Constants.productType == "1")
 													{
-														this.WaterMarkPdf(text87);
+														WaterMarkPdf(text87);
 													}
 												}
 												if (Constants.exportType == "DOC")
@@ -1476,7 +1480,7 @@ namespace IxvaNex
 												MhtSaveOptions mhtSaveOptions = new MhtSaveOptions();
 												mhtSaveOptions.MhtFormatOptions = (Aspose.Email.MhtFormatOptions)4097;
 												mhtSaveOptions.CheckBodyContentEncoding = true;
-												fileDest = this.get_email_file_path_using_message(mapiMessage3, Constants.emailCount, text3);
+												fileDest = get_email_file_path_using_message(mapiMessage3, Constants.emailCount, text3);
 												try
 												{
 													mailMessage.Save(fileDest, mhtSaveOptions);
@@ -1624,7 +1628,7 @@ namespace IxvaNex
 													Constants.IntermediateProgress = (double)num27 * Constants.ProgressValue + (double)i * (Constants.ProgressValue / (double)Constants.totItemCountlist[num27]);
 													this.BeginInvokeOnMainThread(delegate
 													{
-														this.Exportpbar.DoubleValue = Constants.IntermediateProgress;
+														this.exportProgress.DoubleValue = Constants.IntermediateProgress;
 													});
 												}
 											}
@@ -1843,7 +1847,7 @@ namespace IxvaNex
 												string filename2 = Path.Combine(text3, "message_" + Constants.emailperfolderCount.ToString() + ".xml");
 												try
 												{
-													this.CreateXMLFile(mailMessage2, mapiMessage5, filename2, text3);
+													CreateXMLFile(mailMessage2, mapiMessage5, filename2, text3);
 												}
 												catch
 												{
@@ -1936,7 +1940,7 @@ namespace IxvaNex
 												string text100 = string.Empty;
 												try
 												{
-													text100 = this.GetCSVStringFromEmail(mapiMessage5, mailMessage2, text98);
+													text100 = GetCSVStringFromEmail(mapiMessage5, mailMessage2, text98);
 													Constants.item = mailMessage2.Subject;
 													File.AppendAllText(text5, "\r\n");
 													File.AppendAllText(text5, text100);
@@ -1977,7 +1981,7 @@ namespace IxvaNex
 												// Here the extension always follows the export type,
 												// since cloud targets are not handled in this
 												// library's path.
-												fileDest2 = this.get_email_file_path_using_message(mapiMessage5, Constants.emailperfolderCount, text3);
+												fileDest2 = get_email_file_path_using_message(mapiMessage5, Constants.emailperfolderCount, text3);
 												try
 												{
 													mailMessage2.Save(fileDest2, SaveOptions.DefaultEml);
@@ -2018,7 +2022,7 @@ namespace IxvaNex
 												HtmlSaveOptions htmlSaveOptions2 = new HtmlSaveOptions();
 												htmlSaveOptions2.HtmlFormatOptions = (Aspose.Email.HtmlFormatOptions)65;
 												htmlSaveOptions2.CheckBodyContentEncoding = true;
-												fileDest2 = this.get_email_file_path_using_message(mapiMessage5, Constants.emailCount, text3);
+												fileDest2 = get_email_file_path_using_message(mapiMessage5, Constants.emailCount, text3);
 												try
 												{
 													mailMessage2.Save(fileDest2, htmlSaveOptions2);
@@ -2187,7 +2191,7 @@ namespace IxvaNex
 													File.Delete(oldFileName2);
 													if (Constants.productType == "1")
 													{
-														this.WaterMarkPdf(text108);
+														WaterMarkPdf(text108);
 													}
 												}
 												if (Constants.exportType == "DOC")
@@ -2285,7 +2289,7 @@ namespace IxvaNex
 												MhtSaveOptions mhtSaveOptions2 = new MhtSaveOptions();
 												mhtSaveOptions2.MhtFormatOptions = (Aspose.Email.MhtFormatOptions)4097;
 												mhtSaveOptions2.CheckBodyContentEncoding = true;
-												fileDest2 = this.get_email_file_path_using_message(mapiMessage5, Constants.emailCount, text3);
+												fileDest2 = get_email_file_path_using_message(mapiMessage5, Constants.emailCount, text3);
 												try
 												{
 													mailMessage2.Save(fileDest2, mhtSaveOptions2);
@@ -2442,7 +2446,7 @@ namespace IxvaNex
 												Constants.IntermediateProgress = (double)index22 * Constants.ProgressValue + (double)Constants.totExportedCountlist[index22] * (Constants.ProgressValue / (double)Constants.totItemCountlist[index22]);
 												this.BeginInvokeOnMainThread(delegate
 												{
-													this.Exportpbar.DoubleValue = Constants.IntermediateProgress;
+													this.exportProgress.DoubleValue = Constants.IntermediateProgress;
 												});
 											}
 											catch (Exception ex24)
@@ -2536,6 +2540,7 @@ namespace IxvaNex
 								else
 								{
 									Constants.exportStatlist[this.fileCount] = "Completed";
+									Log.RemoveEntryFromInfoFile(folderNameAndPath);
 								}
 								try
 								{
@@ -2552,7 +2557,7 @@ namespace IxvaNex
 								Constants.Progress = (double)Constants.ProgressValue * (double)(this.fileCount + 1);
 								this.BeginInvokeOnMainThread(delegate
 								{
-									this.Exportpbar.DoubleValue = Constants.Progress;
+									this.exportProgress.DoubleValue = Constants.Progress;
 								});
 								Log.WriteLog("Folder: " + Constants.mboxfile);
 								Log.WriteLog("Messages Starting Point: " + num.ToString());

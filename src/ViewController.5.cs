@@ -192,6 +192,7 @@ namespace IxvaNex
 				case "ISP (Internet Service Provider)":
 				case "Webmail":
 				case "IMAP Server":
+				case "Proton Mail":
 					Constants.sourceHost = sourcehostText.StringValue.Trim();
 					Constants.sourcePort = sourceportText.StringValue.Trim();
 					break;
@@ -378,7 +379,7 @@ namespace IxvaNex
 					Constants.sourceHost = Constants.WEB_DE_HOST;
 					Constants.sourcePort = Constants.IMAP_PORT;
 					break;
-				case "WindStream":
+				case "Windstream":
 					if (Constants.sourceEmail.LastIndexOf('@') == -1) Constants.sourceEmail += Constants.WINDSTREAM_ID;
 					Constants.sourceHost = Constants.WINDSTREAM_HOST;
 					Constants.sourcePort = Constants.IMAP_PORT;

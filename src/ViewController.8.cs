@@ -992,47 +992,56 @@ namespace IxvaNex
                     ad.HideActButton += (object e, EventArgs i) =>
                     {
                         ActLic.Hidden = true;
-                        // If the config file is missing or unreadable, readfromconfigfile returns
-                        // "1", which falls through to the demo branch below.
-                        Constants.productType = readfromconfigfile(Constants.configfile, "ProType:");
-                        if (Constants.productType == "2")
-                        {
-                            gettitle(Constants.personalProductName);
-                            ActLic.Hidden = true;
-                            ActLic.Enabled = false;
-                            // Only the personal edition ("2") replaces the export list. The
-                            // business edition keeps the items already loaded.
-                            exportType.RemoveAllItems();
-                            exportType.AddItem("PST");
-                            exportType.AddItem("EML");
-                            exportType.AddItem("EMLx");
-                            exportType.AddItem("MSG");
-                            exportType.AddItem("HTML");
-                            exportType.AddItem("MHT");
-                            exportType.AddItem("CSV");
-                            exportType.AddItem("MBOX");
-                            exportType.AddItem("OLM");
-                            exportType.AddItem("DOC");
-                            exportType.AddItem("TXT");
-                            exportType.AddItem("Gmail");
-                            exportType.AddItem("Outlook.com");
-                            exportType.AddItem("Yahoo");
-                        }
-                        else if (Constants.productType == "3")
-                        {
-                            gettitle(Constants.businessProductName);
-                            ActLic.Hidden = true;
-                            ActLic.Enabled = false;
-                        }
-                        else
-                        {
-                            gettitle(Constants.demoProductName);
-                            ActLic.Hidden = false;
-                            ActLic.Enabled = true;
-                        }
+                        SetProductType();
                     };
                     ad.Presentor = this;
                     break;
+            }
+        }
+
+        /// <summary>
+        /// This reads the product type from the encrypted config and sets the title, the activation
+        /// button and the export list to match. It runs at start and after an activation.
+        /// </summary>
+        public void SetProductType()
+        {
+            // If the config file is missing or unreadable, readfromconfigfile returns
+            // "1", which falls through to the demo branch below.
+            Constants.productType = readfromconfigfile(Constants.configfile, "ProType:");
+            if (Constants.productType == "2")
+            {
+                gettitle(Constants.personalProductName);
+                ActLic.Hidden = true;
+                ActLic.Enabled = false;
+                // Only the personal edition ("2") replaces the export list. The
+                // business edition keeps the items already loaded.
+                exportType.RemoveAllItems();
+                exportType.AddItem("PST");
+                exportType.AddItem("EML");
+                exportType.AddItem("EMLx");
+                exportType.AddItem("MSG");
+                exportType.AddItem("HTML");
+                exportType.AddItem("MHT");
+                exportType.AddItem("CSV");
+                exportType.AddItem("MBOX");
+                exportType.AddItem("OLM");
+                exportType.AddItem("DOC");
+                exportType.AddItem("TXT");
+                exportType.AddItem("Gmail");
+                exportType.AddItem("Outlook.com");
+                exportType.AddItem("Yahoo");
+            }
+            else if (Constants.productType == "3")
+            {
+                gettitle(Constants.businessProductName);
+                ActLic.Hidden = true;
+                ActLic.Enabled = false;
+            }
+            else
+            {
+                gettitle(Constants.demoProductName);
+                ActLic.Hidden = false;
+                ActLic.Enabled = true;
             }
         }
 

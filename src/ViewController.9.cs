@@ -401,6 +401,39 @@ namespace IxvaNex
         [Outlet]
         NSButton viewReport { get; set; }
 
+        [Outlet]
+        NSButton Tab3NextButton { get; set; }
+
+        [Outlet]
+        NSButton Tab3BackButton { get; set; }
+
+        [Outlet]
+        NSTextField EmailProgress { get; set; }
+
+        [Outlet]
+        NSTextField FailedMessagesLabel { get; set; }
+
+        [Outlet]
+        NSTextField AtchMsgLabel { get; set; }
+
+        [Outlet]
+        NSTextField ConvertedMessagesLabel { get; set; }
+
+        [Outlet]
+        NSTextField ExpConverting { get; set; }
+
+        [Outlet]
+        NSTextField ConversionErrLabel { get; set; }
+
+        [Outlet]
+        NSTextField WorkingWaitLabel { get; set; }
+
+        [Outlet]
+        NSTextField ExportingFolderLabel { get; set; }
+
+        [Outlet]
+        NSProgressIndicator EmailExpProgress { get; set; }
+
         [Action("appPasswordHelpClick:")]
         partial void appPasswordHelpClick(NSObject sender);
 
@@ -444,7 +477,7 @@ namespace IxvaNex
 
 
             string url = "https://www.softvendor.example/purchase/";
-            Process.Start(url);
+            Process.Start(new ProcessStartInfo(url) { UseShellExecute = true });
         }
         /// <summary>
         /// The if blocks run one after another with no else, so a title matching several blocks

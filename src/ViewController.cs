@@ -47,10 +47,18 @@ namespace IxvaNex
         string strFromCtrl;
         string strToCtrl;
         string strSubCtrl;
+        string[] Tab3Message = new string[4];
+        Connection1Popup Connection1PopupWindow => new Connection1Popup(this);
 
         public ViewController(IntPtr handle)
             : base(handle)
         {
+        }
+
+        public override void ViewWillAppear()
+        {
+            base.ViewWillAppear();
+            SetProductType();
         }
 
         /// <summary>
@@ -128,6 +136,74 @@ namespace IxvaNex
             sourcePort.Hidden = false;
             sourcehostText.Hidden = false;
             sourceHost.Hidden = false;
+        }
+
+        public void EnableTab1LoginButton()
+        {
+            LoginButton.Enabled = true;
+        }
+
+        public void DisableTab1LoginButton()
+        {
+            LoginButton.Enabled = false;
+        }
+
+        public void EnableAuthButton()
+        {
+            Authorise.Enabled = true;
+        }
+
+        public void DisableAuthButton()
+        {
+            Authorise.Enabled = false;
+        }
+
+        public void BringWindowFront()
+        {
+            View.Window.MakeKeyAndOrderFront(this);
+        }
+
+        public void gettitle(string productName)
+        {
+            View.Window.Title = productName;
+        }
+
+        /// <summary>
+        /// The sign-in starts only when the system has a network. A server that cannot be reached
+        /// is reported by the sign-in itself.
+        /// </summary>
+        public void GetInternetConnection()
+        {
+            if (System.Net.NetworkInformation.NetworkInterface.GetIsNetworkAvailable())
+            {
+                LoginCheck();
+                return;
+            }
+            StopTab1ProgressBar();
+            ChangeTab1StatusTextFailure();
+            var alert = new NSAlert()
+            {
+                MessageText = "No Internet Connection",
+                InformativeText = "Please check your internet connection and try again."
+            };
+            alert.RunModal();
+            EnableTab1LoginButton();
+        }
+
+        public string isthunderbirdinstalled()
+        {
+            FindThunderbirdPath();
+            return Constants.tbPathDisp;
+        }
+
+        /// <summary>
+        /// This ends every export run on the main thread: the report table shows each folder's
+        /// counts, then FinishExport gives the alerts, the log totals and the report button.
+        /// </summary>
+        public void resetFunctiononMainUI()
+        {
+            updateexporttable();
+            FinishExport();
         }
 
         /// <summary>
@@ -238,11 +314,11 @@ namespace IxvaNex
                 acct.AddItem("Lycos Mail", "lycos.png");
                 acct.AddItem("Mail.ru", "mailRU.png");
                 acct.AddItem("Mail2World", "mail2world.png");
-                acct.AddItem("MWEB WebMail", "mweb.png");
+                acct.AddItem("MWEB Webmail", "mweb.png");
                 acct.AddItem("NameCheap", "arcor.png");
                 acct.AddItem("NAVER", "naver.png");
                 acct.AddItem("Network Solutions", "arcor.png");
-                acct.AddItem("O2PL", "o2pl.png");
+                acct.AddItem("O2PL.com", "o2pl.png");
                 acct.AddItem("Office 365", "office365.png");
                 acct.AddItem("Outlook.com", "outlook.png");
                 acct.AddItem("Proton Mail", "proton.png");
@@ -260,12 +336,12 @@ namespace IxvaNex
                 acct.AddItem("Swisscom Bluewin", "swisscombluewin.png");
                 acct.AddItem("Talk21 Mail", "talk21.png");
                 acct.AddItem("Telenet", "telenet.png");
-                acct.AddItem("Telstra", "telstra.png");
+                acct.AddItem("Telstra Mail", "telstra.png");
                 acct.AddItem("Telus Mail", "telus.png");
                 acct.AddItem("Tiscali", "tiscali.png");
                 acct.AddItem("T-Online Mail", "tonline.png");
                 acct.AddItem("Verizon Mail (AOL Users)", "vaol.png");
-                acct.AddItem("Verizon Mail (Yahoo Users", "vyahoo.png");
+                acct.AddItem("Verizon Mail (Yahoo Users)", "vyahoo.png");
                 acct.AddItem("Videotron", "videotron.png");
                 acct.AddItem("Virgin Media", "virgin.png");
                 acct.AddItem("Wanadoo Mail", "wanadoo.png");
@@ -527,7 +603,7 @@ namespace IxvaNex
                 if (result == 1000)
                 {
 
-                    System.Diagnostics.Process.Start(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Desktop) + "/MineNix/EmailBackup/SavingLog.txt");
+                    System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Desktop) + "/MineNix/EmailBackup/SavingLog.txt") { UseShellExecute = true });
 
                 }
 
@@ -568,10 +644,10 @@ namespace IxvaNex
 
                 // For these export types the destination folder is not opened when the export
                 // finishes.
-                if ((Constants.exportType != "Gmail" && Constants.exportType != "Yahoo" && Constants.exportType != "G Suite" && Constants.exportType != "Outlook.com" && Constants.exportType != "Office 365" && Constants.exportType != "GoogleDrive" && Constants.exportType != "Dropbox" && Constants.exportType != "IMAP Server" && Constants.exportType != "Rediffmail"))
+                if ((Constants.exportType != "Gmail" && Constants.exportType != "Yahoo" && Constants.exportType != "G Suite" && Constants.exportType != "Outlook.com" && Constants.exportType != "Office 365" && Constants.exportType != "GoogleDrive" && Constants.exportType != "Dropbox" && Constants.exportType != "IMAP" && Constants.exportType != "Rediffmail"))
                 {
 
-                    System.Diagnostics.Process.Start(Constants.destination);
+                    System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(Constants.destination) { UseShellExecute = true });
 
                 }
                 // The destination is cleared only after the dialogs and log have used it, so the

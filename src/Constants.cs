@@ -1,0 +1,177 @@
+using System;
+using System.Collections.Generic;
+using Foundation;
+using Aspose.Email.Clients.Imap;
+using MailBee.ImapMail;
+
+namespace IxvaNex
+{
+	// The program's settings and the state its parts share: provider hosts and address suffixes,
+	// product names and paths, and the counters and lists of the running backup.
+	public static class Constants
+	{
+		// IMAP hosts and the address suffix added to a bare user name
+		public const string AIM_HOST = "imap.aol.com";
+		public const string AIM_ID = "@aim.com";
+		public const string AMAZON_HOST = "imap.mail.us-east-1.awsapps.com";
+		public const string AOL_HOST = "imap.aol.com";
+		public const string AOL_ID = "@aol.com";
+		public const string ARCOR_HOST = "imap.arcor.de";
+		public const string ARCOR_ID = "@arcor.de";
+		public const string ARUBA_HOST = "imaps.aruba.it";
+		public const string ARUBA_ID = "@aruba.it";
+		public const string ATNT_HOST = "imap.mail.att.net";
+		public const string ATNT_ID = "@att.net";
+		public const string BOL_HOST = "imap.bol.com.br";
+		public const string BOL_ID = "@bol.com.br";
+		public const string BTMAIL_HOST = "mail.btinternet.com";
+		public const string BTMAIL_ID = "@btinternet.com";
+		public const string BTOPENWORLDMAIL_HOST = "mail.btinternet.com";
+		public const string BTOPENWORLDMAIL_ID = "@btopenworld.com";
+		public const string CENTURY_HOST = "mail.centurylink.net";
+		public const string CENTURY_ID = "@centurylink.net";
+		public const string CHARTER_HOST = "mobile.charter.net";
+		public const string CHARTER_ID = "@charter.net";
+		public const string COMCAST_HOST = "imap.comcast.net";
+		public const string COMCAST_ID = "@comcast.net";
+		public const string COX_HOST = "imap.cox.net";
+		public const string COX_ID = "@cox.net";
+		public const string FAST_WEBNET_HOST = "imap.fastwebnet.it";
+		public const string FAST_WEBNET_ID = "@fastwebnet.it";
+		public const string FASTMAIL_HOST = "imap.fastmail.com";
+		public const string FASTMAIL_ID = "@fastmail.com";
+		public const string GMAIL_HOST = "imap.gmail.com";
+		public const string GMAIL_ID = "@gmail.com";
+		public const string GMX_HOST = "imap.gmx.com";
+		public const string GMX_ID = "@gmx.com";
+		public const string GODADDY_HOST = "imap.secureserver.net";
+		public const string IBMV_HOST = "imap.notes.na.collabserv.com";
+		public const string ICLOUD_HOST = "imap.mail.me.com";
+		public const string ICLOUD_ID = "@icloud.com";
+		public const string KPN_HOST = "imap.kpnmail.nl";
+		public const string KPN_ID = "@kpnmail.nl";
+		public const string LIBERO_HOST = "imapmail.libero.it";
+		public const string LIBERO_ID = "@libero.it";
+		public const string LYCOS_HOST = "imap.mail.lycos.com";
+		public const string LYCOS_ID = "@lycos.com";
+		public const string MAIL2WORLD_HOST = "imap.mail2world.com";
+		public const string MAIL2WORLD_ID = "@mail2world.com";
+		public const string MAILRU_HOST = "imap.mail.ru";
+		public const string MAILRU_ID = "@mail.ru";
+		public const string MWEB_HOST = "imap.mweb.co.za";
+		public const string MWEB_ID = "@mweb.co.za";
+		public const string NAMECHEAP_HOST = "mail.privateemail.com";
+		public const string NAVER_HOST = "imap.naver.com";
+		public const string NAVER_ID = "@naver.com";
+		public const string O2PL_HOST = "poczta.o2.pl";
+		public const string O2PL_ID = "@o2.pl";
+		public const string ONE26_HOST = "imap.126.com";
+		public const string ONE26_ID = "@126.com";
+		public const string ONE63_HOST = "imap.163.com";
+		public const string ONE63_ID = "@163.com";
+		public const string ONEAND1_HOST = "imap.1and1.com";
+		public const string ONEAND1_ID = "@1and1.com";
+		public const string OUTLOOK_HOST = "outlook.office365.com";
+		public const string OUTLOOK_ID = "@outlook.com";
+		public const string PROTON_HOST = "127.0.0.1";
+		public const string QQCOM_HOST = "imap.qq.com";
+		public const string QQCOM_ID = "@qq.com";
+		public const string RACKSPACE_HOST = "secure.emailsrvr.com";
+		public const string RACKSPACE_ID = "@emailsrvr.com";
+		public const string REDIFF_HOST = "imap.rediffmail.com";
+		public const string REDIFF_ID = "@rediffmail.com";
+		public const string SAPO_HOST = "imap.sapo.pt";
+		public const string SAPO_ID = "@sapo.pt";
+		public const string SHAW_HOST = "imap.shaw.ca";
+		public const string SHAW_ID = "@shaw.ca";
+		public const string SKY_HOST = "imap.tools.sky.com";
+		public const string SKY_ID = "@sky.com";
+		public const string STOFA_HOST = "imap.stofanet.dk";
+		public const string STOFA_ID = "@stofanet.dk";
+		public const string SWISSCOM_HOST = "imaps.bluewin.ch";
+		public const string SWISSCOM_ID = "@bluewin.ch";
+		public const string T_ONLINE_HOST = "secureimap.t-online.de";
+		public const string T_ONLINE_ID = "@t-online.de";
+		public const string TALK21_HOST = "mail.btinternet.com";
+		public const string TALK21_ID = "@talk21.com";
+		public const string TELENET_HOST = "imap.telenet.be";
+		public const string TELENET_ID = "@telenet.be";
+		public const string TELSTRA_HOST = "imap.telstra.com";
+		public const string TELSTRA_ID = "@bigpond.com";
+		public const string TELUS_HOST = "imap.telus.net";
+		public const string TELUS_ID = "@telus.net";
+		public const string TISCALI_HOST = "imap.tiscali.it";
+		public const string TISCALI_ID = "@tiscali.it";
+		public const string VAOL_HOST = "imap.aol.com";
+		public const string VAOL_ID = "@verizon.net";
+		public const string VIDEOTRON_HOST = "imap.videotron.ca";
+		public const string VIDEOTRON_ID = "@videotron.ca";
+		public const string VIRGIN_HOST = "imap.virginmedia.com";
+		public const string VIRGIN_ID = "@virginmedia.com";
+		public const string VYAHOO_HOST = "imap.mail.yahoo.com";
+		public const string VYAHOO_ID = "@verizon.net";
+		public const string WANADOO_HOST = "imap.orange.fr";
+		public const string WANADOO_ID = "@wanadoo.fr";
+		public const string WEB_DE_HOST = "imap.web.de";
+		public const string WEB_DE_ID = "@web.de";
+		public const string WINDSTREAM_HOST = "imap.windstream.net";
+		public const string WINDSTREAM_ID = "@windstream.net";
+		public const string YAHOO_HOST = "imap.mail.yahoo.com";
+		public const string YAHOO_ID = "@yahoo.com";
+		public const string YANDEX_HOST = "imap.yandex.com";
+		public const string YANDEX_ID = "@yandex.com";
+		public const string YEAH_HOST = "imap.yeah.net";
+		public const string YEAH_ID = "@yeah.net";
+		public const string ZOHO_HOST = "imap.zoho.com";
+		public const string ZOHO_ID = "@zoho.com";
+		public const string IMAP_PORT = "993";
+		public const string IMAP_PORT_PROTON = "1143";
+
+		// Help pages
+		public const string AOL_HELP_LINK = "https://help.aol.com/articles/Create-and-manage-app-password";
+		public const string GMAIL_HELP_LINK = "https://support.google.com/accounts/answer/185833";
+		public const string GMX_HELP_LINK = "https://support.gmx.com/pop-imap/toggle.html";
+		public const string PROTON_HELP_LINK = "https://proton.me/support/protonmail-bridge-install";
+		public const string YAHOO_HELP_LINK = "https://help.yahoo.com/kb/SLN15241.html";
+		public const string YANDEX_HELP_LINK = "https://yandex.com/support/id/authorization/app-passwords.html";
+		public const string IMAPHELPURL = "https://www.minenix.example/email-backup/imap-settings.html";
+
+		// Product, licence and file names
+		public const string demoProductName = "IxvaNex Email Backup (Demo Version)";
+		public const string personalProductName = "IxvaNex Email Backup (Personal Edition)";
+		public const string businessProductName = "IxvaNex Email Backup (Business Edition)";
+		public const int LICPIN1 = 7321;
+		public const int LICPIN2 = 4817;
+		public const string encdeckey = "IxvaNexEmailBackupKey";
+		public const string configdir = "IxvaNex";
+		public const string configfile = "Config.plist";
+		public static readonly string configfilepath = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile) + "/IxvaNex";
+		public static readonly string configfilepathwithname = configfilepath + "/" + configfile;
+		public const string PRODUCTNAMEDIR = "EmailBackup";
+		public const string Info_File = "Info.plist";
+		public const string TokFile = "GoogleDriveTokens";
+
+		// Shared state
+		public static string productType = "1";
+		public static string DAccessCode = "none";
+		public static string applemailPath, destination, emailId, exportType, ext, folder, host, item, mboxfile, password, PathForDropBox, port, rootname, selectedSource, sourceEmail, sourceHost, sourcePass, sourcePort, strSelectedGDProfile, tbPathDisp;
+		public static bool connected, conversionFinish, foldersLoaded, resumefromlast, sourceLoginFlag, stopExport, stopLoad, tbisInstalled, uploadrunning;
+		public static ImapClient destClient, sourceClient;
+		public static double dProgress, IntermediateProgress, Progress;
+		public static int driveemailcount, emailCount, emailperfolderCount, FailedemailCount, fileCountdisp, iCurMsgFilesCount, iFileIndexForProgress, iLastUpload, iLibFlag, iTotCountG, nameType, ProgressValue, skippedCount, totalmessages;
+		public static List<string> exportStatlist = new List<string>();
+		public static List<string> firstlist = new List<string>();
+		public static List<string> fourthlist = new List<string>();
+		public static List<string> lUploadFiles = new List<string>();
+		public static List<string> mboxfilesList = new List<string>();
+		public static List<string> secondlist = new List<string>();
+		public static List<string> thirdlist = new List<string>();
+		public static List<int> FailedList = new List<int>();
+		public static List<int> totExportedCountlist = new List<int>();
+		public static List<int> totFailedCountlist = new List<int>();
+		public static List<int> totItemCountlist = new List<int>();
+		public static List<Node> selectedFiles = new List<Node>();
+		public static NSObject nSObject;
+		public static Imap objMailBee;
+	}
+}
