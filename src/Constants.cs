@@ -150,6 +150,9 @@ namespace IxvaNex
 		public const string PRODUCTNAMEDIR = "EmailBackup";
 		public const string Info_File = "Info.plist";
 		public const string TokFile = "GoogleDriveTokens";
+		public const string GDClientId = "ixvanex-placeholder.apps.googleusercontent.com";
+		public const string GDClientSecret = "placeholder-secret";
+		public const string DBAppKey = "placeholder-app-key";
 
 		// Shared state
 		public static string productType = "1";

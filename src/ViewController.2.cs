@@ -2475,7 +2475,7 @@ namespace IxvaNex
 									Constants.iLastUpload = 1;
 									GoogleDrive.upload();
 									Constants.nSObject = this;
-									IEnumerable<string> enumerable2 = Directory.EnumerateFiles(Constants.destination, "*.failed");
+									IEnumerable<string> enumerable2 = Directory.EnumerateFiles(Constants.destination, "*.failed", SearchOption.AllDirectories);
 									int num47 = 0;
 									foreach (string item3 in enumerable2)
 									{
@@ -2508,7 +2508,7 @@ namespace IxvaNex
 									Constants.iLastUpload = 1;
 									DropBox.StartDropBoxSaving();
 									Constants.nSObject = this;
-									IEnumerable<string> enumerable = Directory.EnumerateFiles(Constants.destination, "*.failed");
+									IEnumerable<string> enumerable = Directory.EnumerateFiles(Constants.destination, "*.failed", SearchOption.AllDirectories);
 									int num46 = 0;
 									foreach (string item4 in enumerable)
 									{

@@ -7,7 +7,6 @@ using Dropbox.Api.Files;
 using Dropbox.Api.Sharing;
 using Aspose.Email.Imap;
 using Aspose.Email.Mapi;
-using MimeTypes;
 using MailBee.ImapMail;
 using MailBee.Mime;
 using MailBee.Security;

@@ -6,7 +6,6 @@ using System.Drawing;
 using System.IO;
 using System.Diagnostics;
 using System.Net.Mail;
-using DropDown;
 using System.Net;
 using Google.Apis.Auth.OAuth2;
 using Google.Apis.Drive.v3;
@@ -829,7 +828,7 @@ namespace IxvaNex
                                         if (dest2 == guid)
                                         {
                                             dest2 = dest.Remove(0, dest1 + 3);
-                                            File.Move(currentFile, directoryToken + "/" + dest2);
+                                            System.IO.File.Move(currentFile, directoryToken + "/" + dest2);
                                             Constants.strSelectedGDProfile = guid;
                                             break;
                                         }
@@ -898,7 +897,7 @@ namespace IxvaNex
                                 {
                                     FileInfo file = new FileInfo(currentFile);
                                     string dest = directoryToken + "/" + guid + "___" + file.Name;
-                                    File.Move(currentFile, dest);
+                                    System.IO.File.Move(currentFile, dest);
                                     break;
                                 }
                             }

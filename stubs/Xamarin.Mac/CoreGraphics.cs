@@ -1,0 +1,22 @@
+// Stand-in of the macOS host (AppKit/Foundation) for issue "Build, start and the window":
+// CoreGraphics' CGRect, the frame of the views the program builds in code.
+using System.Runtime.InteropServices;
+
+namespace CoreGraphics
+{
+	public struct CGRect
+	{
+		public CGRect(NFloat x, NFloat y, NFloat width, NFloat height)
+		{
+			X = x;
+			Y = y;
+			Width = width;
+			Height = height;
+		}
+
+		public NFloat X { get; set; }
+		public NFloat Y { get; set; }
+		public NFloat Width { get; set; }
+		public NFloat Height { get; set; }
+	}
+}
