@@ -232,6 +232,8 @@ ssl_cert = <$DIR/cert.pem
 ssl_key = <$DIR/key.pem
 disable_plaintext_auth = no
 auth_mechanisms = plain login
+# answer a wrong password at once (the default waits 2 s per attempt) so the tests stay quick
+auth_failure_delay = 0 secs
 first_valid_uid = 1
 mail_location = maildir:$DIR/mail/%u/Maildir
 namespace inbox {

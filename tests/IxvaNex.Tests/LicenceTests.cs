@@ -1,0 +1,76 @@
+using System.IO;
+using System.Linq;
+using Xunit;
+
+namespace IxvaNex.Tests
+{
+	// Issue 8: the edition shown at start, the refused activation, and resuming an interrupted backup.
+	public class LicenceTests
+	{
+		const string Demo = "WINDOW: " + Constants.demoProductName;
+
+		// Writes ~/IxvaNex/Config.plist as ActivationDialogue does: each line through Security.Encrypt, or as given.
+		static void Config(App app, params string[] lines)
+		{
+			Directory.CreateDirectory(Path.Combine(app.Home, "IxvaNex"));
+			File.WriteAllLines(Path.Combine(app.Home, "IxvaNex", "Config.plist"), lines);
+		}
+
+		static string Enc(string line) => Security.Encrypt(line, Constants.encdeckey);
+
+		[Fact]
+		public void ActivationRefusesMissingFieldsAndAWrongKey()
+		{
+			var app = new App();
+			string output = app.Run("show", "click ActLic", "click applyBtn:", "type emailAddress someone@example.com", "click applyBtn:",
+				"type licenseKey 0123456789ABCDEF0123456789ABCDEF", "click applyBtn:", "show");
+
+			Assert.Contains(Demo, output);
+			Assert.Contains("ActLic (NSButton) = Activate\n", output);
+			Assert.Contains("ALERT: Email Address is missing.", output);
+			Assert.Contains("ALERT: License Key is missing.", output);
+			Assert.Contains("ALERT: Activation Failed", output);
+			Assert.DoesNotContain("successful", output);
+			Assert.False(Directory.Exists(Path.Combine(app.Home, "IxvaNex")));
+		}
+
+		// The config is read line by line through Security at start: "ProType:1" found before a corrupt line is the demo
+		// without complaint; a corrupt line read first is reported, and the program stays the demo.
+		[Fact]
+		public void StartReadsTheEncryptedConfig()
+		{
+			var app = new App();
+			Config(app, Enc("IxvaNex config File"), Enc("ProType:1"), "corrupt");
+			string output = app.Run("show");
+			Assert.DoesNotContain("ALERT", output);
+			Assert.Contains(Demo, output);
+
+			var corrupt = new App();
+			Config(corrupt, Enc("IxvaNex config File"), "corrupt", Enc("ProType:1"));
+			output = corrupt.Run("show");
+			Assert.Contains("ALERT: Error in reading product config file.", output);
+			Assert.Contains(Demo, output);
+			Assert.Contains("ActLic (NSButton) = Activate\n", output);
+		}
+
+		// A backup that stopped at INBOX's third message, started again and resumed: INBOX saves only that message on,
+		// the other folders in full, and the completed run leaves no entry behind.
+		[Fact]
+		public void ResumesAnInterruptedFolderFromItsLastMessage()
+		{
+			var app = new App();
+			string info = Path.Combine(app.Desktop, "MineNix", "EmailBackup", "Info.plist");
+			Directory.CreateDirectory(Path.GetDirectoryName(info));
+			File.WriteAllLines(info, new[] { "EmailBackup config Info", Enc("IMAP Server,alice@example.com,INBOX,3") });
+			string dest = App.NewFolder();
+			string output = app.Run(App.Lines(App.SignIn("alice"), new[] { "answer 1000" }, App.Backup("EML", dest)));
+
+			Assert.Contains("ALERT: Information", output);
+			string run = App.RunFolder(dest);
+			string inbox = Assert.Single(Directory.GetFiles(Path.Combine(run, "INBOX")));
+			Assert.Contains("Photos from the trip", inbox);
+			Assert.Equal(2, Directory.GetFiles(Path.Combine(run, "Sent")).Length);
+			Assert.Equal(new[] { "EmailBackup config Info" }, File.ReadAllLines(info).Where(l => l.Length > 0));
+		}
+	}
+}

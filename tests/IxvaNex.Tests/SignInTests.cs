@@ -1,0 +1,50 @@
+using Xunit;
+
+namespace IxvaNex.Tests
+{
+	// Issue "Sign in to the source mailbox and load its folder tree".
+	public class SignInTests
+	{
+		[Fact]
+		public void SignInLoadsTheNestedTreeWithCountsAndTicksSpreadToTheParent()
+		{
+			var output = new App().Run(App.Lines(App.SignIn("alice"), new[] { "show", "tick Tab2Table INBOX (3)", "show", "click SelectSourceTab", "show" }));
+			var shows = output.Split("WINDOW: ");
+			Assert.Contains("  [x] alice@example.com\n    [x] Sent (2)\n    [x] Work (1)\n      [x] 2024 (2)\n    [x] INBOX (3)\n", shows[1]);
+			Assert.Contains("  [-] alice@example.com\n    [x] Sent (2)\n    [x] Work (1)\n      [x] 2024 (2)\n    [ ] INBOX (3)\n", shows[2]);
+			Assert.Contains("ConnectionStatus (NSTextField) = Connected", shows[3]);
+		}
+
+		[Fact]
+		public void WrongPasswordGivesTheServersRefusalAndTheButtonIsUsableAgain()
+		{
+			var output = new App().Run(App.Lines(App.SignIn("alice", "wrong"), new[] { "wait 90 ConnectionStatus Unable to connect", "click SelectSourceTab", "show" }));
+			Assert.Contains("ALERT: Authentication failed |", output);
+			Assert.Contains("ConnectionStatus (NSTextField) = Unable to connect.", output);
+			Assert.Contains("LoginButton (NSButton) = Login\n", output);
+		}
+
+		[Fact]
+		public void TheSourceFormIsCheckedBeforeTheSignIn()
+		{
+			var output = new App().Run("pick EmailSource Gmail", "click LoginButton",
+				"type sourceemailText someone", "click LoginButton",
+				"type sourcepassText secret", "click LoginButton",
+				"pick EmailSource IMAP Server", "type sourceemailText someone@example.com", "click LoginButton", "show");
+			Assert.Contains("ALERT: Email Address is missing |", output);
+			Assert.Contains("ALERT: Password is missing |", output);
+			Assert.Contains("ALERT: Incorret Email |", output);
+			Assert.Contains("ALERT: IMAP host is missing |", output);
+			Assert.Contains("LoginButton (NSButton) = Login\n", output);
+		}
+
+		[Fact]
+		public void StopLoadingAbortsTheFolderAnalysis()
+		{
+			var output = new App().Run(App.Lines(App.SignIn("alice")[..6], new[] { "click stopLoad", "wait 30 LoadingStatus aborted", "show" }));
+			Assert.Contains("ALERT: Are you sure to stop the loading process?", output);
+			Assert.Contains("LoadingStatus (NSTextField) = Folder analysis is aborted.", output);
+			Assert.DoesNotContain("INBOX (3)", output);
+		}
+	}
+}
