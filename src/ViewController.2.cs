@@ -204,14 +204,16 @@ namespace IxvaNex
 								Constants.totExportedCountlist.Insert(this.fileCount, 0);
 								Constants.totFailedCountlist.Insert(this.fileCount, 0);
 								Constants.exportStatlist.Insert(this.fileCount, "In progress");
+								// The label is filled later on the main thread, so it takes this folder's index now.
+								int shownFile = this.fileCount;
 								this.BeginInvokeOnMainThread(delegate
 								{
 									this.FailedMessagesLabel.StringValue = string.Concat(new string[]
 									{
 										"Exported Messages: ",
-										Constants.totExportedCountlist[this.fileCount].ToString(),
+										Constants.totExportedCountlist[shownFile].ToString(),
 										" out of ",
-										Constants.totItemCountlist[this.fileCount].ToString()
+										Constants.totItemCountlist[shownFile].ToString()
 									});
 									this.EmailProgress.IntValue = 0;
 								});
@@ -455,14 +457,16 @@ namespace IxvaNex
 								Constants.totExportedCountlist.Insert(this.fileCount, 0);
 								Constants.totFailedCountlist.Insert(this.fileCount, 0);
 								Constants.exportStatlist.Insert(this.fileCount, "In progress");
+								// The label is filled later on the main thread, so it takes this folder's index now.
+								int shownFile = this.fileCount;
 								this.BeginInvokeOnMainThread(delegate
 								{
 									this.FailedMessagesLabel.StringValue = string.Concat(new string[]
 									{
 										"Exported Messages: ",
-										Constants.totExportedCountlist[this.fileCount].ToString(),
+										Constants.totExportedCountlist[shownFile].ToString(),
 										" out of ",
-										Constants.totItemCountlist[this.fileCount].ToString()
+										Constants.totItemCountlist[shownFile].ToString()
 									});
 									this.EmailProgress.IntValue = 0;
 								});
