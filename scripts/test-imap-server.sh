@@ -6,7 +6,8 @@
 #   scripts/test-imap-server.sh start   install dovecot-imapd if missing, seed the mailboxes afresh, (re)start, wait
 #   scripts/test-imap-server.sh stop
 #
-# Ports: IMAP 10143 (plain, STARTTLS offered), IMAPS 10993 (implicit TLS); self-signed certificate.
+# Ports: IMAP 10143 (plain, STARTTLS offered), IMAPS 10993 (implicit TLS); self-signed certificate. The app's IMAP
+# clients (SecureSocketOptions.Auto) start TLS at once only on port 993, so the app is pointed at 10143.
 # Users (password = <name>-pass), hierarchy separator "/":
 #   alice@example.com  INBOX 3, Sent 2, Work 1, Work/2024 2 messages (some with attachments)
 #   bob@example.com    empty INBOX (a destination)
@@ -30,20 +31,18 @@ stop_server() {
 	fi
 }
 
-# msg USER FOLDER N: writes standard input as message N of FOLDER ("" = INBOX) in USER's Maildir++.
+# msg USER FOLDER N: writes standard input as message N (read) of FOLDER ("" = INBOX) in USER's maildir tree.
 msg() {
-	local d="$DIR/mail/$1/Maildir"
-	[ -n "$2" ] && d="$d/.${2//\//.}"
+	local d="$DIR/mail/$1/Maildir/${2:-INBOX}"
 	mkdir -p "$d/cur" "$d/new" "$d/tmp"
-	[ -n "$2" ] && touch "$d/maildirfolder"
-	sed 's/$/\r/' > "$d/cur/$((1700000000 + $3)).M$3P1.seed:2,S"
+	cat > "$d/cur/$((1700000000 + $3)).M$3P1.seed:2,S"
 }
 
 b64() { printf '%s' "$1" | base64 -w 76; }
 
 seed() {
 	rm -rf "$DIR/mail"
-	mkdir -p "$DIR/mail/bob@example.com/Maildir/"{cur,new,tmp}
+	mkdir -p "$DIR/mail/bob@example.com/Maildir/INBOX/"{cur,new,tmp}
 
 	msg alice@example.com "" 1 <<EOF
 From: Dave Miller <dave@example.org>
@@ -234,8 +233,13 @@ disable_plaintext_auth = no
 auth_mechanisms = plain login
 # answer a wrong password at once (the default waits 2 s per attempt) so the tests stay quick
 auth_failure_delay = 0 secs
+# the tests run several programs at once, each holding a few connections as the same user
+protocol imap {
+  mail_max_userip_connections = 100
+}
 first_valid_uid = 1
-mail_location = maildir:$DIR/mail/%u/Maildir
+# one directory per folder, nested as on the server ("Work/2024" is Maildir/Work/2024)
+mail_location = maildir:$DIR/mail/%u/Maildir:LAYOUT=fs:INBOX=$DIR/mail/%u/Maildir/INBOX
 namespace inbox {
   inbox = yes
   separator = /
@@ -275,11 +279,9 @@ start_server() {
 	seed
 	dovecot -c "$CONF"
 	for _ in $(seq 100); do
-		if exec 3<>"/dev/tcp/127.0.0.1/$PORT" 2>/dev/null; then
-			local greeting=""
-			read -r -t 2 greeting <&3 || true
-			exec 3<&- 3>&-
-			case "$greeting" in "* OK"*) echo "test IMAP server on 127.0.0.1:$PORT (STARTTLS) and :$SPORT (TLS), data in $DIR"; return 0 ;; esac
+		if timeout 2 bash -c "exec 3<>/dev/tcp/127.0.0.1/$PORT && read -r line <&3 && [[ \$line == '* OK'* ]]" 2>/dev/null; then
+			echo "test IMAP server on 127.0.0.1:$PORT (STARTTLS) and :$SPORT (TLS), data in $DIR"
+			return 0
 		fi
 		sleep 0.1
 	done
