@@ -1810,7 +1810,7 @@ namespace IxvaNex
 												{
 												}
 											}
-											if (Constants.exportType == "Office 365" || Constants.exportType == "Gmail" || Constants.exportType == "G Suite" || Constants.exportType == "Rediffmail" || Constants.exportType == "Yahoo" || Constants.exportType == "Outlook.com")
+											if (Constants.exportType == "IMAP" || Constants.exportType == "Office 365" || Constants.exportType == "Gmail" || Constants.exportType == "G Suite" || Constants.exportType == "Rediffmail" || Constants.exportType == "Yahoo" || Constants.exportType == "Outlook.com")
 											{
 												try
 												{

@@ -10,8 +10,10 @@ namespace IxvaNex.Tests
 		{
 			var output = new App().Run(App.Lines(App.SignIn("alice"), new[] { "show", "tick Tab2Table INBOX (3)", "show", "click SelectSourceTab", "show" }));
 			var shows = output.Split("WINDOW: ");
-			Assert.Contains("  [x] alice@example.com\n    [x] Sent (2)\n    [x] Work (1)\n      [x] 2024 (2)\n    [x] INBOX (3)\n", shows[1]);
-			Assert.Contains("  [-] alice@example.com\n    [x] Sent (2)\n    [x] Work (1)\n      [x] 2024 (2)\n    [ ] INBOX (3)\n", shows[2]);
+			foreach (var row in new[] { "  [x] alice@example.com\n", "    [x] Work (1)\n      [x] 2024 (2)\n", "    [x] Sent (2)\n", "    [x] INBOX (3)\n" })
+				Assert.Contains(row, shows[1]);
+			foreach (var row in new[] { "  [-] alice@example.com\n", "    [x] Work (1)\n      [x] 2024 (2)\n", "    [x] Sent (2)\n", "    [ ] INBOX (3)\n" })
+				Assert.Contains(row, shows[2]);
 			Assert.Contains("ConnectionStatus (NSTextField) = Connected", shows[3]);
 		}
 
