@@ -98,17 +98,13 @@ namespace IxvaNex
 				{
 					if (Cnt > 0)
 					{
-						if (Security.Decrypt(str, Constants.encdeckey).IndexOf(sScanInfoData) != -1)
+						if (Security.Decrypt(str, Constants.encdeckey).StartsWith(sScanInfoData + ","))
 						{
 							flag = true;
 							str = Security.Encrypt(sScanInfoData + "," + iLastCount.ToString(), Constants.encdeckey);
 						}
 					}
 					sw.WriteLine(str);
-					if (flag)
-					{
-						break;
-					}
 					Cnt++;
 				}
 				if (!flag)
@@ -243,7 +239,7 @@ namespace IxvaNex
 					if (Cnt > 0)
 					{
 						string str_decrypt_data = Security.Decrypt(str, Constants.encdeckey);
-						if (str_decrypt_data.IndexOf(sScanInfoData) != -1)
+						if (str_decrypt_data.StartsWith(sScanInfoData + ","))
 						{
 							Cnt++;
 							continue;

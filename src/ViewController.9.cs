@@ -889,11 +889,9 @@ namespace IxvaNex
 
                             foreach (string currentFile in files1)
                             {
-                                // The test looks for four underscores, while parked names carry
-                                // three. A name with "___" but not "____" still passes this test,
-                                // so the first file listed gets the prefix, whichever file that
-                                // is.
-                                if (currentFile.IndexOf("____") == -1)
+                                // Parked names carry "___", so only the file the authorization
+                                // wrote gets the profile's prefix.
+                                if (currentFile.IndexOf("___") == -1)
                                 {
                                     FileInfo file = new FileInfo(currentFile);
                                     string dest = directoryToken + "/" + guid + "___" + file.Name;

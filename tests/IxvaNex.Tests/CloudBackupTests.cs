@@ -102,7 +102,7 @@ namespace IxvaNex.Tests
 			Constants.iLastUpload = 1;
 			DropBox.StartDropBoxSaving();
 
-			Assert.Equal(new[] { "INBOX/b.eml.failed", "a.eml.failed" }, Directory.GetFiles(staging, "*", SearchOption.AllDirectories).Select(f => Path.GetRelativePath(staging, f)).OrderBy(f => f));
+			Assert.Equal(new[] { "INBOX/b.eml.failed", "a.eml.failed" }, Directory.GetFiles(staging, "*", SearchOption.AllDirectories).Select(f => Path.GetRelativePath(staging, f)).OrderBy(f => f, StringComparer.Ordinal));
 			Assert.Equal(2, failed);
 		}
 	}

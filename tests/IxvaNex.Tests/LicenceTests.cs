@@ -4,7 +4,7 @@ using Xunit;
 
 namespace IxvaNex.Tests
 {
-	// Issue 8: the edition shown at start, the refused activation, and resuming an interrupted backup.
+	// Issue "Licence: the product type at start, Activation, and resuming an interrupted backup": the edition shown at start, the refused activation, and resuming an interrupted backup.
 	public class LicenceTests
 	{
 		const string Demo = "WINDOW: " + Constants.demoProductName;
@@ -27,10 +27,7 @@ namespace IxvaNex.Tests
 
 			Assert.Contains(Demo, output);
 			Assert.Contains("ActLic (NSButton) = Activate\n", output);
-			Assert.Contains("ALERT: Email Address is missing.", output);
-			Assert.Contains("ALERT: License Key is missing.", output);
-			Assert.Contains("ALERT: Activation Failed", output);
-			Assert.DoesNotContain("successful", output);
+			Assert.Equal(new[] { "Email Address is missing.", "License Key is missing.", "Activation Failed" }, output.Split('\n').Where(l => l.StartsWith("ALERT: ")).Select(l => l.Substring(7, l.IndexOf(" |") - 7)));
 			Assert.False(Directory.Exists(Path.Combine(app.Home, "IxvaNex")));
 		}
 
@@ -53,15 +50,16 @@ namespace IxvaNex.Tests
 			Assert.Contains("ActLic (NSButton) = Activate\n", output);
 		}
 
-		// A backup that stopped at INBOX's third message, started again and resumed: INBOX saves only that message on,
-		// the other folders in full, and the completed run leaves no entry behind.
+		// A backup that stopped at INBOX's third message and Work/2024's second, started again and resumed: those folders
+		// save only from there on, the others in full; the completed folders leave no entry behind, another account's stays.
 		[Fact]
 		public void ResumesAnInterruptedFolderFromItsLastMessage()
 		{
 			var app = new App();
 			string info = Path.Combine(app.Desktop, "MineNix", "EmailBackup", "Info.plist");
 			Directory.CreateDirectory(Path.GetDirectoryName(info));
-			File.WriteAllLines(info, new[] { "EmailBackup config Info", Enc("IMAP Server,alice@example.com,INBOX,3") });
+			string carol = Enc("IMAP Server,carol@example.com,INBOX,5");
+			File.WriteAllLines(info, new[] { "EmailBackup config Info", Enc("IMAP Server,alice@example.com,INBOX,3"), carol, Enc("IMAP Server,alice@example.com,Work/2024,2") });
 			string dest = App.NewFolder();
 			string output = app.Run(App.Lines(App.SignIn("alice"), new[] { "answer 1000" }, App.Backup("EML", dest)));
 
@@ -70,7 +68,8 @@ namespace IxvaNex.Tests
 			string inbox = Assert.Single(Directory.GetFiles(Path.Combine(run, "INBOX")));
 			Assert.Contains("Photos from the trip", inbox);
 			Assert.Equal(2, Directory.GetFiles(Path.Combine(run, "Sent")).Length);
-			Assert.Equal(new[] { "EmailBackup config Info" }, File.ReadAllLines(info).Where(l => l.Length > 0));
+			Assert.Contains("Release checklist", Assert.Single(Directory.GetFiles(Path.Combine(run, "Work", "2024"))));
+			Assert.Equal(new[] { "EmailBackup config Info", carol }, File.ReadAllLines(info).Where(l => l.Length > 0));
 		}
 	}
 }

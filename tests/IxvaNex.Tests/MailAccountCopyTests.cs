@@ -71,10 +71,7 @@ namespace IxvaNex.Tests
 			Mailbox("bob", delete: true);
 			string output = new App().Run(App.Lines(App.SignIn("alice"), Destination("", "127.0.0.1"), Destination("bob-pass", ""), Destination("wrong-pass", "127.0.0.1"), new[] { "wait 30 LoadingStatus Unable to connect." }));
 
-			Assert.Contains("ALERT: Password not entered", output);
-			Assert.Contains("ALERT: Missing Host", output);
-			Assert.Contains("ALERT: Authentication failed", output);
-			Assert.DoesNotContain("Conversion Completed", output);
+			Assert.Equal(new[] { "Password not entered", "Missing Host", "Authentication failed" }, output.Split('\n').Where(l => l.StartsWith("ALERT: ")).Select(l => l.Substring(7, l.IndexOf(" |") - 7)));
 			Assert.DoesNotContain(Mailbox("bob").Keys, k => k.StartsWith("MineNix_"));
 		}
 	}
