@@ -12,9 +12,9 @@ using Dropbox.Api.Files.Routes;
 
 namespace Dropbox.Api
 {
-	public enum OAuthResponseType { Token, Code }
+	public enum OAuthResponseType { Code }
 
-	public enum TokenAccessType { Legacy, Online, Offline }
+	public enum TokenAccessType { Legacy, Offline }
 
 	public sealed class OAuth2Response
 	{
@@ -82,9 +82,6 @@ namespace Dropbox.Api.Files
 
 	public class FileMetadata
 	{
-		public string Name { get; internal set; }
-		public string PathDisplay { get; internal set; }
-		public ulong Size { get; internal set; }
 	}
 }
 
@@ -115,7 +112,7 @@ namespace Dropbox.Api.Files.Routes
 				Directory.CreateDirectory(Path.GetDirectoryName(target));
 				using (var file = File.Create(target))
 					body?.CopyTo(file);
-				return new FileMetadata { Name = Path.GetFileName(target), PathDisplay = path, Size = (ulong)new FileInfo(target).Length };
+				return new FileMetadata();
 			});
 		}
 	}

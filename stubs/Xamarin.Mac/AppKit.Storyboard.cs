@@ -122,8 +122,6 @@ namespace AppKit
 				scene.created.Add(obj);
 				if (scene.root == null)
 					scene.root = obj;
-				if (obj is NSViewController vc)
-					vc.Storyboard = this;
 				Apply(obj, e);
 				Attach(parent, obj, e);
 			}

@@ -11,17 +11,14 @@ namespace AppKit
 	public class NSTableColumn : NSObject
 	{
 		public NSTableColumn() { }
-		protected internal NSTableColumn(IntPtr handle) : base(handle) { }
 
 		public string Title { get; set; } = "";
 		public string Identifier { get; set; } = "";
-		public NSTableView TableView { get; internal set; }
 	}
 
 	public class NSTableCellView : NSView
 	{
 		public NSTableCellView() { }
-		protected internal NSTableCellView(IntPtr handle) : base(handle) { }
 
 		public NSTextField TextField { get; set; }
 		public NSImageView ImageView { get; set; }
@@ -61,14 +58,12 @@ namespace AppKit
 		public NSTableViewDataSource DataSource { get; set; }
 		public NSTableViewDelegate Delegate { get; set; }
 
-		public nint RowCount => RowTotal();
 		public nint SelectedRow => selectedRow < RowTotal() ? selectedRow : -1;
 
 		public NSTableColumn[] TableColumns() => columns.ToArray();
 
 		public void AddColumn(NSTableColumn tableColumn)
 		{
-			tableColumn.TableView = this;
 			columns.Add(tableColumn);
 		}
 

@@ -12,9 +12,9 @@ namespace AppKit
 {
 	public enum NSCellStateValue : long { Mixed = -1, Off = 0, On = 1 }
 
-	public enum NSButtonType : ulong { MomentaryLightButton = 0, PushOnPushOff = 1, Toggle = 2, Switch = 3, Radio = 4, MomentaryChange = 5, OnOff = 6, MomentaryPushIn = 7 }
+	public enum NSButtonType : ulong { Switch = 3, Radio = 4, MomentaryPushIn = 7 }
 
-	public enum NSLineBreakMode : ulong { ByWordWrapping = 0, CharWrapping = 1, Clipping = 2, TruncatingHead = 3, TruncatingTail = 4, TruncatingMiddle = 5 }
+	public enum NSLineBreakMode : ulong { TruncatingHead = 3 }
 
 	public enum NSImageName { Caution, Info, StatusAvailable }
 
@@ -47,15 +47,13 @@ namespace AppKit
 		internal NSWindow window;
 
 		public NSView() { }
-		public NSView(CGRect frameRect) { Frame = frameRect; }
+		public NSView(CGRect frameRect) { }
 		protected internal NSView(IntPtr handle) : base(handle) { }
 
-		public CGRect Frame { get; set; }
 		public bool Hidden { get; set; }
 		public string Identifier { get; set; }
 		public string ToolTip { get; set; }
 		public NSView Superview { get; internal set; }
-		public NSView[] Subviews => subviews.ToArray();
 		public NSWindow Window => window ?? Superview?.Window;
 
 		public void AddSubview(NSView aView)
@@ -111,12 +109,6 @@ namespace AppKit
 			set => StringValue = value.ToString();
 		}
 
-		public double DoubleValue
-		{
-			get { double.TryParse(StringValue, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double d); return d; }
-			set => StringValue = value.ToString(System.Globalization.CultureInfo.InvariantCulture);
-		}
-
 		public NSCell Cell
 		{
 			get
@@ -149,7 +141,6 @@ namespace AppKit
 	{
 		public NSTextField() { Editable = true; Selectable = true; Bordered = true; }
 		public NSTextField(CGRect frameRect) : base(frameRect) { Editable = true; Selectable = true; Bordered = true; }
-		protected internal NSTextField(IntPtr handle) : base(handle) { }
 
 		public bool Editable { get; set; }
 		public bool Selectable { get; set; }
@@ -160,7 +151,6 @@ namespace AppKit
 	public class NSSecureTextField : NSTextField
 	{
 		public NSSecureTextField() { }
-		protected internal NSSecureTextField(IntPtr handle) : base(handle) { }
 	}
 
 	public class NSComboBox : NSTextField
@@ -168,7 +158,6 @@ namespace AppKit
 		internal readonly List<NSObject> items = new List<NSObject>();
 
 		public NSComboBox() { }
-		protected internal NSComboBox(IntPtr handle) : base(handle) { }
 
 		public nint Count => items.Count;
 		public nint SelectedIndex { get; private set; } = -1;
@@ -197,7 +186,6 @@ namespace AppKit
 
 		public NSButton() { }
 		public NSButton(CGRect frameRect) : base(frameRect) { }
-		protected internal NSButton(IntPtr handle) : base(handle) { }
 
 		public string Title { get; set; } = "";
 		public NSCellStateValue State { get; set; }
@@ -208,7 +196,6 @@ namespace AppKit
 		public new NSButtonCell Cell
 		{
 			get => (NSButtonCell)base.Cell;
-			set => base.Cell = value;
 		}
 
 		public void SetButtonType(NSButtonType aType) => buttonType = aType;
@@ -239,7 +226,6 @@ namespace AppKit
 		int selected = -1;
 
 		public NSPopUpButton() { }
-		protected internal NSPopUpButton(IntPtr handle) : base(handle) { }
 
 		public NSMenuItem SelectedItem => selected >= 0 && selected < items.Count ? items[selected] : null;
 		public nint IndexOfSelectedItem => selected;
@@ -296,7 +282,6 @@ namespace AppKit
 		internal bool animating;
 
 		public NSProgressIndicator() { }
-		protected internal NSProgressIndicator(IntPtr handle) : base(handle) { }
 
 		public double DoubleValue { get; set; }
 		public void StartAnimation(NSObject sender) => animating = true;
@@ -307,7 +292,6 @@ namespace AppKit
 	{
 		public NSImageView() { }
 		public NSImageView(CGRect frameRect) : base(frameRect) { }
-		protected internal NSImageView(IntPtr handle) : base(handle) { }
 
 		public NSImage Image { get; set; }
 	}
@@ -315,33 +299,23 @@ namespace AppKit
 	public class NSBox : NSView
 	{
 		public NSBox() { }
-		protected internal NSBox(IntPtr handle) : base(handle) { }
 
 		public string Title { get; set; } = "";
-
-		public NSView ContentView
-		{
-			get => subviews.Count > 0 ? subviews[0] : null;
-			set { subviews.Clear(); if (value != null) AddSubview(value); }
-		}
 	}
 
 	public class NSScrollView : NSView
 	{
 		public NSScrollView() { }
-		protected internal NSScrollView(IntPtr handle) : base(handle) { }
 	}
 
 	public class NSClipView : NSView
 	{
 		public NSClipView() { }
-		protected internal NSClipView(IntPtr handle) : base(handle) { }
 	}
 
 	public class NSSplitView : NSView
 	{
 		public NSSplitView() { }
-		protected internal NSSplitView(IntPtr handle) : base(handle) { }
 	}
 
 	public class NSTabViewItem : NSObject
@@ -349,7 +323,6 @@ namespace AppKit
 		NSView view;
 
 		public NSTabViewItem() { }
-		protected internal NSTabViewItem(IntPtr handle) : base(handle) { }
 
 		public string Label { get; set; } = "";
 		public NSTabView TabView { get; internal set; }
@@ -367,10 +340,8 @@ namespace AppKit
 		internal readonly List<NSTabViewItem> items = new List<NSTabViewItem>();
 
 		public NSTabView() { }
-		protected internal NSTabView(IntPtr handle) : base(handle) { }
 
 		public NSTabViewItem Selected { get; private set; }
-		public NSTabViewItem[] Items => items.ToArray();
 
 		public void Add(NSTabViewItem tabViewItem)
 		{

@@ -7,7 +7,7 @@ using Foundation;
 
 namespace AppKit
 {
-	public enum NSWindowButton : ulong { CloseButton = 0, MiniaturizeButton = 1, ZoomButton = 2 }
+	public enum NSWindowButton : ulong { CloseButton = 0, ZoomButton = 2 }
 
 	public enum NSAlertStyle : ulong { Warning = 0, Informational = 1, Critical = 2 }
 
@@ -18,7 +18,6 @@ namespace AppKit
 		NSViewController contentViewController;
 
 		public NSWindow() { }
-		protected internal NSWindow(IntPtr handle) : base(handle) { }
 
 		public string Title { get; set; } = "";
 
@@ -55,7 +54,6 @@ namespace AppKit
 	public class NSWindowController : NSObject
 	{
 		public NSWindowController() { }
-		protected internal NSWindowController(IntPtr handle) : base(handle) { }
 
 		public NSWindow Window { get; set; }
 	}
@@ -65,12 +63,10 @@ namespace AppKit
 		public NSStoryboardSegue(string identifier, NSObject sourceController, NSObject destinationController)
 		{
 			Identifier = identifier;
-			SourceController = sourceController;
 			DestinationController = destinationController;
 		}
 
 		public string Identifier { get; }
-		public NSObject SourceController { get; }
 		public NSObject DestinationController { get; }
 	}
 
@@ -84,8 +80,6 @@ namespace AppKit
 
 		public virtual NSView View { get; set; }
 		public virtual NSObject RepresentedObject { get; set; }
-		public NSStoryboard Storyboard { get; internal set; }
-		public NSViewController PresentingViewController { get; private set; }
 
 		public virtual void ViewDidLoad() { }
 		public virtual void ViewWillAppear() { }
@@ -102,7 +96,6 @@ namespace AppKit
 		// The sheet gets a window of its own and is shown in front of the window until dismissed.
 		public void PresentViewControllerAsSheet(NSViewController viewController)
 		{
-			viewController.PresentingViewController = this;
 			new NSWindow().ContentViewController = viewController;
 			viewController.LoadView();
 			viewController.ViewWillAppear();
@@ -115,7 +108,6 @@ namespace AppKit
 				return;
 			viewController.ViewWillDisappear();
 			Host.sheets.Remove(viewController);
-			viewController.PresentingViewController = null;
 		}
 
 		internal void LoadView()
@@ -130,7 +122,6 @@ namespace AppKit
 	public class NSApplicationDelegate : NSObject
 	{
 		public NSApplicationDelegate() { }
-		protected internal NSApplicationDelegate(IntPtr handle) : base(handle) { }
 
 		public virtual void DidFinishLaunching(NSNotification notification) { }
 		public virtual void WillTerminate(NSNotification notification) { }
@@ -145,8 +136,6 @@ namespace AppKit
 		// The front-most window: the open sheet's, else the main window.
 		public NSWindow KeyWindow => Host.sheets.Count > 0 ? Host.sheets[Host.sheets.Count - 1].View?.Window : MainWindow;
 		public NSWindow MainWindow { get; internal set; }
-
-		public void ActivateIgnoringOtherApps(bool flag) { }
 
 		public static void Init() { }
 
@@ -171,12 +160,6 @@ namespace AppKit
 
 		// Prints the alert and returns the answer queued by `answer N` (1000, the first button, without one).
 		public nint RunModal() => Host.RunAlert(this);
-
-		public void BeginSheetModalForWindow(NSWindow sheetWindow, Action<nint> onEnded)
-		{
-			nint r = RunModal();
-			onEnded?.Invoke(r);
-		}
 	}
 
 	public class NSSavePanel : NSObject
@@ -184,7 +167,6 @@ namespace AppKit
 		internal string[] paths = new string[0];
 
 		public NSUrl Url => paths.Length > 0 ? NSUrl.FromFilename(paths[0]) : null;
-		public string Filename => paths.Length > 0 ? paths[0] : null;
 
 		// 1 (OK) with the path queued by `panel PATH`, else 0 (cancelled).
 		public nint RunModal() => Host.RunPanel(this);
@@ -192,13 +174,7 @@ namespace AppKit
 
 	public class NSOpenPanel : NSSavePanel
 	{
-		public static NSOpenPanel OpenPanel => new NSOpenPanel();
-
 		public bool CanChooseDirectories { get; set; }
 		public bool CanChooseFiles { get; set; } = true;
-		public bool AllowsMultipleSelection { get; set; }
-
-		public NSUrl[] Urls => Array.ConvertAll(paths, NSUrl.FromFilename);
-		public string[] Filenames => (string[])paths.Clone();
 	}
 }

@@ -10,7 +10,6 @@ namespace Foundation
 	[AttributeUsage(AttributeTargets.Class)]
 	public class RegisterAttribute : Attribute
 	{
-		public RegisterAttribute() { }
 		public RegisterAttribute(string name) { Name = name; }
 		public string Name { get; set; }
 	}
@@ -19,14 +18,11 @@ namespace Foundation
 	public class OutletAttribute : Attribute
 	{
 		public OutletAttribute() { }
-		public OutletAttribute(string name) { Name = name; }
-		public string Name { get; set; }
 	}
 
 	[AttributeUsage(AttributeTargets.Method)]
 	public class ActionAttribute : Attribute
 	{
-		public ActionAttribute() { }
 		public ActionAttribute(string selector) { Selector = selector; }
 		public string Selector { get; set; }
 	}
@@ -44,8 +40,6 @@ namespace Foundation
 		public virtual void AwakeFromNib() { }
 
 		public void BeginInvokeOnMainThread(Action action) => Host.Post(action);
-
-		public void InvokeOnMainThread(Action action) => Host.Send(action);
 
 		public void Dispose()
 		{
@@ -70,9 +64,7 @@ namespace Foundation
 
 	public class NSNotification : NSObject
 	{
-		internal NSNotification(string name, NSObject obj) { Name = name; Object = obj; }
-		public string Name { get; }
-		public NSObject Object { get; }
+		internal NSNotification(string name, NSObject obj) { }
 	}
 
 	public class NSNotificationCenter : NSObject
@@ -114,7 +106,6 @@ namespace Foundation
 		public static NSUrl FromFilename(string url) => new NSUrl(url);
 		public string Path { get; }
 		public string RelativePath => Path;
-		public override string ToString() => "file://" + Path;
 	}
 
 	public class NSBundle : NSObject
