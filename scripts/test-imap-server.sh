@@ -12,6 +12,7 @@
 #   alice@example.com  INBOX 3, Sent 2, Work 1, Work/2024 2 messages (some with attachments)
 #   bob@example.com    empty INBOX (a destination)
 #   carol@example.com  INBOX 30 messages (trial limit of 25)
+#   dave@example.com   empty INBOX (a test changes its password part-way)
 set -euo pipefail
 
 DIR="${IMAP_DIR:-/tmp/ixvanex-imap}"
@@ -218,6 +219,7 @@ write_config() {
 alice@example.com:{PLAIN}alice-pass
 bob@example.com:{PLAIN}bob-pass
 carol@example.com:{PLAIN}carol-pass
+dave@example.com:{PLAIN}dave-pass
 EOF
 	# dovecot 2.3 syntax (Debian bookworm).
 	cat > "$CONF" <<EOF

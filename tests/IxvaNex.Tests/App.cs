@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Text;
+using System.Threading;
 
 namespace IxvaNex.Tests
 {
@@ -24,7 +26,11 @@ namespace IxvaNex.Tests
 
 		public string Desktop => Path.Combine(Home, "Desktop");
 
-		public string Run(params string[] lines)
+		public string Run(params string[] lines) => Run(lines, null, null, new string[0]);
+
+		// Runs the first lines, waits until the output shows `until`, does `then` (as something outside the program
+		// would), then runs the rest.
+		public string Run(string[] lines, string until, Action then, string[] rest)
 		{
 			var psi = new ProcessStartInfo("dotnet", "IxvaNex.dll")
 			{
@@ -37,18 +43,32 @@ namespace IxvaNex.Tests
 			psi.Environment["PATH"] = Path.Combine(Repo, "stubs", "opener") + ":" + Environment.GetEnvironmentVariable("PATH");
 			foreach (var e in Env)
 				psi.Environment[e.Key] = e.Value;
+			var output = new StringBuilder();
+			using (var seen = new ManualResetEventSlim(until == null))
 			using (var p = Process.Start(psi))
 			{
-				var output = p.StandardOutput.ReadToEndAsync();
+				p.OutputDataReceived += (sender, e) =>
+				{
+					lock (output)
+						output.Append(e.Data).Append('\n');
+					if (until != null && e.Data != null && e.Data.Contains(until))
+						seen.Set();
+				};
+				p.BeginOutputReadLine();
 				var error = p.StandardError.ReadToEndAsync();
-				p.StandardInput.Write(string.Join("\n", lines) + "\nquit\n");
+				p.StandardInput.Write(string.Join("\n", lines) + "\n");
+				p.StandardInput.Flush();
+				if (seen.Wait(240000) && then != null)
+					then();
+				p.StandardInput.Write(string.Join("\n", rest) + "\nquit\n");
 				p.StandardInput.Close();
 				if (!p.WaitForExit(240000))
 					p.Kill(true);
-				output.Wait(5000);
+				p.WaitForExit();
 				error.Wait(5000);
 				Errors = error.Result;
-				return output.Result;
+				lock (output)
+					return output.ToString();
 			}
 		}
 

@@ -199,5 +199,52 @@ namespace IxvaNex.Tests
 			Assert.True(Directory.GetFiles(App.RunFolder(dest), "*.eml", SearchOption.AllDirectories).Length < 8);
 			Assert.Contains("Conversion aborted.", File.ReadAllText(Path.Combine(app.Desktop, "MineNix", "EmailBackup", "SavingLog.txt")));
 		}
+
+		// The backup's own sign-in fails (the password was changed on the server after the tree was loaded): the
+		// lost-connection sheet is shown and the run ends there.
+		[Fact]
+		public void FailedSignInOfTheBackupShowsTheLostConnectionSheet()
+		{
+			string users = Path.Combine(Environment.GetEnvironmentVariable("IMAP_DIR") ?? "/tmp/ixvanex-imap", "users");
+			string accounts = File.ReadAllText(users);
+			try
+			{
+				string dest = App.NewFolder();
+				string output = new App().Run(App.Lines(App.SignIn("dave"), new[] { "show" }), "Analysis Complete.",
+					() => Replace(users, accounts.Replace("dave-pass", "changed")),
+					new[] { "pick exportType EML", "panel " + dest, "click browseButtonClick:", "click StartBackupButton", "wait 10 StopExport View Report" });
+				Assert.Contains("ALERT: Connection lost | Connection lost. Please make sure your system is connected to internet.", output);
+				Assert.Empty(Directory.GetFiles(dest, "*", SearchOption.AllDirectories));
+			}
+			finally
+			{
+				Replace(users, accounts);
+			}
+		}
+
+		// The server reads its accounts file while other tests sign in, so it is replaced whole; it reads it again at most
+		// once a second, so this waits until the server answers dave with the new password.
+		static void Replace(string file, string text)
+		{
+			File.WriteAllText(file + ".new", text);
+			File.Move(file + ".new", file, true);
+			string password = text.Contains("dave-pass") ? "dave-pass" : "changed";
+			for (int i = 0; i < 50; i++)
+			{
+				using (var client = new MailKit.Net.Imap.ImapClient())
+				{
+					client.Connect("127.0.0.1", 10143, MailKit.Security.SecureSocketOptions.None);
+					try
+					{
+						client.Authenticate("dave@example.com", password);
+						return;
+					}
+					catch (MailKit.Security.AuthenticationException)
+					{
+						System.Threading.Thread.Sleep(200);
+					}
+				}
+			}
+		}
 	}
 }
