@@ -574,8 +574,6 @@ namespace IxvaNex
 												}
 											});
 										}
-										// The message about to be saved is recorded, so a resumed run starts here.
-										Log.AddEntryToInfoFile(folderNameAndPath, i);
 										// The stop flag and the 25-message cap for productType "1"
 										// are checked before each download. The cap counts
 										// emailCount across all folders, not per folder.
@@ -1641,6 +1639,8 @@ namespace IxvaNex
 												string text93 = string.Format("{0} exception caught", ex15);
 												Log.WriteErrorLog(" " + text93 + " in VC.TP94-01");
 											}
+											// The next message to save is recorded, so a resumed run starts after this one.
+											Log.AddEntryToInfoFile(folderNameAndPath, i + 1);
 											if (Constants.stopExport)
 											{
 												break;
