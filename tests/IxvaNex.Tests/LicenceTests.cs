@@ -71,5 +71,22 @@ namespace IxvaNex.Tests
 			Assert.Contains("Release checklist", Assert.Single(Directory.GetFiles(Path.Combine(run, "Work", "2024"))));
 			Assert.Equal(new[] { "EmailBackup config Info", carol }, File.ReadAllLines(info).Where(l => l.Length > 0));
 		}
+
+		// A backup stopped part-way and started again on the same folder resumes after the last message it saved.
+		[Fact]
+		public void StoppedBackupResumesAfterTheLastSavedMessage()
+		{
+			var app = new App();
+			string first = App.NewFolder(), second = App.NewFolder();
+			var stop = App.Lines(App.SignIn("carol"), App.Backup("PDF", first)).ToList();
+			stop.Insert(stop.IndexOf("click StartBackupButton") + 1, "wait 60 EmailProgress 10");
+			stop.Insert(stop.IndexOf("click StartBackupButton") + 2, "click StopExport");
+			Assert.Contains("ALERT: Conversion Aborted", app.Run(stop.ToArray()));
+			Assert.Contains("ALERT: Information", app.Run(App.Lines(App.SignIn("carol"), App.Backup("PDF", second))));
+			var saved = Directory.GetFiles(Path.Combine(App.RunFolder(first), "INBOX")).Select(f => Path.GetFileName(f).Substring(14, 2)).OrderBy(n => n).ToList();
+			var resumed = Directory.GetFiles(Path.Combine(App.RunFolder(second), "INBOX")).Select(f => Path.GetFileName(f).Substring(14, 2)).OrderBy(n => n).ToList();
+			Assert.InRange(saved.Count, 1, 24);
+			Assert.Equal((int.Parse(saved.Last()) + 1).ToString("00"), resumed.First());
+		}
 	}
 }
