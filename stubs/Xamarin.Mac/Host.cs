@@ -3,7 +3,9 @@
 // the queue of main-thread work (BeginInvokeOnMainThread, the SynchronizationContext that
 // BackgroundWorker posts to) and the user's actions read from standard input, one a line:
 //   type OUTLET TEXT | pick OUTLET TITLE | check OUTLET on|off | click NAME | tick OUTLET ROWTEXT
-//   panel PATH | answer N | wait SECONDS [OUTLET TEXT] | show | quit
+//   panel PATH | answer N | wait SECONDS [OUTLET TEXT | OUTLET = TEXT] | show | quit
+// wait's OUTLET TEXT holds when the outlet shows TEXT; OUTLET = TEXT when it shows exactly that, as `show` prints it
+// after "= " (a disabled control ends in " (disabled)").
 // Controls are found by outlet name in the front-most open sheet first, then in the window.
 using System;
 using System.Collections.Generic;
@@ -430,7 +432,10 @@ namespace AppKit
 				Fail("no outlet named '" + name + "'");
 				return;
 			}
-			Func<bool> done = () => name.Length > 0 && Find(name) is NSView v && Shown(v).Contains(text);
+			bool exact = text.StartsWith("= ");
+			if (exact)
+				text = text.Substring(2);
+			Func<bool> done = () => name.Length > 0 && Find(name) is NSView v && (exact ? Printed(v) == text : Shown(v).Contains(text));
 			DateTime end = DateTime.UtcNow.AddSeconds(seconds);
 			while (!done())
 			{
@@ -616,6 +621,9 @@ namespace AppKit
 			return value;
 		}
 
+		// The value as `show` prints it.
+		static string Printed(NSView view) => Escape(Value(view)) + (view is NSControl c && !c.Enabled ? " (disabled)" : "");
+
 		// The scope's outlets by object: [Outlet] properties first, then other view properties and fields.
 		static Dictionary<NSObject, string> Names(NSViewController scope)
 		{
@@ -666,8 +674,7 @@ namespace AppKit
 					continue;
 				string label = name ?? (view.actionSelector != null ? "[" + view.actionSelector + "]"
 					: view.segueInfo?.identifier != null ? "[segue " + view.segueInfo.identifier + "]" : "-");
-				string disabled = view is NSControl c && !c.Enabled ? " (disabled)" : "";
-				Print(label + " (" + view.GetType().Name + ") = " + Escape(value) + disabled);
+				Print(label + " (" + view.GetType().Name + ") = " + Printed(view));
 				if (view is NSTableView table)
 				{
 					int selected = (int)table.SelectedRow;

@@ -20,7 +20,7 @@ namespace IxvaNex.Tests
 		[Fact]
 		public void WrongPasswordGivesTheServersRefusalAndTheButtonIsUsableAgain()
 		{
-			var output = new App().Run(App.Lines(App.SignIn("alice", "wrong")[..6], new[] { "wait 90 ConnectionStatus Unable to connect", "click SelectSourceTab", "show" }));
+			var output = new App().Run(App.Lines(App.SignIn("alice", "wrong")[..6], new[] { "wait 90 LoginButton = Login", "click SelectSourceTab", "show" }));
 			Assert.Contains("ALERT: Authentication failed |", output);
 			Assert.Contains("ConnectionStatus (NSTextField) = Unable to connect.", output);
 			Assert.Contains("LoginButton (NSButton) = Login\n", output);
