@@ -7,7 +7,6 @@ using System.Text;
 using System.Threading.Tasks;
 using Dropbox.Api;
 using Dropbox.Api.Files;
-using Foundation;
 
 namespace IxvaNex
 {
@@ -63,50 +62,21 @@ namespace IxvaNex
 			}
 		}
 
-		// Uploads Constants.lUploadFiles, or for the final upload of a folder (iLastUpload 1) every .eml still under
-		// PathForDropBox, to "/<run folder>/<path below PathForDropBox>". An uploaded file is deleted; one that fails
-		// becomes "<file>.failed". Each file moves the progress on and is counted through a notification.
+		// Uploads the files through CloudUpload.Each (the final upload of a folder: every .eml still under
+		// PathForDropBox) to "/<run folder>/<path below PathForDropBox>".
 		public static void StartDropBoxSaving()
 		{
-			if (Constants.iLastUpload == 1)
-			{
-				Constants.lUploadFiles.Clear();
-				if (Directory.Exists(Constants.PathForDropBox))
-					Constants.lUploadFiles.AddRange(Directory.EnumerateFiles(Constants.PathForDropBox, "*.eml", SearchOption.AllDirectories));
-			}
 			string root = Constants.PathForDropBox.TrimEnd('/');
 			using (var client = new DropboxClient(Constants.DAccessCode))
 			{
-				foreach (string file in Constants.lUploadFiles.ToArray())
+				CloudUpload.Each(Constants.PathForDropBox, file =>
 				{
-					Constants.iFileIndexForProgress++;
-					bool ok = false;
-					try
+					string path = "/" + Path.GetFileName(root) + "/" + Path.GetRelativePath(root, file);
+					using (var stream = File.OpenRead(file))
 					{
-						string path = "/" + Path.GetFileName(root) + "/" + Path.GetRelativePath(root, file);
-						using (var stream = File.OpenRead(file))
-						{
-							client.Files.UploadAsync(path, WriteMode.Overwrite.Instance, body: stream).Wait();
-						}
-						File.Delete(file);
-						ok = true;
+						client.Files.UploadAsync(path, WriteMode.Overwrite.Instance, body: stream).Wait();
 					}
-					catch (Exception ex)
-					{
-						String strResult = String.Format("{0} exception caught", ex);
-						Log.WriteErrorLog(" " + strResult + " in DB.SDBS01 " + file);
-						try
-						{
-							File.Move(file, file + ".failed");
-						}
-						catch (Exception ex2)
-						{
-							String strResult2 = String.Format("{0} exception caught", ex2);
-							Log.WriteErrorLog(" " + strResult2 + " in DB.SDBS02");
-						}
-					}
-					NSNotificationCenter.DefaultCenter.PostNotificationName(ok ? "UpdateProgressBarFromGDThread1" : "UpdateFailedProgressBarFromGDThread1", Constants.nSObject);
-				}
+				}, "DB.SDBS");
 			}
 		}
 	}

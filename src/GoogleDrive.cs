@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
-using Foundation;
 using Google.Apis.Auth.OAuth2;
 using Google.Apis.Auth.OAuth2.Flows;
 using Google.Apis.Drive.v3;
@@ -52,17 +51,10 @@ namespace IxvaNex
 			}
 		}
 
-		// Uploads Constants.lUploadFiles, or for the final upload of a folder (iLastUpload 1) every .eml still under
-		// destination, into "<run folder>/<subfolders>" of My Drive. An uploaded file is deleted; one that fails becomes
-		// "<file>.failed". Each file moves the progress on and is counted through a notification.
+		// Uploads the files through CloudUpload.Each (the final upload of a folder: every .eml still under destination)
+		// into "<run folder>/<subfolders>" of My Drive.
 		public static void upload()
 		{
-			if (Constants.iLastUpload == 1)
-			{
-				Constants.lUploadFiles.Clear();
-				if (Directory.Exists(Constants.destination))
-					Constants.lUploadFiles.AddRange(Directory.EnumerateFiles(Constants.destination, "*.eml", SearchOption.AllDirectories));
-			}
 			DriveService service = null;
 			if (credential != null)
 			{
@@ -73,43 +65,21 @@ namespace IxvaNex
 			}
 			var folders = new Dictionary<string, string>();
 			string root = Constants.destination.TrimEnd('/');
-			foreach (string file in Constants.lUploadFiles.ToArray())
+			CloudUpload.Each(Constants.destination, file =>
 			{
-				Constants.iFileIndexForProgress++;
-				bool ok = false;
-				try
+				if (service == null)
+					throw new InvalidOperationException("Google Drive is not authorized");
+				string sub = Path.GetRelativePath(root, Path.GetDirectoryName(file));
+				string parent = Folder(service, folders, Path.GetFileName(root) + (sub == "." ? "" : "/" + sub));
+				using (var stream = File.OpenRead(file))
 				{
-					if (service == null)
-						throw new InvalidOperationException("Google Drive is not authorized");
-					string sub = Path.GetRelativePath(root, Path.GetDirectoryName(file));
-					string parent = Folder(service, folders, Path.GetFileName(root) + (sub == "." ? "" : "/" + sub));
-					using (var stream = File.OpenRead(file))
-					{
-						var request = service.Files.Create(new DriveFile { Name = Path.GetFileName(file), Parents = new List<string> { parent } }, stream, MimeTypes.GetMimeType(file));
-						request.Fields = "id";
-						IUploadProgress progress = request.Upload();
-						if (progress.Status != UploadStatus.Completed)
-							throw progress.Exception ?? new IOException("upload " + progress.Status);
-					}
-					File.Delete(file);
-					ok = true;
+					var request = service.Files.Create(new DriveFile { Name = Path.GetFileName(file), Parents = new List<string> { parent } }, stream, MimeTypes.GetMimeType(file));
+					request.Fields = "id";
+					IUploadProgress progress = request.Upload();
+					if (progress.Status != UploadStatus.Completed)
+						throw progress.Exception ?? new IOException("upload " + progress.Status);
 				}
-				catch (Exception ex)
-				{
-					String strResult = String.Format("{0} exception caught", ex);
-					Log.WriteErrorLog(" " + strResult + " in GD.UP01 " + file);
-					try
-					{
-						File.Move(file, file + ".failed");
-					}
-					catch (Exception ex2)
-					{
-						String strResult2 = String.Format("{0} exception caught", ex2);
-						Log.WriteErrorLog(" " + strResult2 + " in GD.UP02");
-					}
-				}
-				NSNotificationCenter.DefaultCenter.PostNotificationName(ok ? "UpdateProgressBarFromGDThread1" : "UpdateFailedProgressBarFromGDThread1", Constants.nSObject);
-			}
+			}, "GD.UP");
 			if (service != null)
 				service.Dispose();
 		}
