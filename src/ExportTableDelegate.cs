@@ -27,7 +27,7 @@ namespace IxvaNex
 				view.Editable = false;
 			}
 
-			// The columns are matched by their place in the table: 1 is the folder, then total,
+			// The columns are matched by their place in the table: the first is the folder, then total,
 			// exported, failed, status and the last, empty one.
 			ExportTable item = DataSource.ExportList[(int)row];
 			switch (Array.IndexOf(tableView.TableColumns(), tableColumn))

@@ -23,8 +23,8 @@ namespace IxvaNex
 
 		public void Initialize()
 		{
-			this.DataSource = new SourceListDataSource(this);
-			this.Delegate = new SourceListDelegate(this);
+			this.DataSource = new SourceListDataSource();
+			this.Delegate = new SourceListDelegate();
 		}
 
 		public void AddItem(SourceListItem item)
@@ -75,14 +75,7 @@ namespace IxvaNex
 
 	public class SourceListDataSource : NSOutlineViewDataSource
 	{
-		private SourceListView _controller;
-
 		public List<SourceListItem> Items = new List<SourceListItem>();
-
-		public SourceListDataSource(SourceListView controller)
-		{
-			this._controller = controller;
-		}
 
 		public override nint GetChildrenCount(NSOutlineView outlineView, NSObject item)
 		{
@@ -122,13 +115,6 @@ namespace IxvaNex
 
 	public class SourceListDelegate : NSOutlineViewDelegate
 	{
-		private SourceListView _controller;
-
-		public SourceListDelegate(SourceListView controller)
-		{
-			this._controller = controller;
-		}
-
 		// Only the providers can be chosen, not the group header.
 		public override bool ShouldSelectItem(NSOutlineView outlineView, NSObject item)
 		{
