@@ -85,8 +85,8 @@ namespace IxvaNex
 				{
 					File.Delete(infoFile1);
 				}
-				FileStream fs2 = new FileStream(infoFile1, FileMode.Append, FileAccess.Write);
-				StreamWriter sw = new StreamWriter(fs2);
+				using FileStream fs2 = new FileStream(infoFile1, FileMode.Append, FileAccess.Write);
+				using StreamWriter sw = new StreamWriter(fs2);
 
 				string infoFile = strOs + "/" + Constants.Info_File;
 				FileStream fs = new FileStream(infoFile, FileMode.Open, FileAccess.Read);
@@ -176,8 +176,8 @@ namespace IxvaNex
 					return 0;
 				}
 
-				FileStream fs = new FileStream(infoFile, FileMode.Open, FileAccess.Read);
-				StreamReader sr = new StreamReader(fs);
+				using FileStream fs = new FileStream(infoFile, FileMode.Open, FileAccess.Read);
+				using StreamReader sr = new StreamReader(fs);
 
 				int Cnt = 0;
 				string str;
@@ -225,8 +225,8 @@ namespace IxvaNex
 				{
 					File.Delete(infoFile1);
 				}
-				FileStream fs2 = new FileStream(infoFile1, FileMode.Append, FileAccess.Write);
-				StreamWriter sw = new StreamWriter(fs2);
+				using FileStream fs2 = new FileStream(infoFile1, FileMode.Append, FileAccess.Write);
+				using StreamWriter sw = new StreamWriter(fs2);
 
 				string infoFile = strOs + "/" + Constants.Info_File;
 				FileStream fs = new FileStream(infoFile, FileMode.Open, FileAccess.Read);
@@ -277,9 +277,9 @@ namespace IxvaNex
 					return 0;
 				}
 
-				FileStream fs = new FileStream(infoFile, FileMode.Open, FileAccess.Read);
+				using FileStream fs = new FileStream(infoFile, FileMode.Open, FileAccess.Read);
 
-				StreamReader sr = new StreamReader(fs);
+				using StreamReader sr = new StreamReader(fs);
 
 				int Cnt = 0;
 				string str;
