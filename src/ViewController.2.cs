@@ -21,6 +21,10 @@ namespace IxvaNex
 	{
 		private void Exportbgw_DoWork(object sender, DoWorkEventArgs e)
 		{
+			// Declared before the try, so the clients and the PST store are closed after an error too.
+			Imap imap = null;
+			Aspose.Email.Clients.Imap.ImapClient imapClient = null;
+			PersonalStorage personalStorage = null;
 			try
 			{
 				// The button is enabled through the main thread, because UI controls must not be
@@ -43,8 +47,6 @@ namespace IxvaNex
 				// Every counter and list that drives the progress display is reset, so a second
 				// run does not add to the first.
 				Constants.conversionFinish = false;
-				Imap imap = null;
-				Aspose.Email.Clients.Imap.ImapClient imapClient = null;
 				Constants.driveemailcount = 0;
 				Constants.uploadrunning = false;
 				Constants.iFileIndexForProgress = 0;
@@ -106,7 +108,6 @@ namespace IxvaNex
 				catch
 				{
 				}
-				PersonalStorage personalStorage = null;
 				MboxrdStorageWriter mboxrdStorageWriter = null;
 				Constants.PathForDropBox = Constants.destination;
 				if (Constants.exportType == "PST")
@@ -470,8 +471,8 @@ namespace IxvaNex
 									});
 									this.EmailProgress.IntValue = 0;
 								});
-								// For the Aspose library, one page of up to 30 messages is listed,
-								// sorted oldest first.
+								// For the Aspose library, the messages are listed in pages of up to
+								// 30, oldest first, until the last page.
 								int num12 = 30;
 								int num13 = 0;
 								Aspose.Email.Clients.Imap.PageSettings pageSettings = new Aspose.Email.Clients.Imap.PageSettings();
@@ -519,7 +520,13 @@ namespace IxvaNex
 									{
 										imapClient.SelectFolder(node.FullPath);
 										pageSettings.AscendingSorting = true;
-										imapMessageInfoCollection = imapClient.ListMessagesByPage(num12, pageSettings).Items;
+										Aspose.Email.Clients.Imap.ImapPageInfo imapPageInfo = imapClient.ListMessagesByPage(num12, pageSettings);
+										imapMessageInfoCollection = imapPageInfo.Items;
+										while (!imapPageInfo.LastPage)
+										{
+											imapPageInfo = imapClient.ListMessagesByPage(imapPageInfo.NextPage, pageSettings);
+											imapMessageInfoCollection.AddRange(imapPageInfo.Items);
+										}
 									}
 								}
 								catch (Exception ex3)
@@ -708,6 +715,7 @@ namespace IxvaNex
 										// goes through the Aspose types.
 										MemoryStream memoryStream = new MemoryStream();
 										message.SaveMessage(memoryStream);
+										memoryStream.Position = 0;
 										mailMessage = MailMessage.Load(memoryStream);
 										if (mailMessage == null)
 										{
@@ -1044,7 +1052,7 @@ namespace IxvaNex
 												fileDest = get_email_file_path_using_message(mapiMessage3, Constants.emailperfolderCount, text3);
 												try
 												{
-													mailMessage.Save(fileDest, SaveOptions.DefaultEml);
+													mailMessage.Save(fileDest, Constants.exportType == "MSG" ? SaveOptions.DefaultMsgUnicode : Constants.exportType == "EMLx" ? SaveOptions.DefaultEmlx : SaveOptions.DefaultEml);
 												}
 												catch
 												{
@@ -1619,7 +1627,7 @@ namespace IxvaNex
 											}
 											try
 											{
-												if (Constants.exportType != "GoogleDrive" || Constants.exportType != "Dropbox")
+												if (Constants.exportType != "GoogleDrive" && Constants.exportType != "Dropbox")
 												{
 													// Progress is the finished folders' share plus this
 													// folder's share so far. For example, with
@@ -1765,7 +1773,7 @@ namespace IxvaNex
 											}
 											if (this.T3C2 && this.T3C21 && category != null && !category.DisplayName.Contains("Sent"))
 											{
-												return;
+												continue;
 											}
 											if (Constants.stopExport)
 											{
@@ -1988,7 +1996,7 @@ namespace IxvaNex
 												fileDest2 = get_email_file_path_using_message(mapiMessage5, Constants.emailperfolderCount, text3);
 												try
 												{
-													mailMessage2.Save(fileDest2, SaveOptions.DefaultEml);
+													mailMessage2.Save(fileDest2, Constants.exportType == "MSG" ? SaveOptions.DefaultMsgUnicode : Constants.exportType == "EMLx" ? SaveOptions.DefaultEmlx : SaveOptions.DefaultEml);
 												}
 												catch
 												{
@@ -2586,41 +2594,51 @@ namespace IxvaNex
 						}
 					}
 				}
-				try
-				{
-					// Only the library recorded in iLibFlag is closed. Errors on disconnect are
-					// ignored, so the finish steps below always run.
-					if (Constants.iLibFlag == 1)
-					{
-						imap.Disconnect();
-					}
-					if (Constants.iLibFlag == 2)
-					{
-						imapClient.Dispose();
-					}
-				}
-				catch
-				{
-				}
-				// conversionFinish is set before the UI reset is queued, so code that checks the
-				// flag sees the run as over.
-				Constants.conversionFinish = true;
-				this.BeginInvokeOnMainThread(delegate
-				{
-					this.resetFunctiononMainUI();
-				});
-				this.BeginInvokeOnMainThread(delegate
-				{
-					this.Tab3NextButton.Enabled = true;
-				});
-				this.BeginInvokeOnMainThread(delegate
-				{
-					this.Tab3BackButton.Enabled = true;
-				});
 			}
-			catch (Exception)
+			catch (Exception ex)
+			{
+				// An error that escapes the folder loop ends the run as a stopped one: the clients
+				// are closed and the window is reset below.
+				string text119 = string.Format("{0} exception caught", ex);
+				Log.WriteErrorLog(" " + text119 + " in VC.Thread03");
+				Constants.stopExport = true;
+			}
+			try
+			{
+				// The PST store is written out when it is disposed.
+				if (personalStorage != null)
+				{
+					personalStorage.Dispose();
+				}
+				// Only the library recorded in iLibFlag is closed. Errors on disconnect are
+				// ignored, so the finish steps below always run.
+				if (Constants.iLibFlag == 1)
+				{
+					imap.Disconnect();
+				}
+				if (Constants.iLibFlag == 2)
+				{
+					imapClient.Dispose();
+				}
+			}
+			catch
 			{
 			}
+			// conversionFinish is set before the UI reset is queued, so code that checks the
+			// flag sees the run as over.
+			Constants.conversionFinish = true;
+			this.BeginInvokeOnMainThread(delegate
+			{
+				this.resetFunctiononMainUI();
+			});
+			this.BeginInvokeOnMainThread(delegate
+			{
+				this.Tab3NextButton.Enabled = true;
+			});
+			this.BeginInvokeOnMainThread(delegate
+			{
+				this.Tab3BackButton.Enabled = true;
+			});
 		}
 	}
 }

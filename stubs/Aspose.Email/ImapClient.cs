@@ -98,17 +98,25 @@ namespace Aspose.Email.Clients.Imap
 		// The first page (itemsPerPage messages) of the selected folder, oldest first when AscendingSorting.
 		public ImapPageInfo ListMessagesByPage(int itemsPerPage, PageSettings pageSettings)
 		{
+			return ListMessagesByPage(new PageInfo { ItemsPerPage = itemsPerPage }, pageSettings);
+		}
+
+		// The page that pageInfo names (a page's NextPage), counted from the oldest message when AscendingSorting,
+		// else from the newest.
+		public ImapPageInfo ListMessagesByPage(PageInfo pageInfo, PageSettings pageSettings)
+		{
 			if (selected == null)
 				throw new InvalidOperationException("No folder is selected.");
 			ImapMessageInfoCollection items = new ImapMessageInfoCollection();
-			int count = Math.Min(itemsPerPage, selected.Count);
+			int skip = pageInfo.PageOffset * pageInfo.ItemsPerPage;
+			int count = Math.Max(0, Math.Min(pageInfo.ItemsPerPage, selected.Count - skip));
 			if (count > 0)
 			{
-				int first = pageSettings.AscendingSorting ? 0 : selected.Count - count;
+				int first = pageSettings.AscendingSorting ? skip : selected.Count - skip - count;
 				IEnumerable<IMessageSummary> page = selected.Fetch(first, first + count - 1, MessageSummaryItems.UniqueId | MessageSummaryItems.Envelope).OrderBy(s => s.Index);
 				items.AddRange((pageSettings.AscendingSorting ? page : page.Reverse()).Select(s => new ImapMessageInfo(s)));
 			}
-			return new ImapPageInfo(items);
+			return new ImapPageInfo(items) { ItemsPerPage = pageInfo.ItemsPerPage, PageOffset = pageInfo.PageOffset, LastPage = skip + count >= selected.Count };
 		}
 
 		public MailMessage FetchMessage(string uniqueId)
@@ -158,7 +166,13 @@ namespace Aspose.Email.Clients.Imap
 		public bool AscendingSorting { get; set; }
 	}
 
-	public class ImapPageInfo
+	public class PageInfo
+	{
+		public int ItemsPerPage { get; set; }
+		public int PageOffset { get; set; }
+	}
+
+	public class ImapPageInfo : PageInfo
 	{
 		internal ImapPageInfo(ImapMessageInfoCollection items)
 		{
@@ -166,6 +180,13 @@ namespace Aspose.Email.Clients.Imap
 		}
 
 		public ImapMessageInfoCollection Items { get; }
+		public bool LastPage { get; set; }
+
+		// null after the last page.
+		public PageInfo NextPage
+		{
+			get { return LastPage ? null : new PageInfo { ItemsPerPage = ItemsPerPage, PageOffset = PageOffset + 1 }; }
+		}
 	}
 
 	public class ImapMessageInfoCollection : List<ImapMessageInfo>

@@ -5,7 +5,7 @@
 // PST: no served package writes PST files, so PersonalStorage is a plain stand-in, not a PST writer. Its file, at
 // the path given, is a ZIP archive: one entry "A/B/" per folder (each name escaped with Uri.EscapeDataString,
 // parts joined by "/"), and one entry "A/B/000001.eml" per message added to that folder (the MIME message, numbered
-// in the order added). The engine never closes the store, so every change is written to the file at once.
+// in the order added). As with a real store, the file is complete only once the store is disposed.
 // PersonalStorage.FromFile(path) reads such a file back: RootFolder, then SubFolders, DisplayName and Messages.
 using System;
 using System.Collections.Generic;
@@ -80,13 +80,12 @@ namespace Aspose.Email.Storage.Pst
 		Unicode
 	}
 
-	public class PersonalStorage
+	public class PersonalStorage : IDisposable
 	{
-		internal readonly string Path;
+		ZipArchive zip;
 
-		PersonalStorage(string path)
+		PersonalStorage()
 		{
-			Path = path;
 			RootFolder = new FolderInfo { Store = this, DisplayName = "" };
 		}
 
@@ -96,14 +95,13 @@ namespace Aspose.Email.Storage.Pst
 		public static PersonalStorage Create(string path, FileFormatVersion version)
 		{
 			File.Delete(path);
-			using (ZipFile.Open(path, ZipArchiveMode.Create)) { }
-			return new PersonalStorage(path);
+			return new PersonalStorage { zip = ZipFile.Open(path, ZipArchiveMode.Create) };
 		}
 
 		// Reads a store file back: its folder tree and each folder's messages.
 		public static PersonalStorage FromFile(string path)
 		{
-			PersonalStorage store = new PersonalStorage(path);
+			PersonalStorage store = new PersonalStorage();
 			using (ZipArchive zip = ZipFile.OpenRead(path))
 			{
 				foreach (ZipArchiveEntry entry in zip.Entries)
@@ -127,13 +125,17 @@ namespace Aspose.Email.Storage.Pst
 
 		internal void Write(string entryName, MimeMessage message)
 		{
-			using (ZipArchive zip = ZipFile.Open(Path, ZipArchiveMode.Update))
-			{
-				ZipArchiveEntry entry = zip.CreateEntry(entryName);
-				if (message != null)
-					using (Stream s = entry.Open())
-						message.WriteTo(s);
-			}
+			ZipArchiveEntry entry = zip.CreateEntry(entryName);
+			if (message != null)
+				using (Stream s = entry.Open())
+					message.WriteTo(s);
+		}
+
+		// Writes the end of the store file and closes it.
+		public void Dispose()
+		{
+			zip?.Dispose();
+			zip = null;
 		}
 	}
 

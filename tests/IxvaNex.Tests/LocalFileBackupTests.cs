@@ -55,16 +55,35 @@ namespace IxvaNex.Tests
 			Assert.Equal(8, Directory.GetFiles(run, "*" + ext, SearchOption.AllDirectories).Length);
 			foreach (var m in Alice)
 			{
-				var message = MimeMessage.Load(FileOf(run, m, ext));
+				var message = Read(FileOf(run, m, ext), type);
 				Assert.Equal(m.Subject, message.Subject);
-				Assert.Contains(m.Body, message.TextBody ?? message.HtmlBody);
+				Assert.Contains(m.Body, message.Body);
 			}
-			Assert.Equal("report.csv", MimeMessage.Load(FileOf(run, Alice[1], ext)).Attachments.Single().ContentDisposition.FileName);
+			Assert.Equal(new[] { "report.csv" }, Read(FileOf(run, Alice[1], ext), type).Attachments);
 			AssertReport(output);
 			string log = File.ReadAllText(Path.Combine(app.Desktop, "MineNix", "EmailBackup", "SavingLog.txt"));
 			Assert.Contains("Folder: Work/2024\nMessages Starting Point: 1\nConverted Messages Count: 2\nFailed Messages Count: 0\nTotal Messages: 2", log);
 			Assert.Contains("Total Messages Converted : 8", log);
 			Assert.Contains("Conversion completed successfully", log);
+		}
+
+		// A saved message in its own format: EML as MIME; EMLx as its length line, that many bytes of MIME and a
+		// property list; MSG as Outlook's compound file.
+		static (string Subject, string Body, string[] Attachments) Read(string file, string type)
+		{
+			if (type == "MSG")
+				using (var msg = new MsgReader.Outlook.Storage.Message(file))
+					return (msg.Subject, msg.BodyText + msg.BodyHtml, msg.Attachments.OfType<MsgReader.Outlook.Storage.Attachment>().Select(a => a.FileName).ToArray());
+			byte[] data = File.ReadAllBytes(file);
+			int start = 0, length = data.Length;
+			if (type == "EMLx")
+			{
+				start = Array.IndexOf(data, (byte)'\n') + 1;
+				length = int.Parse(System.Text.Encoding.ASCII.GetString(data, 0, start));
+				Assert.Contains("<plist version=\"1.0\">", System.Text.Encoding.UTF8.GetString(data, start + length, data.Length - start - length));
+			}
+			var message = MimeMessage.Load(new MemoryStream(data, start, length));
+			return (message.Subject, message.TextBody ?? message.HtmlBody, message.Attachments.Select(a => a.ContentDisposition.FileName).ToArray());
 		}
 
 		[Theory]
