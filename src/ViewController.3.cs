@@ -4,6 +4,7 @@ using Foundation;
 using AppKit;
 using System.Collections.Generic;
 using System.Text;
+using System.Security;
 using Aspose.Email;
 using MailBee.ImapMail;
 using MailBee.Mime;
@@ -26,6 +27,7 @@ namespace IxvaNex
 			try
 			{
 				List<long> fileStartOffset = new List<long>();
+				List<string> writtenContents = new List<string>();
 				string strCentralDirectoryPath = string.Empty;
 				string[] DirContents = Directory.GetFileSystemEntries(strFolderPath, "*", SearchOption.AllDirectories);
 
@@ -36,19 +38,18 @@ namespace IxvaNex
 				#region Writing Local File Header
 				foreach (string strContent in DirContents)
 				{
+					long start = flStreamOrdinaryOLMFile.Position;
 					try
 					{
 						FileInfo fileAttributes = new FileInfo(strContent);
 						string strFileName = string.Empty;
 						strFileName = strContent.Remove(0, strFolderPath.Length + 1);
-						if (fileAttributes.Attributes == FileAttributes.Directory)
+						if (fileAttributes.Attributes.HasFlag(FileAttributes.Directory))
 						{
 							strFileName = strFileName + "/";
 						}
 
 						iSectionsCount++;
-						long start = flStreamOrdinaryOLMFile.Position;
-						fileStartOffset.Add(start);
 						flStreamOrdinaryOLMFile.Write(zipOrdinaryHeader, 0, 10);
                         try
                         {
@@ -63,7 +64,7 @@ namespace IxvaNex
 						int Contentslength = 0;
 						try
 						{
-							if (fileAttributes.Attributes != FileAttributes.Directory)
+							if (!fileAttributes.Attributes.HasFlag(FileAttributes.Directory))
 							{
 								byte[] fileContent = System.IO.File.ReadAllBytes(strContent);
 
@@ -111,14 +112,21 @@ namespace IxvaNex
 						flStreamOrdinaryOLMFile.Write(zipOrdinary00, 0, 4);
 						flStreamOrdinaryOLMFile.Write(Contents, 0, 4);
 						flStreamOrdinaryOLMFile.Write(zipOrdinary00, 0, 4);
-						if (fileAttributes.Attributes != FileAttributes.Directory)
+						if (!fileAttributes.Attributes.HasFlag(FileAttributes.Directory))
 						{
 							byte[] fileContent = System.IO.File.ReadAllBytes(strContent);
 							flStreamOrdinaryOLMFile.Write(fileContent, 0, fileContent.Length);
 						}
+						// Only a whole entry is recorded for the central directory.
+						fileStartOffset.Add(start);
+						writtenContents.Add(strContent);
 					}
-					catch
+					catch (Exception ex)
 					{
+						// A half-written entry is cut off.
+						flStreamOrdinaryOLMFile.SetLength(start);
+						string strWrite = String.Format("{0} exception caught", ex);
+						Log.WriteErrorLog(" " + strWrite + " COF03");
 					}
 				}
 				#endregion
@@ -131,7 +139,7 @@ namespace IxvaNex
 				int Oi = 0;
 				#region write sections
 				iSectionsCount = 0;
-				foreach (string strContent in DirContents)
+				foreach (string strContent in writtenContents)
 				{
 					try
 					{
@@ -139,7 +147,7 @@ namespace IxvaNex
 						string strFileName = string.Empty;
 						strFileName = strContent.Remove(0, strFolderPath.Length + 1);
 
-						if (fileInfo.Attributes == FileAttributes.Directory)
+						if (fileInfo.Attributes.HasFlag(FileAttributes.Directory))
 						{
 							strFileName = strFileName + "/";
 						}
@@ -161,7 +169,7 @@ namespace IxvaNex
 
 						try
 						{
-							if (fileInfo.Attributes != FileAttributes.Directory)
+							if (!fileInfo.Attributes.HasFlag(FileAttributes.Directory))
 							{
 								byte[] fileContent = System.IO.File.ReadAllBytes(strContent);
 
@@ -435,20 +443,20 @@ namespace IxvaNex
 											Extension = strfilename.Substring(loc + 1);
 										}
 									}
-									MessageAttachment = MessageAttachment + "OPFAttachmentContentExtension=\"" + Extension + "\" ";
+									MessageAttachment = MessageAttachment + "OPFAttachmentContentExtension=\"" + SecurityElement.Escape(Extension) + "\" ";
 									string attsize = "E4";
 									string attsizestring = AttachmentSize.ToString(attsize);
 									MessageAttachment = MessageAttachment + "OPFAttachmentContentFileSize=\"" + attsizestring + "\" ";
 									if (strContentID.Length > 0)
 									{
-										MessageAttachment = MessageAttachment + "OPFAttachmentContentID=\"" + strContentID + "\" ";
+										MessageAttachment = MessageAttachment + "OPFAttachmentContentID=\"" + SecurityElement.Escape(strContentID) + "\" ";
 									}
 									MessageAttachment = MessageAttachment + "OPFAttachmentContentType=\"" + attach.MimeTag.ToString() + "\" ";
-									MessageAttachment = MessageAttachment + "OPFAttachmentName=\"" + strfilename + "\" ";
+									MessageAttachment = MessageAttachment + "OPFAttachmentName=\"" + SecurityElement.Escape(strfilename) + "\" ";
 									var TestPathString = string.Empty;
 									TestPathString = strFilePath.Remove(0, Constants.destination.Length + 1);
 									TestPathString = TestPathString.Replace("\\", "/");
-									MessageAttachment = MessageAttachment + "OPFAttachmentURL=\"" + TestPathString + "\"></messageAttachment>";
+									MessageAttachment = MessageAttachment + "OPFAttachmentURL=\"" + SecurityElement.Escape(TestPathString) + "\"></messageAttachment>";
 									strResult = strResult + MessageAttachment;
 								}
 							}
@@ -475,16 +483,16 @@ namespace IxvaNex
 								{
 									Extension = attach.Name.Substring(loc + 1);
 								}
-								MessageAttachment = MessageAttachment + "OPFAttachmentContentExtension=\"" + Extension + "\" ";
+								MessageAttachment = MessageAttachment + "OPFAttachmentContentExtension=\"" + SecurityElement.Escape(Extension) + "\" ";
 								string attsize = "E4";
 								string attsizestring = AttachmentSize.ToString(attsize);
 								MessageAttachment = MessageAttachment + "OPFAttachmentContentFileSize=\"" + attsizestring + "\" ";
 								MessageAttachment = MessageAttachment + "OPFAttachmentContentType=\"" + attach.ContentType.MediaType.ToString() + "\" ";
-								MessageAttachment = MessageAttachment + "OPFAttachmentName=\"" + attach.Name + "\" ";
+								MessageAttachment = MessageAttachment + "OPFAttachmentName=\"" + SecurityElement.Escape(attach.Name) + "\" ";
 								var TestPathString = string.Empty;
 								TestPathString = strFilePath.Remove(0, Constants.destination.Length + 1);
 								TestPathString = TestPathString.Replace("\\", "/");
-								MessageAttachment = MessageAttachment + "OPFAttachmentURL=\"" + TestPathString + "\"></messageAttachment>";
+								MessageAttachment = MessageAttachment + "OPFAttachmentURL=\"" + SecurityElement.Escape(TestPathString) + "\"></messageAttachment>";
 								strResult = strResult + MessageAttachment;
 							}
 						}
@@ -561,8 +569,8 @@ namespace IxvaNex
 					}
 					for (int k = 0; k < mailMessage.CC.Count; k++)
 					{
-						string ToDisplayName = mailMessage.CC[k].User;
-						string ToEmailAddress = mailMessage.CC[k].Address;
+						string ToDisplayName = SecurityElement.Escape(mailMessage.CC[k].User);
+						string ToEmailAddress = SecurityElement.Escape(mailMessage.CC[k].Address);
 						strResult = strResult + "<emailAddress xml:space=\"preserve\" ";
 						strResult = strResult + "OPFContactEmailAddressAddress=\"" + ToEmailAddress + "\" ";
 						strResult = strResult + "OPFContactEmailAddressName=\"" + ToDisplayName + "\" ";
@@ -598,8 +606,8 @@ namespace IxvaNex
 					strResult = "<OPFMessageCopyFromAddresses xml:space=\"preserve\">";
 					for (int i = 0; i < mailMessage.From.Count; i++)
 					{
-						string FromDisplayName = mailMessage.From[i].User;
-						string FromEmailAddress = mailMessage.From[i].Address;
+						string FromDisplayName = SecurityElement.Escape(mailMessage.From[i].User);
+						string FromEmailAddress = SecurityElement.Escape(mailMessage.From[i].Address);
 						strResult = strResult + "<emailAddress xml:space=\"preserve\" ";
 						strResult = strResult + "OPFContactEmailAddressAddress=\"" + FromEmailAddress + "\" ";
 						strResult = strResult + "OPFContactEmailAddressName=\"" + FromDisplayName + "\" ";
@@ -628,8 +636,8 @@ namespace IxvaNex
 					strResult = "<OPFMessageCopyToAddresses xml:space=\"preserve\">";
 					for (int i = 0; i < mailMessage.To.Count; i++)
 					{
-						string ToDisplayName = mailMessage.To[i].User;
-						string ToEmailAddress = mailMessage.To[i].Address;
+						string ToDisplayName = SecurityElement.Escape(mailMessage.To[i].User);
+						string ToEmailAddress = SecurityElement.Escape(mailMessage.To[i].Address);
 						strResult = strResult + "<emailAddress xml:space=\"preserve\" ";
 						strResult = strResult + "OPFContactEmailAddressAddress=\"" + ToEmailAddress + "\" ";
 						strResult = strResult + "OPFContactEmailAddressName=\"" + ToDisplayName + "\" ";
@@ -657,7 +665,7 @@ namespace IxvaNex
 					end = end + suffix.Length;
 					strXMLContent = strXMLContent.Remove(start, (end - start));
 					string strReplace = string.Empty;
-					strReplace = prefix + " xml:space=\"preserve\">" + mapiMessage.Subject + suffix;
+					strReplace = prefix + " xml:space=\"preserve\">" + SecurityElement.Escape(mapiMessage.Subject) + suffix;
 					strXMLContent = strXMLContent.Insert(start, strReplace);
 				}
 				catch (Exception ex)
@@ -728,9 +736,9 @@ namespace IxvaNex
 					int end = strXMLContent.IndexOf(suffix, start);
 					end = end + suffix.Length;
 					strXMLContent = strXMLContent.Remove(start, (end - start));
-					string strDate = mapiMessage.DeliveryTime.Year.ToString() + "-" + mapiMessage.DeliveryTime.Month.ToString() + "-" +
-						mapiMessage.DeliveryTime.Day.ToString() + "T" + mapiMessage.DeliveryTime.Hour.ToString() + ":" +
-						mapiMessage.DeliveryTime.Minute.ToString() + ":" + mapiMessage.DeliveryTime.Second.ToString();
+					string strDate = mapiMessage.ClientSubmitTime.Year.ToString() + "-" + mapiMessage.ClientSubmitTime.Month.ToString() + "-" +
+						mapiMessage.ClientSubmitTime.Day.ToString() + "T" + mapiMessage.ClientSubmitTime.Hour.ToString() + ":" +
+						mapiMessage.ClientSubmitTime.Minute.ToString() + ":" + mapiMessage.ClientSubmitTime.Second.ToString();
 					string strReplace = string.Empty;
 					strReplace = prefix + " xml:space=\"preserve\">" + strDate + suffix;
 					strXMLContent = strXMLContent.Insert(start, strReplace);
@@ -770,7 +778,10 @@ namespace IxvaNex
 			}
 			catch (Exception ex)
 			{
-				Console.WriteLine(ex);
+				// The caller counts the message as failed.
+				string strWrite = String.Format("{0} exception caught", ex);
+				Log.WriteErrorLog(" " + strWrite + " CXF015");
+				throw;
 			}
 		}
 

@@ -51,6 +51,7 @@ namespace Aspose.Email.Mapi
 		public string BodyHtml { get { return Mime.HtmlBody ?? ""; } }
 		public BodyContentType BodyType { get { return Mime.HtmlBody != null ? BodyContentType.Html : BodyContentType.PlainText; } }
 		public DateTime DeliveryTime { get { return MailMessage.DateOf(Mime); } }
+		public DateTime ClientSubmitTime { get { return MailMessage.DateOf(Mime); } }
 		public string DisplayTo { get; }
 		public string DisplayCc { get; }
 		public string SenderEmailAddress { get; }

@@ -57,6 +57,41 @@ namespace IxvaNex.Tests
 			AssertReport(output);
 		}
 
+		// A hidden folder is packed as a folder, and an entry that can't be read is left out whole, so the archive
+		// still opens with every other entry.
+		[Fact]
+		public void OlmPackingKeepsHiddenFoldersAndSkipsAnUnreadableEntry()
+		{
+			string dir = App.NewFolder(), olm = Path.Combine(App.NewFolder(), "a.olm");
+			Directory.CreateDirectory(Path.Combine(dir, "Local", ".hidden"));
+			File.WriteAllText(Path.Combine(dir, "Local", ".hidden", "m.xml"), "<emails/>");
+			File.CreateSymbolicLink(Path.Combine(dir, "Local", "gone.xml"), Path.Combine(dir, "missing"));
+			File.WriteAllText(Path.Combine(dir, "Local", "z.xml"), "<email/>");
+			ViewController.CreateOLMFile(dir, olm);
+			using (var zip = ZipFile.OpenRead(olm))
+			{
+				Assert.Equal(new[] { "Local/", "Local/.hidden/", "Local/.hidden/m.xml", "Local/z.xml" }, zip.Entries.Select(e => e.FullName).OrderBy(n => n, System.StringComparer.Ordinal));
+				Assert.Equal("<email/>", new StreamReader(zip.GetEntry("Local/z.xml").Open()).ReadToEnd());
+			}
+		}
+
+		// The subject, the names and the addresses are escaped in the message XML.
+		[Fact]
+		public void OlmMessageXmlEscapesTheMessagesText()
+		{
+			var mime = new MimeKit.MimeMessage(new[] { new MimeKit.MailboxAddress("Tom \"T\" & Co", "tom@example.com") }, new[] { new MimeKit.MailboxAddress("<Ann>", "ann@example.com") }, "Q&A <draft>", new MimeKit.TextPart("plain") { Text = "Fish & chips" });
+			var data = new MemoryStream();
+			mime.WriteTo(data);
+			data.Position = 0;
+			var message = Aspose.Email.MailMessage.Load(data);
+			string xml = Path.Combine(App.NewFolder(), "message_1.xml");
+			ViewController.CreateXMLFile(message, Aspose.Email.Mapi.MapiMessage.FromMailMessage(message, Aspose.Email.Mapi.MapiConversionOptions.UnicodeFormat), xml, Path.GetDirectoryName(xml));
+			var email = XDocument.Load(xml).Root.Element("email");
+			Assert.Equal("Q&A <draft>", (string)email.Element("OPFMessageCopySubject"));
+			Assert.Equal("Tom \"T\" & Co", (string)email.Element("OPFMessageCopyFromAddresses").Element("emailAddress").Attribute("OPFContactEmailAddressName"));
+			Assert.Equal("<Ann>", (string)email.Element("OPFMessageCopyToAddresses").Element("emailAddress").Attribute("OPFContactEmailAddressName"));
+		}
+
 		[Fact]
 		public void PdfPerMessageWithBodyAttachmentsAndTrialWatermark()
 		{
