@@ -1222,7 +1222,7 @@ namespace IxvaNex
 															text82 += text84;
 															text82 += "; ";
 														}
-														text84.Trim();
+														text84 = text84.Trim();
 														// Characters that are path separators or control
 														// characters in a file name become "_". A name like
 														// "a/b:c" cannot then create subfolders or a bad
@@ -1535,7 +1535,7 @@ namespace IxvaNex
 															text91 += text95;
 															text91 += "; ";
 														}
-														text95.Trim();
+														text95 = text95.Trim();
 														text95 = text95.Replace(':', '_');
 														text95 = text95.Replace('*', '_');
 														text95 = text95.Replace('?', '_');
@@ -2079,7 +2079,7 @@ namespace IxvaNex
 															text101 += text105;
 															text101 += "; ";
 														}
-														text105.Trim();
+														text105 = text105.Trim();
 														text105 = text105.Replace(':', '_');
 														text105 = text105.Replace('*', '_');
 														text105 = text105.Replace('?', '_');
@@ -2350,7 +2350,7 @@ namespace IxvaNex
 																text112 += text116;
 																text112 += "; ";
 															}
-															text116.Trim();
+															text116 = text116.Trim();
 															text116 = text116.Replace(':', '_');
 															text116 = text116.Replace('*', '_');
 															text116 = text116.Replace('?', '_');

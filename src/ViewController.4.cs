@@ -186,13 +186,10 @@ namespace IxvaNex
 
                         if (strSubject.Length > 0)
                         {
-                            // The CSV lists the original name; only the name used on disk is
-                            // sanitised below.
-                            filenames += strSubject;
-                            filenames += "; ";
-                            // Trim returns a new string and the result is not kept, so surrounding
-                            // whitespace remains.
-                            strSubject.Trim();
+                            // The CSV lists the original name of each saved attachment; only the
+                            // name used on disk is sanitised below.
+                            string strName = strSubject;
+                            strSubject = strSubject.Trim();
                             // Replaces characters that are illegal or awkward in file names on
                             // Windows or macOS, plus path separators. This keeps the saved file
                             // inside strFolderPath.
@@ -209,14 +206,24 @@ namespace IxvaNex
                             strSubject = strSubject.Replace('\n', '_');
                             try
                             {
-                                // Attachments with the same name in one folder overwrite each
-                                // other. A failed save is ignored, and the name still appears in
+                                // A name already taken in the folder gets "_0", "_1", and so on
+                                // before its extension. A failed save is logged and left out of
                                 // the CSV.
                                 string attName = strFolderPath + "/" + strSubject;
+                                int num = 0;
+                                while (File.Exists(attName))
+                                {
+                                    attName = strFolderPath + "/" + Path.GetFileNameWithoutExtension(strSubject) + "_" + num.ToString() + Path.GetExtension(strSubject);
+                                    num++;
+                                }
                                 attAtt.Save(attName);
+                                filenames += strName;
+                                filenames += "; ";
                             }
                             catch (Exception ex)
                             {
+                                string strException = String.Format("{0} exception caught", ex);
+                                Log.WriteErrorLog(" " + strException + " in VC.CSV01");
                             }
                         }
                     }
@@ -835,9 +842,8 @@ namespace IxvaNex
             {
                 try
                 {
-                    // The subject is sanitised the same way as file names before the
-                    // case-insensitive substring test. A filter text containing any of those
-                    // characters can therefore never match.
+                    // The subject and the filter text are sanitised the same way as file names
+                    // before the case-insensitive substring test.
                     if (T3C14)
                     {
                         MSGCount++;
@@ -858,6 +864,10 @@ namespace IxvaNex
                             strSub = strSub.Replace('\n', '_');
                         }
                         string strSubCtrlTemp = strSubCtrl;
+                        foreach (char c in ":*?><|\"\\/\t\n")
+                        {
+                            strSubCtrlTemp = strSubCtrlTemp.Replace(c, '_');
+                        }
                         if (strSub.Length > 0 && strSubCtrlTemp.Length > 0 && strSub.ToLower().IndexOf(strSubCtrlTemp.ToLower(), 0) != -1)
                         {
                             MSGCountSave++;
@@ -889,6 +899,10 @@ namespace IxvaNex
                             strFrm = strFrm.Replace('\n', '_');
                         }
                         string strFromCtrlTemp = strFromCtrl;
+                        foreach (char c in ":*?><|\"\\/\t\n")
+                        {
+                            strFromCtrlTemp = strFromCtrlTemp.Replace(c, '_');
+                        }
                         if (strFrm.Length > 0 && strFromCtrlTemp.Length > 0 && strFrm.ToLower().IndexOf(strFromCtrlTemp.ToLower(), 0) != -1)
                         {
                             MSGCountSave++;
@@ -922,6 +936,10 @@ namespace IxvaNex
                             strTo = strTo.Replace('\n', '_');
                         }
                         string strToCtrlTemp = strToCtrl;
+                        foreach (char c in ":*?><|\"\\/\t\n")
+                        {
+                            strToCtrlTemp = strToCtrlTemp.Replace(c, '_');
+                        }
                         if (strTo.Length > 0 && strToCtrlTemp.Length > 0 && strTo.ToLower().IndexOf(strToCtrlTemp.ToLower(), 0) != -1)
                         {
                             MSGCountSave++;
@@ -1088,7 +1106,8 @@ namespace IxvaNex
                     default: break;
                 }
                 int date = Int32.Parse(fromdate.SelectedItem.Title);
-                SD = new DateTime(year, month, date);
+                // A day past the month's end, such as Feb 30, is its last day.
+                SD = new DateTime(year, month, Math.Min(date, DateTime.DaysInMonth(year, month)));
 
                 year = Int32.Parse(toyear.SelectedItem.Title);
                 month = 1;
@@ -1133,7 +1152,7 @@ namespace IxvaNex
                     default: break;
                 }
                 date = Int32.Parse(todate.SelectedItem.Title);
-                ED = new DateTime(year, month, date);
+                ED = new DateTime(year, month, Math.Min(date, DateTime.DaysInMonth(year, month)));
             }
             catch (Exception e)
             {

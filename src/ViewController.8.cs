@@ -832,9 +832,8 @@ namespace IxvaNex
                 else
                 {
                     // The cut applies only to the subject. If the other parts alone go over 259,
-                    // extra_length is larger than the subject length, and Substring gets a
-                    // negative length and throws.
-                    file_name = msg_subject.Substring(0, (msg_subject_len - extra_length)) + "-" + date_str;
+                    // the whole subject is cut.
+                    file_name = msg_subject.Substring(0, Math.Max(0, msg_subject_len - extra_length)) + "-" + date_str;
                 }
             }
 
@@ -851,7 +850,7 @@ namespace IxvaNex
                 }
                 else
                 {
-                    file_name = msg_from + "-" + msg_subject.Substring(0, (msg_subject_len - extra_length)) + "-" + date_str;
+                    file_name = msg_from + "-" + msg_subject.Substring(0, Math.Max(0, msg_subject_len - extra_length)) + "-" + date_str;
                 }
             }
 
@@ -866,7 +865,7 @@ namespace IxvaNex
                 }
                 else
                 {
-                    file_name = msg_from + "-" + msg_subject.Substring(0, (msg_subject_len - extra_length)) + "-" + date_str;
+                    file_name = msg_from + "-" + msg_subject.Substring(0, Math.Max(0, msg_subject_len - extra_length)) + "-" + date_str;
                 }
             }
 
@@ -881,7 +880,7 @@ namespace IxvaNex
                 }
                 else
                 {
-                    file_name = date_str + "-" + msg_from + "-" + msg_subject.Substring(0, (msg_subject_len - extra_length));
+                    file_name = date_str + "-" + msg_from + "-" + msg_subject.Substring(0, Math.Max(0, msg_subject_len - extra_length));
                 }
             }
 
@@ -889,17 +888,15 @@ namespace IxvaNex
             {
                 int extra_length = folder_name_len + pad_len + msg_from.Length + msg_subject_len + (msg_from_len + 2) - MAX_AL_FILE_NAME_LEN;
                 string date_str = "";
-                // "hh" is a 12-hour clock with no AM/PM marker, so morning and evening times read
-                // the same. The ":" characters are replaced with "_" later by the
-                // invalid-character pass.
-                date_str = msg_date.ToString("yyyy-MM-dd hh:mm:ss");
+                // The ":" characters are replaced with "_" later by the invalid-character pass.
+                date_str = msg_date.ToString("yyyy-MM-dd HH:mm:ss");
                 if (extra_length <= 0)
                 {
                     file_name = date_str + "-" + msg_from + "-" + msg_subject;
                 }
                 else
                 {
-                    file_name = date_str + "-" + msg_from + "-" + msg_subject.Substring(0, (msg_subject_len - extra_length));
+                    file_name = date_str + "-" + msg_from + "-" + msg_subject.Substring(0, Math.Max(0, msg_subject_len - extra_length));
                 }
             }
 
@@ -909,7 +906,7 @@ namespace IxvaNex
                 string date_str = "";
                 // This format uses only the date and time, so the computed extra_length is never
                 // used. Uniqueness relies on the bracketed message number.
-                date_str = msg_date.ToString("yyyy-MM-dd-hhmm");
+                date_str = msg_date.ToString("yyyy-MM-dd-HHmm");
                 if (extra_length <= 0)
                 {
                     file_name = date_str;
@@ -924,7 +921,7 @@ namespace IxvaNex
             {
                 int extra_length = folder_name_len + pad_len + msg_from.Length + msg_subject_len + (msg_from_len + 2) - MAX_AL_FILE_NAME_LEN;
                 string date_str = "";
-                date_str = msg_date.ToString("yyyy-MM-dd-hhmm");
+                date_str = msg_date.ToString("yyyy-MM-dd-HHmm");
                 if (extra_length <= 0)
                 {
                     file_name = msg_from + "-" + date_str;
@@ -946,7 +943,7 @@ namespace IxvaNex
                 }
                 else
                 {
-                    file_name = date_str + "-" + msg_subject.Substring(0, (msg_subject_len - extra_length)) + "-" + msg_from;
+                    file_name = date_str + "-" + msg_subject.Substring(0, Math.Max(0, msg_subject_len - extra_length)) + "-" + msg_from;
                 }
             }
 
@@ -961,7 +958,7 @@ namespace IxvaNex
                 }
                 else
                 {
-                    file_name = date_str + "-" + msg_from + "-" + msg_subject.Substring(0, (msg_subject_len - extra_length));
+                    file_name = date_str + "-" + msg_from + "-" + msg_subject.Substring(0, Math.Max(0, msg_subject_len - extra_length));
                 }
             }
 

@@ -547,9 +547,7 @@ namespace IxvaNex
                 {
                     try
                     {
-                        // The "hh" format is the 12-hour clock with no AM/PM marker, so exports
-                        // made twelve hours apart on the same day get the same file name.
-                        string timeAppend = DateTime.Now.ToString("dd-MM-yyyy hh-mm");
+                        string timeAppend = DateTime.Now.ToString("dd-MM-yyyy HH-mm");
                         string myPath = "Outlook for Mac Archive_" + timeAppend + ".olm";
                         string olmPath = Constants.destination + "/" + myPath;
                         CreateOLMFile(Constants.destination, olmPath);

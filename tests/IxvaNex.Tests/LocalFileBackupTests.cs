@@ -172,6 +172,7 @@ namespace IxvaNex.Tests
 		[InlineData("Quarterly report attached", "check fromfilter on", "type fromfiltertext ERIN@example")]
 		[InlineData("Photos from the trip", "check datefilter on", "pick fromdate 20", "pick frommonth Mar", "pick fromyear 2024", "pick todate 5", "pick tomonth Apr", "pick toyear 2024")]
 		[InlineData("Invoice for February", "check subjectfilter on", "type subjectfiltertext invoice")]
+		[InlineData("Re: Project kickoff agenda", "check subjectfilter on", "type subjectfiltertext re: project")]
 		public void FilterSavesOnlyTheMatchingMessage(string subject, params string[] filter)
 		{
 			var (output, run, _) = BackUp("EML", new[] { "check Filters on" }.Concat(filter).ToArray());
