@@ -13,6 +13,7 @@
 #   bob@example.com    empty INBOX (a destination)
 #   carol@example.com  INBOX 30 messages (trial limit of 25)
 #   dave@example.com   empty INBOX (a test changes its password part-way)
+#   erin@example.com   Clients/Acme/Invoices 1, Suppliers/Acme/Orders 1 message (one folder name under two parents)
 set -euo pipefail
 
 DIR="${IMAP_DIR:-/tmp/ixvanex-imap}"
@@ -44,6 +45,9 @@ b64() { printf '%s' "$1" | base64 -w 76; }
 seed() {
 	rm -rf "$DIR/mail"
 	mkdir -p "$DIR/mail/bob@example.com/Maildir/INBOX/"{cur,new,tmp}
+	for f in INBOX Clients Suppliers Clients/Acme Suppliers/Acme; do
+		mkdir -p "$DIR/mail/erin@example.com/Maildir/$f/"{cur,new,tmp}
+	done
 
 	msg alice@example.com "" 1 <<EOF
 From: Dave Miller <dave@example.org>
@@ -192,6 +196,28 @@ Checklist for the release:
 From the top: tests, notes, tag.
 >From here on, ship it.
 EOF
+	msg erin@example.com Clients/Acme/Invoices 9 <<EOF
+From: Acme Billing <billing@example.org>
+To: Erin Cole <erin@example.com>
+Subject: Invoice 1001
+Date: Mon, 01 Jul 2024 09:00:00 +0000
+Message-ID: <seed9@example.org>
+MIME-Version: 1.0
+Content-Type: text/plain; charset=utf-8
+
+Invoice 1001 for June.
+EOF
+	msg erin@example.com Suppliers/Acme/Orders 10 <<EOF
+From: Erin Cole <erin@example.com>
+To: Acme Sales <sales@example.org>
+Subject: Order 2002
+Date: Tue, 02 Jul 2024 10:00:00 +0000
+Message-ID: <seed10@example.com>
+MIME-Version: 1.0
+Content-Type: text/plain; charset=utf-8
+
+Please ship order 2002.
+EOF
 	for n in $(seq 1 30); do
 		msg carol@example.com "" "$n" <<EOF
 From: Sender $n <sender$n@example.org>
@@ -220,6 +246,7 @@ alice@example.com:{PLAIN}alice-pass
 bob@example.com:{PLAIN}bob-pass
 carol@example.com:{PLAIN}carol-pass
 dave@example.com:{PLAIN}dave-pass
+erin@example.com:{PLAIN}erin-pass
 EOF
 	# dovecot 2.3 syntax (Debian bookworm).
 	cat > "$CONF" <<EOF

@@ -469,10 +469,11 @@ namespace IxvaNex
 
                             Node top = this.nodeTree;
                             string[] folder = s.Split(SepChar);
-                            // Parents are found by the second-to-last path segment alone. Two
-                            // parents with the same name resolve to the first match, and if
-                            // nothing matches, top becomes null.
-                            FindNode(ref top, folder[folder.Length - 2]);
+                            // Parents are found by their full path, so a name used under two
+                            // parents resolves to the right one. A parent that is not in the tree
+                            // leaves the folder at the top.
+                            if (FindNode(ref top, string.Join(SepChar, folder, 0, folder.Length - 1)) == 0)
+                                top = this.nodeTree;
                             BeginInvokeOnMainThread(() =>
                             {
                                 FolderStatus.StringValue = Constants.sourceEmail + " / " + s;
@@ -484,9 +485,7 @@ namespace IxvaNex
                             nc = new Node(folder[folder.Length - 1] + " (" + messageCount.ToString() + ")", folder[folder.Length - 1], s, messageCount);
 
 
-                            // nc is never null here. If the parent lookup failed, setting the
-                            // parent and adding the child throw, the catch below swallows the
-                            // error, and the folder is silently left out.
+                            // nc is never null here.
                             if (nc != null)
                             {
                                 nc.State = 2;
@@ -553,8 +552,8 @@ namespace IxvaNex
         }
 
         /// <summary>
-        /// Depth-first search by Tag that returns the first match. found is a shared flag: once
-        /// set, the recursion unwinds without searching further.
+        /// Depth-first search by FullPath that returns the first match. found is a shared flag:
+        /// once set, the recursion unwinds without searching further.
         /// </summary>
         public Node searchFolder(Node node, string folder, ref int found)
         {
@@ -565,7 +564,7 @@ namespace IxvaNex
                     return null;
                 }
 
-                if (node.Tag == folder)
+                if (node.FullPath == folder)
                 {
                     found = 1;
                     return node;

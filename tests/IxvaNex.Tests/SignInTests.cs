@@ -17,6 +17,16 @@ namespace IxvaNex.Tests
 			Assert.Contains("ConnectionStatus (NSTextField) = Connected", shows[3]);
 		}
 
+		// erin has an "Acme" folder under Clients and under Suppliers, each with its own subfolder: unticking Clients
+		// leaves out Clients' subfolders only.
+		[Fact]
+		public void ASubfolderSitsUnderItsOwnParentWhenTwoParentsShareAName()
+		{
+			var output = new App().Run(App.Lines(App.SignIn("erin"), new[] { "tick Tab2Table Clients (0)" }, App.Backup("EML", App.NewFolder())));
+			Assert.Contains("erin@example.com/Suppliers/Acme/Orders | 1 | 1 | 0 | Completed", output);
+			Assert.DoesNotContain("erin@example.com/Clients/Acme/Invoices |", output);
+		}
+
 		[Fact]
 		public void WrongPasswordGivesTheServersRefusalAndTheButtonIsUsableAgain()
 		{
