@@ -421,12 +421,13 @@ namespace IxvaNex
 
         /// <summary>
         /// Rebuilds the folder tree from the server. It runs off the main thread and pushes every
-        /// UI update through BeginInvokeOnMainThread. stopLoad is checked before each folder so a
-        /// cancel takes effect between folders.
+        /// UI update through BeginInvokeOnMainThread; the node lists the outline view reads are
+        /// changed on the main thread only. stopLoad is checked before each folder so a cancel
+        /// takes effect between folders.
         /// </summary>
         public void getTreeview()
         {
-            nodeTree.Tab2TableList.Clear();
+            InvokeOnMainThread(() => nodeTree.Tab2TableList.Clear());
             // State 2 marks a node as checked for getCheckedNodes, so every folder starts out
             // selected.
             nodeTree.State = 2;
@@ -490,7 +491,7 @@ namespace IxvaNex
                             {
                                 nc.State = 2;
                                 nc.Parent = top;
-                                top.Tab2TableList.Add(nc);
+                                InvokeOnMainThread(() => top.Tab2TableList.Add(nc));
                             }
 
                         }
@@ -508,7 +509,7 @@ namespace IxvaNex
 
                             nc.Parent = this.nodeTree;
                             nc.State = 2;
-                            this.nodeTree.Tab2TableList.Add(nc);
+                            InvokeOnMainThread(() => this.nodeTree.Tab2TableList.Add(nc));
                         }
                     }
                     catch (Exception e)

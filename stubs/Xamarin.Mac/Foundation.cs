@@ -41,6 +41,8 @@ namespace Foundation
 
 		public void BeginInvokeOnMainThread(Action action) => Host.Post(action);
 
+		public void InvokeOnMainThread(Action action) => Host.Send(action);
+
 		public void Dispose()
 		{
 			Dispose(true);
