@@ -46,7 +46,7 @@ namespace IxvaNex
 						Log.WriteErrorLog(" " + errormsg + " in VC.T1NT_L01001");
 						try
 						{
-							Constants.sourceClient.Dispose();
+							Constants.sourceClient?.Dispose();
 							// First regional fallback, used when the entered host fails.
 							Constants.sourceClient = new Aspose.Email.Clients.Imap.ImapClient("imap.mail.us-west-2.awsapps.com", ports, Constants.sourceEmail, Constants.sourcePass);
 							Constants.sourceClient.Timeout = 10000;
@@ -57,7 +57,7 @@ namespace IxvaNex
 							Log.WriteErrorLog(" " + errormsg1 + " in VC.T1NT_L01002");
 							try
 							{
-								Constants.sourceClient.Dispose();
+								Constants.sourceClient?.Dispose();
 								// Last regional fallback. If it also fails, the error handling
 								// below runs.
 								Constants.sourceClient = new Aspose.Email.Clients.Imap.ImapClient("imap.mail.us-west-1.awsapps.com", ports, Constants.sourceEmail, Constants.sourcePass);
@@ -67,7 +67,7 @@ namespace IxvaNex
 							{
 								string errormsg2 = string.Format("{0} exception caught", exp2);
 								Log.WriteErrorLog(" " + errormsg2 + " in VC.T1NT_L01003");
-								Constants.sourceClient.Dispose();
+								Constants.sourceClient?.Dispose();
 								// The alert is chosen from errormsg, the text of the first
 								// attempt's failure. The two fallback failures are only logged.
 								// Both credential texts lead to the same login alert.
@@ -122,7 +122,7 @@ namespace IxvaNex
 						Log.WriteErrorLog(" " + errormsg + " in VC.T1NT_L01004");
 						try
 						{
-							Constants.sourceClient.Dispose();
+							Constants.sourceClient?.Dispose();
 							// Same three-step pattern as Amazon Workmail, with GoDaddy's regional
 							// hosts.
 							Constants.sourceClient = new Aspose.Email.Clients.Imap.ImapClient("imap.europe.secureserver.net", ports, Constants.sourceEmail, Constants.sourcePass);
@@ -134,7 +134,7 @@ namespace IxvaNex
 							Log.WriteErrorLog(" " + errormsg1 + " in VC.T1NT_L01005");
 							try
 							{
-								Constants.sourceClient.Dispose();
+								Constants.sourceClient?.Dispose();
 								Constants.sourceClient = new Aspose.Email.Clients.Imap.ImapClient("imap.asia.secureserver.net", ports, Constants.sourceEmail, Constants.sourcePass);
 								Constants.sourceClient.Timeout = 10000;
 							}
@@ -142,7 +142,7 @@ namespace IxvaNex
 							{
 								string errormsg2 = string.Format("{0} exception caught", exp2);
 								Log.WriteErrorLog(" " + errormsg2 + " in VC.T1NT_L01006");
-								Constants.sourceClient.Dispose();
+								Constants.sourceClient?.Dispose();
 								if (errormsg.IndexOf("Invalid Credentials", StringComparison.CurrentCultureIgnoreCase) != -1)
 								{
 									this.BeginInvokeOnMainThread(() =>
@@ -190,7 +190,7 @@ namespace IxvaNex
 						Log.WriteErrorLog(" " + errormsg + " in VC.T1NT_L01007");
 						try
 						{
-							Constants.sourceClient.Dispose();
+							Constants.sourceClient?.Dispose();
 							// Second try with every "mail." removed from the host, e.g.
 							// "mail.example.com" becomes "example.com". Replace acts on all
 							// matches, not only a leading prefix.
@@ -203,7 +203,7 @@ namespace IxvaNex
 							Log.WriteErrorLog(" " + errormsg1 + " in VC.T1NT_L01008");
 							try
 							{
-								Constants.sourceClient.Dispose();
+								Constants.sourceClient?.Dispose();
 								var sourceemail_domain = Constants.sourceHost;
 								var index = Constants.sourceEmail.IndexOf("@");
 								if (index != -1)
@@ -217,7 +217,7 @@ namespace IxvaNex
 							{
 								string errormsg2 = string.Format("{0} exception caught", exp2);
 								Log.WriteErrorLog(" " + errormsg2 + " in VC.T1NT_L01009");
-								Constants.sourceClient.Dispose();
+								Constants.sourceClient?.Dispose();
 								if (errormsg.IndexOf("Invalid Credentials", StringComparison.CurrentCultureIgnoreCase) != -1)
 								{
 									this.BeginInvokeOnMainThread(() =>
@@ -264,7 +264,7 @@ namespace IxvaNex
 						Log.WriteErrorLog(" " + errormsg + " in VC.T1NT_L010010");
 						try
 						{
-							Constants.sourceClient.Dispose();
+							Constants.sourceClient?.Dispose();
 							// IBM Verse fallbacks are tried in this order: the entered host, then
 							// the two regional hosts.
 							Constants.sourceClient = new Aspose.Email.Clients.Imap.ImapClient("imap.notes.ap.collabserv.com", ports, Constants.sourceEmail, Constants.sourcePass);
@@ -276,7 +276,7 @@ namespace IxvaNex
 							Log.WriteErrorLog(" " + errormsg1 + " in VC.T1NT_L010011");
 							try
 							{
-								Constants.sourceClient.Dispose();
+								Constants.sourceClient?.Dispose();
 								Constants.sourceClient = new Aspose.Email.Clients.Imap.ImapClient("imap.notes.ce.collabserv.com", ports, Constants.sourceEmail, Constants.sourcePass);
 								Constants.sourceClient.Timeout = 10000;
 							}
@@ -284,7 +284,7 @@ namespace IxvaNex
 							{
 								string errormsg2 = string.Format("{0} exception caught", exp2);
 								Log.WriteErrorLog(" " + errormsg2 + " in VC.T1NT_L010012");
-								Constants.sourceClient.Dispose();
+								Constants.sourceClient?.Dispose();
 								if (errormsg.IndexOf("Invalid Credentials", StringComparison.CurrentCultureIgnoreCase) != -1)
 								{
 									this.BeginInvokeOnMainThread(() =>
@@ -333,7 +333,7 @@ namespace IxvaNex
 						Log.WriteErrorLog(" " + errormsg + " in VC.T1NT_L010013");
 						try
 						{
-							Constants.sourceClient.Dispose();
+							Constants.sourceClient?.Dispose();
 							Constants.sourceClient = new Aspose.Email.Clients.Imap.ImapClient(Constants.sourceHost.Replace("mail.", ""), ports, Constants.sourceEmail, Constants.sourcePass);
 							Constants.sourceClient.Timeout = 15000;
 						}
@@ -343,7 +343,7 @@ namespace IxvaNex
 							Log.WriteErrorLog(" " + errormsg1 + " in VC.T1NT_L010014");
 							try
 							{
-								Constants.sourceClient.Dispose();
+								Constants.sourceClient?.Dispose();
 								var sourceemail_domain = Constants.sourceHost;
 								var index = Constants.sourceEmail.IndexOf("@");
 								if (index != -1)
@@ -357,7 +357,7 @@ namespace IxvaNex
 							{
 								string errormsg2 = string.Format("{0} exception caught", exp2);
 								Log.WriteErrorLog(" " + errormsg2 + " in VC.T1NT_L010015");
-								Constants.sourceClient.Dispose();
+								Constants.sourceClient?.Dispose();
 								if (errormsg.IndexOf("Invalid Credentials", StringComparison.CurrentCultureIgnoreCase) != -1)
 								{
 									this.BeginInvokeOnMainThread(() =>
