@@ -273,9 +273,9 @@ namespace IxvaNex
                         {
                             abort = false;
                             string newHost = Constants.sourceHost;
-                            // Removes every "mail." in the host, as in hostWithoutMailPrefix:
+                            // Removes a leading "mail." from the host, as in hostWithoutMailPrefix:
                             // "mail.example.com" becomes "example.com".
-                            newHost = newHost.Replace("mail.", "");
+                            newHost = newHost.StartsWith("mail.") ? newHost.Substring(5) : newHost;
                             if (Constants.objMailBee.Connect(newHost, port))
                             {
                                 if (Constants.objMailBee.Login(Constants.sourceEmail, Constants.sourcePass))
@@ -481,7 +481,7 @@ namespace IxvaNex
                         {
                             abort = false;
                             string newSourceHost = Constants.sourceHost;
-                            newSourceHost = newSourceHost.Replace("mail.", "");
+                            newSourceHost = newSourceHost.StartsWith("mail.") ? newSourceHost.Substring(5) : newSourceHost;
                             if (Constants.objMailBee.Connect(newSourceHost, port))
                             {
                                 if (Constants.objMailBee.Login(Constants.sourceEmail, Constants.sourcePass))
@@ -614,10 +614,9 @@ namespace IxvaNex
                 // is caught inside TryImapLogin and counts as that attempt's failure. It does not
                 // end the whole method.
                 Func<string> givenHost = () => Constants.sourceHost;
-                // Replace drops every "mail." in the host, not only a leading one.
-                // "mail.example.com" becomes "example.com", and "webmail.example.com" becomes
-                // "webexample.com".
-                Func<string> hostWithoutMailPrefix = () => Constants.sourceHost.Replace("mail.", "");
+                // Only a leading "mail." is dropped: "mail.example.com" becomes "example.com", and
+                // "webmail.example.com" stays as it is.
+                Func<string> hostWithoutMailPrefix = () => Constants.sourceHost.StartsWith("mail.") ? Constants.sourceHost.Substring(5) : Constants.sourceHost;
                 Func<string> hostFromEmail = () =>
                 {
                     string newHost = Constants.sourceHost;

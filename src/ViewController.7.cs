@@ -191,10 +191,9 @@ namespace IxvaNex
 						try
 						{
 							Constants.sourceClient?.Dispose();
-							// Second try with every "mail." removed from the host, e.g.
-							// "mail.example.com" becomes "example.com". Replace acts on all
-							// matches, not only a leading prefix.
-							Constants.sourceClient = new Aspose.Email.Clients.Imap.ImapClient(Constants.sourceHost.Replace("mail.", ""), ports, Constants.sourceEmail, Constants.sourcePass);
+							// Second try with a leading "mail." removed from the host, e.g.
+							// "mail.example.com" becomes "example.com".
+							Constants.sourceClient = new Aspose.Email.Clients.Imap.ImapClient((Constants.sourceHost.StartsWith("mail.") ? Constants.sourceHost.Substring(5) : Constants.sourceHost), ports, Constants.sourceEmail, Constants.sourcePass);
 							Constants.sourceClient.Timeout = 15000;
 						}
 						catch (Exception exp1)
@@ -334,7 +333,7 @@ namespace IxvaNex
 						try
 						{
 							Constants.sourceClient?.Dispose();
-							Constants.sourceClient = new Aspose.Email.Clients.Imap.ImapClient(Constants.sourceHost.Replace("mail.", ""), ports, Constants.sourceEmail, Constants.sourcePass);
+							Constants.sourceClient = new Aspose.Email.Clients.Imap.ImapClient((Constants.sourceHost.StartsWith("mail.") ? Constants.sourceHost.Substring(5) : Constants.sourceHost), ports, Constants.sourceEmail, Constants.sourcePass);
 							Constants.sourceClient.Timeout = 15000;
 						}
 						catch (Exception exp1)
