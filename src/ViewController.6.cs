@@ -77,6 +77,10 @@ namespace IxvaNex
                     {
                         string messq = string.Format("{0} exception caught", exp);
                         Log.WriteErrorLog(" " + messq + " in VC.T1NT_LFL101001");
+                        // A login that threw leaves the connection open, so it is closed before the
+                        // next host's Connect.
+                        if (Constants.objMailBee.IsConnected)
+                            Constants.objMailBee.Disconnect();
                         // Setting abort here lets a connect or login exception fall through to the
                         // next host instead of ending the branch.
                         abort = true;
@@ -112,6 +116,8 @@ namespace IxvaNex
                         {
                             string messq = string.Format("{0} exception caught", exp);
                             Log.WriteErrorLog(" " + messq + " in VC.T1NT_LFL101002");
+                            if (Constants.objMailBee.IsConnected)
+                                Constants.objMailBee.Disconnect();
                             abort = true;
                         }
                     }
@@ -173,6 +179,8 @@ namespace IxvaNex
                     {
                         string messq = string.Format("{0} exception caught", exp);
                         Log.WriteErrorLog(" " + messq + " in VC.T1NT_LFL101004");
+                        if (Constants.objMailBee.IsConnected)
+                            Constants.objMailBee.Disconnect();
                         abort = true;
                     }
                     if (abort)
@@ -204,6 +212,8 @@ namespace IxvaNex
                         {
                             string messq = string.Format("{0} exception caught", exp);
                             Log.WriteErrorLog(" " + messq + " in VC.T1NT_LFL101005");
+                            if (Constants.objMailBee.IsConnected)
+                                Constants.objMailBee.Disconnect();
                             abort = true;
                         }
                     }
@@ -265,6 +275,8 @@ namespace IxvaNex
                     {
                         string messq = string.Format("{0} exception caught", exp);
                         Log.WriteErrorLog(" " + messq + " in VC.T1NT_LFL101007");
+                        if (Constants.objMailBee.IsConnected)
+                            Constants.objMailBee.Disconnect();
                         abort = true;
                     }
                     if (abort)
@@ -298,6 +310,8 @@ namespace IxvaNex
                         {
                             string messq = string.Format("{0} exception caught", exp);
                             Log.WriteErrorLog(" " + messq + " in VC.T1NT_LFL101008");
+                            if (Constants.objMailBee.IsConnected)
+                                Constants.objMailBee.Disconnect();
                             abort = true;
                         }
                     }
@@ -367,6 +381,8 @@ namespace IxvaNex
                     {
                         string messq = string.Format("{0} exception caught", exp);
                         Log.WriteErrorLog(" " + messq + " in VC.T1NT_LFL101010");
+                        if (Constants.objMailBee.IsConnected)
+                            Constants.objMailBee.Disconnect();
                         abort = true;
                     }
                     if (abort)
@@ -398,6 +414,8 @@ namespace IxvaNex
                         {
                             string messq = string.Format("{0} exception caught", exp);
                             Log.WriteErrorLog(" " + messq + " in VC.T1NT_LFL1010011");
+                            if (Constants.objMailBee.IsConnected)
+                                Constants.objMailBee.Disconnect();
                             abort = true;
                         }
                     }
@@ -473,6 +491,8 @@ namespace IxvaNex
                     {
                         string messq = string.Format("{0} exception caught", exp);
                         Log.WriteErrorLog(" " + messq + " in VC.T1NT_LFL1010013");
+                        if (Constants.objMailBee.IsConnected)
+                            Constants.objMailBee.Disconnect();
                         abort = true;
                     }
                     if (abort)
@@ -504,6 +524,8 @@ namespace IxvaNex
                         {
                             string messq = string.Format("{0} exception caught", exp);
                             Log.WriteErrorLog(" " + messq + " in VC.T1NT_LFL1010014");
+                            if (Constants.objMailBee.IsConnected)
+                                Constants.objMailBee.Disconnect();
                             abort = true;
                         }
                     }
@@ -724,6 +746,10 @@ namespace IxvaNex
                 // Same message format as the parameterless overload: the full exception text, then
                 // " in VC." and the attempt's code.
                 Log.WriteErrorLog(" " + messq + " in VC." + errorCode);
+                // A login that threw leaves the connection open, so it is closed before the next
+                // host's Connect on the same object.
+                if (imap.IsConnected)
+                    imap.Disconnect();
                 return false;
             }
         }

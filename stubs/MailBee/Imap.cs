@@ -50,6 +50,11 @@ namespace MailBee.ImapMail
 			}
 		}
 
+		public bool IsConnected
+		{
+			get { return client.IsConnected; }
+		}
+
 		public void Disconnect()
 		{
 			selected = null;
