@@ -501,7 +501,7 @@ namespace IxvaNex
 
                             this.firstHelp.Title = "[ Visit settings and troubleshooting tutorial ]";
                             firstHelp.SizeToFit();
-
+                            appPasswordHelp.Hidden = true;
                             break;
                         }
                     case "126":
@@ -510,7 +510,7 @@ namespace IxvaNex
 
                             this.firstHelp.Title = "[ Visit settings and troubleshooting tutorial ]";
                             firstHelp.SizeToFit();
-
+                            appPasswordHelp.Hidden = true;
                             break;
                         }
                     case "163":
@@ -519,7 +519,7 @@ namespace IxvaNex
 
                             this.firstHelp.Title = "[ Visit settings and troubleshooting tutorial ]";
                             firstHelp.SizeToFit();
-
+                            appPasswordHelp.Hidden = true;
                             break;
                         }
                     case "AIM":
@@ -528,7 +528,7 @@ namespace IxvaNex
 
                             this.firstHelp.Title = "[ Visit settings and troubleshooting tutorial ]";
                             firstHelp.SizeToFit();
-
+                            appPasswordHelp.Hidden = true;
                             break;
                         }
                     case "Amazon Workmail":
@@ -537,7 +537,7 @@ namespace IxvaNex
 
                             this.firstHelp.Title = "[ Visit settings and troubleshooting tutorial ]";
                             firstHelp.SizeToFit();
-
+                            appPasswordHelp.Hidden = true;
                             break;
                         }
                     case "AOL":
