@@ -125,7 +125,7 @@ namespace IxvaNex
 			button.Activated += (object sender, EventArgs e) =>
 			{
 				var bt = (NSButton)sender;
-				if (node.State == 1)
+				if (node.State == 1 || node.State == 0)
 					node.State = 2;
 				else if (node.State == 2)
 					node.State = 1;
