@@ -778,7 +778,8 @@ namespace IxvaNex
                     else
                     {
                         guid = AuthCombo.StringValue;
-                        if (guid.Length <= 0)
+                        // The prompt the box shows after this alert is no profile.
+                        if (guid.Length <= 0 || guid == "Enter google drive profile email id")
                         {
                             new NSAlert()
                             {
