@@ -254,8 +254,7 @@ namespace IxvaNex
         }
 
         /// <summary>
-        /// Runs on a worker thread. The upload flag is cleared only when the upload returns
-        /// normally; after an exception it stays set.
+        /// Runs on a worker thread. The upload flag is cleared when the upload returns or throws.
         /// </summary>
         public void ThreadGDUpload()
         {
@@ -267,6 +266,7 @@ namespace IxvaNex
             catch (System.Exception e)
             {
                 Console.WriteLine(e);
+                Constants.uploadrunning = false;
             }
         }
 
