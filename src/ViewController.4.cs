@@ -261,8 +261,7 @@ namespace IxvaNex
         }
 
         /// <summary>
-        /// Runs on a worker thread. The upload flag is cleared only when the upload returns
-        /// normally; after an exception it stays set.
+        /// Runs on a worker thread. The upload flag is cleared when the upload returns or throws.
         /// </summary>
         public void ThreadGDUpload()
         {
@@ -274,6 +273,7 @@ namespace IxvaNex
             catch (System.Exception e)
             {
                 Console.WriteLine(e);
+                Constants.uploadrunning = false;
             }
         }
 
@@ -428,12 +428,13 @@ namespace IxvaNex
 
         /// <summary>
         /// Rebuilds the folder tree from the server. It runs off the main thread and pushes every
-        /// UI update through BeginInvokeOnMainThread. stopLoad is checked before each folder so a
-        /// cancel takes effect between folders.
+        /// UI update through BeginInvokeOnMainThread; the node lists the outline view reads are
+        /// changed on the main thread only. stopLoad is checked before each folder so a cancel
+        /// takes effect between folders.
         /// </summary>
         public void getTreeview()
         {
-            nodeTree.Tab2TableList.Clear();
+            InvokeOnMainThread(() => nodeTree.Tab2TableList.Clear());
             // State 2 marks a node as checked for getCheckedNodes, so every folder starts out
             // selected.
             nodeTree.State = 2;
@@ -476,10 +477,11 @@ namespace IxvaNex
 
                             Node top = this.nodeTree;
                             string[] folder = s.Split(SepChar);
-                            // Parents are found by the second-to-last path segment alone. Two
-                            // parents with the same name resolve to the first match, and if
-                            // nothing matches, top becomes null.
-                            FindNode(ref top, folder[folder.Length - 2]);
+                            // Parents are found by their full path, so a name used under two
+                            // parents resolves to the right one. A parent that is not in the tree
+                            // leaves the folder at the top.
+                            if (FindNode(ref top, string.Join(SepChar, folder, 0, folder.Length - 1)) == 0)
+                                top = this.nodeTree;
                             BeginInvokeOnMainThread(() =>
                             {
                                 FolderStatus.StringValue = Constants.sourceEmail + " / " + s;
@@ -491,14 +493,12 @@ namespace IxvaNex
                             nc = new Node(folder[folder.Length - 1] + " (" + messageCount.ToString() + ")", folder[folder.Length - 1], s, messageCount);
 
 
-                            // nc is never null here. If the parent lookup failed, setting the
-                            // parent and adding the child throw, the catch below swallows the
-                            // error, and the folder is silently left out.
+                            // nc is never null here.
                             if (nc != null)
                             {
                                 nc.State = 2;
                                 nc.Parent = top;
-                                top.Tab2TableList.Add(nc);
+                                InvokeOnMainThread(() => top.Tab2TableList.Add(nc));
                             }
 
                         }
@@ -516,7 +516,7 @@ namespace IxvaNex
 
                             nc.Parent = this.nodeTree;
                             nc.State = 2;
-                            this.nodeTree.Tab2TableList.Add(nc);
+                            InvokeOnMainThread(() => this.nodeTree.Tab2TableList.Add(nc));
                         }
                     }
                     catch (Exception e)
@@ -560,8 +560,8 @@ namespace IxvaNex
         }
 
         /// <summary>
-        /// Depth-first search by Tag that returns the first match. found is a shared flag: once
-        /// set, the recursion unwinds without searching further.
+        /// Depth-first search by FullPath that returns the first match. found is a shared flag:
+        /// once set, the recursion unwinds without searching further.
         /// </summary>
         public Node searchFolder(Node node, string folder, ref int found)
         {
@@ -572,7 +572,7 @@ namespace IxvaNex
                     return null;
                 }
 
-                if (node.Tag == folder)
+                if (node.FullPath == folder)
                 {
                     found = 1;
                     return node;
