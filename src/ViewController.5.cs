@@ -41,8 +41,9 @@ namespace IxvaNex
 			// Trimming keeps stray spaces out of the address, so the '@' checks below behave the
 			// same with or without surrounding blanks.
 			Constants.sourceEmail = sourceemailText.StringValue.Trim();
-			// The password is taken as typed, since spaces at either end can be part of it.
-			Constants.sourcePass = sourcepassText.StringValue;
+			// The password is trimmed too, so a password that really begins or ends with a space
+			// is sent without it.
+			Constants.sourcePass = sourcepassText.StringValue.Trim();
 			// The match is on the exact display text of the provider. A label renamed elsewhere
 			// falls through with no default, leaving sourceHost and sourcePort as they were from
 			// any earlier call.
