@@ -104,6 +104,11 @@ namespace IxvaNex
 							}
 						}
 					}
+					else if (Constants.iLibFlag == 2)
+					{
+						// The sign-in used the Aspose client, so the run signs in with it too.
+						this.Tab1NextThread_Login(ref imapClient);
+					}
 				}
 				catch
 				{

@@ -47,10 +47,8 @@ namespace IxvaNex
                             try
                             {
                                 // If the first constructor threw, imapClient still holds whatever
-                                // the caller passed in, so this Dispose acts on that object. A
-                                // null argument would make this line throw, and that exception
-                                // escapes to the next catch.
-                                imapClient.Dispose();
+                                // the caller passed in, so this Dispose acts on that object, if any.
+                                imapClient?.Dispose();
                                 imapClient = new ImapClient("imap.mail.us-west-2.awsapps.com", port, Constants.sourceEmail, Constants.sourcePass) { Timeout = 10000 };
                             }
                             catch (Exception exp1)
@@ -59,14 +57,14 @@ namespace IxvaNex
                                 Log.WriteErrorLog(" " + errorMsg1 + " in VC.T1NT_L01002");
                                 try
                                 {
-                                    imapClient.Dispose();
+                                    imapClient?.Dispose();
                                     imapClient = new ImapClient("imap.mail.us-west-1.awsapps.com", port, Constants.sourceEmail, Constants.sourcePass) { Timeout = 10000 };
                                 }
                                 catch (Exception exp2)
                                 {
                                     string errorMsg2 = string.Format("{0} exception caught", exp2);
                                     Log.WriteErrorLog(" " + errorMsg2 + " in VC.T1NT_L01003");
-                                    imapClient.Dispose();
+                                    imapClient?.Dispose();
                                     // The alert is chosen from the first failure's message
                                     // (errorMsg), not from the last one. A wrong password on the
                                     // user's own host is therefore reported as a credentials
@@ -125,7 +123,7 @@ namespace IxvaNex
                             Log.WriteErrorLog(" " + errorMsg + " in VC.T1NT_L01004");
                             try
                             {
-                                imapClient.Dispose();
+                                imapClient?.Dispose();
                                 imapClient = new ImapClient("imap.europe.secureserver.net", port, Constants.sourceEmail, Constants.sourcePass) { Timeout = 10000 };
                             }
                             catch (Exception exp1)
@@ -134,14 +132,14 @@ namespace IxvaNex
                                 Log.WriteErrorLog(" " + errorMsg1 + " in VC.T1NT_L01005");
                                 try
                                 {
-                                    imapClient.Dispose();
+                                    imapClient?.Dispose();
                                     imapClient = new ImapClient("imap.asia.secureserver.net", port, Constants.sourceEmail, Constants.sourcePass) { Timeout = 10000 };
                                 }
                                 catch (Exception exp2)
                                 {
                                     string errorMsg2 = string.Format("{0} exception caught", exp2);
                                     Log.WriteErrorLog(" " + errorMsg2 + " in VC.T1NT_L01006");
-                                    imapClient.Dispose();
+                                    imapClient?.Dispose();
                                     if (errorMsg.IndexOf("Invalid Credentials", StringComparison.OrdinalIgnoreCase) != -1)
                                     {
                                         BeginInvokeOnMainThread(delegate
@@ -190,13 +188,12 @@ namespace IxvaNex
                                 Log.WriteErrorLog(" " + errorMsg + " in VC.T1NT_L01007");
                                 try
                                 {
-                                    imapClient.Dispose();
+                                    imapClient?.Dispose();
                                     string hostStr = Constants.sourceHost;
-                                    // Replace removes every "mail." in the host, not just a
-                                    // leading one. For example, "mail.example.com" becomes
-                                    // "example.com". If the host has no "mail.", this retry goes
-                                    // to the same host again.
-                                    hostStr = hostStr.Replace("mail.", "");
+                                    // Only a leading "mail." is removed. For example,
+                                    // "mail.example.com" becomes "example.com". If the host has no
+                                    // leading "mail.", this retry goes to the same host again.
+                                    hostStr = hostStr.StartsWith("mail.") ? hostStr.Substring(5) : hostStr;
                                     imapClient = new ImapClient(hostStr,port, Constants.sourceEmail, Constants.sourcePass) { Timeout = 15000 };
                                 }
                                 catch (Exception exp1)
@@ -205,7 +202,7 @@ namespace IxvaNex
                                     Log.WriteErrorLog(" " + errorMsg1 + " in VC.T1NT_L01008");
                                     try
                                     {
-                                        imapClient.Dispose();
+                                        imapClient?.Dispose();
                                         string hostStr = Constants.sourceHost;
                                         int domainIndex = Constants.sourceEmail.IndexOf("@");
                                         if (domainIndex != -1)
@@ -218,7 +215,7 @@ namespace IxvaNex
                                     {
                                         string errorMsg2 = string.Format("{0} exception caught", exp2);
                                         Log.WriteErrorLog(" " + errorMsg2 + " in VC.T1NT_L01009");
-                                        imapClient.Dispose();
+                                        imapClient?.Dispose();
                                         if (errorMsg.IndexOf("Invalid Credentials", StringComparison.OrdinalIgnoreCase) != -1)
                                         {
                                             BeginInvokeOnMainThread(delegate
@@ -267,7 +264,7 @@ namespace IxvaNex
                         Log.WriteErrorLog(" " + errorMsg + " in VC.T1NT_L010010");
                         try
                         {
-                            imapClient.Dispose();
+                            imapClient?.Dispose();
                             imapClient = new ImapClient("imap.notes.ap.collabserv.com", port, Constants.sourceEmail, Constants.sourcePass) { Timeout = 10000 };
                         }
                         catch(Exception exp1)
@@ -276,14 +273,14 @@ namespace IxvaNex
                             Log.WriteErrorLog(" " + errorMsg1 + " in VC.T1NT_L010011");
                             try
                             {
-                                imapClient.Dispose();
+                                imapClient?.Dispose();
                                 imapClient = new ImapClient("imap.notes.ce.collabserv.com", port, Constants.sourceEmail, Constants.sourcePass) { Timeout = 10000 };
                             }
                             catch (Exception exp2)
                             {
                                 string errorMsg2 = string.Format("{0} exception caught", exp2);
                                 Log.WriteErrorLog(" " + errorMsg2 + " in VC.T1NT_L010012");
-                                imapClient.Dispose();
+                                imapClient?.Dispose();
                                 if(errorMsg.IndexOf("Invalid Credentials",StringComparison.OrdinalIgnoreCase) != -1)
                                 {
                                     BeginInvokeOnMainThread(delegate
@@ -330,9 +327,9 @@ namespace IxvaNex
                         Log.WriteErrorLog(" " + errorMsg + " in VC.T1NT_L010013");
                         try
                         {
-                            imapClient.Dispose();
+                            imapClient?.Dispose();
                             string hostStr = Constants.sourceHost;
-                            hostStr = hostStr.Replace("mail.", "");
+                            hostStr = hostStr.StartsWith("mail.") ? hostStr.Substring(5) : hostStr;
                             imapClient = new ImapClient(hostStr, port, Constants.sourceEmail, Constants.sourcePass) { Timeout = 15000 };
                         }
                         catch (Exception exp1)
@@ -341,7 +338,7 @@ namespace IxvaNex
                             Log.WriteErrorLog(" " + errorMsg1 + " in VC.T1NT_L010014");
                             try
                             {
-                                imapClient.Dispose();
+                                imapClient?.Dispose();
                                 string hostStr = Constants.sourceHost;
                                 int domainIndex = Constants.sourceEmail.IndexOf("@");
                                 if (domainIndex != -1)
@@ -354,7 +351,7 @@ namespace IxvaNex
                             {
                                 string errorMsg2 = string.Format("{0} exception caught", exp2);
                                 Log.WriteErrorLog(" " + errorMsg2 + " in VC.T1NT_L010015");
-                                imapClient.Dispose();
+                                imapClient?.Dispose();
                                 if (errorMsg.IndexOf("Invalid Credentials", StringComparison.OrdinalIgnoreCase) != -1)
                                 {
                                     BeginInvokeOnMainThread(delegate
@@ -447,7 +444,7 @@ namespace IxvaNex
             catch (Exception exp)
             {
                 // This catches failures outside the per-host try blocks, for example a bad port
-                // string or a Dispose on a null client. It uses the same text-matching rules to
+                // string. It uses the same text-matching rules to
                 // pick an alert.
                 string errorMsg = string.Format("{0} exception caught", exp);
                 Log.WriteErrorLog(" " + errorMsg + " in VC.T1NT_L03");
