@@ -1,7 +1,6 @@
 #!/usr/bin/env bash
 # Test IMAP server for runs and tests: Debian's dovecot-imapd on 127.0.0.1, from a private config dir, standing in
-# for the providers' IMAP servers. Serves the issue "Sign in to the source mailbox and load its folder tree
-# (MailBee replacement, test IMAP server)" and the backup/copy issues that read or write mail through it.
+# for the providers' IMAP servers.
 #
 #   scripts/test-imap-server.sh start   install dovecot-imapd if missing, seed the mailboxes afresh, (re)start, wait
 #   scripts/test-imap-server.sh stop

@@ -1,7 +1,5 @@
 // Replaces Aspose.Email's IMAP client (Aspose.Email.Clients.Imap.ImapClient and its folder/message info types) over
-// MailKit: the source sign-in fallback and reading, and the destination account the copy writes into. Serves the
-// issues "Sign in to the source mailbox and load its folder tree (MailBee replacement, test IMAP server)" and "Copy
-// the chosen folders into another mail account (Gmail, Yahoo, Outlook.com, Office 365, Rediffmail, IMAP)". Only the
+// MailKit: the source sign-in fallback and reading, and the destination account the copy writes into. Only the
 // members the app calls; each does its work on the server, and failures carry MailKit's exceptions with the
 // server's own response text.
 using System;

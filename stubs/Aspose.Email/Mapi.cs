@@ -1,6 +1,5 @@
 // Replaces Aspose.Email's MAPI view of a message (Aspose.Email.Mapi: MapiMessage, MapiAttachment, properties)
-// over MimeKit: the fields the CSV, HTML, MHT, OLM and PST paths read. Serves the issues "Back up to local files:
-// EML, EMLx, MSG, HTML, MHT, MBOX, CSV, Thunderbird; ..." and "Back up to PST, OLM, PDF, DOC and TXT". Only the
+// over MimeKit: the fields the CSV, HTML, MHT, OLM and PST paths read. Only the
 // members the app calls.
 using System;
 using System.Collections.Generic;

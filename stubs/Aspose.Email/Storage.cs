@@ -1,6 +1,5 @@
 // Replaces Aspose.Email's mbox writer (Aspose.Email.Storage.Mbox) over MimeKit, and stands in for its PST store
-// (Aspose.Email.Storage.Pst). Serves the issues "Back up to local files: EML, EMLx, MSG, HTML, MHT, MBOX, CSV,
-// Thunderbird; ..." (mbox) and "Back up to PST, OLM, PDF, DOC and TXT" (PST). Only the members the app calls.
+// (Aspose.Email.Storage.Pst). Only the members the app calls.
 //
 // PST: no served package writes PST files, so PersonalStorage is a plain stand-in, not a PST writer. Its file, at
 // the path given, is a ZIP archive: one entry "A/B/" per folder (each name escaped with Uri.EscapeDataString,

@@ -1,4 +1,4 @@
-// Replacement for Aspose.Words (issue "Back up to PST, OLM, PDF, DOC and TXT"): loads the HTML the
+// Replacement for Aspose.Words: loads the HTML the
 // engine wrote and saves its text (the header block and the body) as plain text, as a PDF through
 // PDFsharp 6.2.4, or as a Word document through DocumentFormat.OpenXml. Only what src calls.
 using System;

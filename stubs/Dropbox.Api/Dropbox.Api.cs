@@ -1,5 +1,5 @@
-// Stands in for Dropbox.Api, the Dropbox .NET SDK (not served), for issue "Authorise and back up to Google Drive and
-// Dropbox": only the members src/DropBox.cs calls, under their real names. The account is the local folder named by
+// Stands in for Dropbox.Api, the Dropbox .NET SDK (not served): only the members src/DropBox.cs calls, under their
+// real names. The account is the local folder named by
 // the environment variable IXVANEX_DROPBOX_DIR; an upload is written there under its Dropbox path. There is no Dropbox
 // sign-in here: while that folder exists, the authorise address handed out is the caller's own redirect address
 // carrying a code (as if the user had approved at once), and that code is exchanged for a token the uploads accept;

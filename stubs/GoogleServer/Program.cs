@@ -1,5 +1,5 @@
-// Stands in for Google's sign-in servers (the OAuth 2.0 authorise and token endpoints) and the Google Drive v3 server,
-// for issue "Authorise and back up to Google Drive and Dropbox". It answers on 127.0.0.1:<port> the calls that
+// Stands in for Google's sign-in servers (the OAuth 2.0 authorise and token endpoints) and the Google Drive v3 server.
+// It answers on 127.0.0.1:<port> the calls that
 // src/GoogleDrive.cs makes through the Google client libraries, and keeps the drive as real folders and files under
 // <storeDir>. The sign-in approves at once: the authorise address redirects straight back with a code.
 // Start: dotnet run --project stubs/GoogleServer -- <port> <storeDir>

@@ -1,6 +1,5 @@
 // Replaces MailBee.NET's IMAP client and MIME message (MailBee.ImapMail.Imap, FolderCollection, Folder,
-// MailBee.Mime.MailMessage), handing the work on to MailKit/MimeKit. Serves the issue "Sign in to the source
-// mailbox and load its folder tree (MailBee replacement, test IMAP server)". Only the members the app calls.
+// MailBee.Mime.MailMessage), handing the work on to MailKit/MimeKit. Only the members the app calls.
 using System;
 using System.Collections.Generic;
 using System.IO;

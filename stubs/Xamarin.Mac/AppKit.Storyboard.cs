@@ -1,4 +1,4 @@
-// Stand-in of the macOS host (AppKit/Foundation) for issue "Build, start and the window":
+// Stand-in of the macOS host (AppKit/Foundation):
 // the storyboard loader. It reads the subset of Xcode's storyboard XML that Main.storyboard uses
 // (scenes, controllers, views and their cells, outlets, actions, segues): it creates the objects
 // of a scene (custom classes through their (IntPtr) constructor), sets the [Outlet] properties,

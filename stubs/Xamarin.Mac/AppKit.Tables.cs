@@ -1,4 +1,4 @@
-// Stand-in of the macOS host (AppKit/Foundation) for issue "Build, start and the window":
+// Stand-in of the macOS host (AppKit/Foundation):
 // view-based NSTableView / NSOutlineView with their data sources and delegates. The rows are
 // what the data source gives (for an outline view, the expanded items), drawn through the
 // delegate's GetViewForItem / GetView whenever the main loop shows or ticks them.

@@ -1,4 +1,4 @@
-// Stand-in of the macOS host (AppKit/Foundation) for issue "Build, start and the window":
+// Stand-in of the macOS host (AppKit/Foundation):
 // the views and controls the program calls, each keeping its state (value, title, hidden,
 // enabled, items and selection) so that the main loop (Host.cs) can act on them and show them.
 using System;

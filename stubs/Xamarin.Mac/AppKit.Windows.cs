@@ -1,4 +1,4 @@
-// Stand-in of the macOS host (AppKit/Foundation) for issue "Build, start and the window":
+// Stand-in of the macOS host (AppKit/Foundation):
 // windows, view controllers and their sheets, segues, the application and its delegate, and the
 // modal alert and open panel, which take their answers from the main loop (Host.cs).
 using System;

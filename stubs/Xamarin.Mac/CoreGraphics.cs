@@ -1,4 +1,4 @@
-// Stand-in of the macOS host (AppKit/Foundation) for issue "Build, start and the window":
+// Stand-in of the macOS host (AppKit/Foundation):
 // CoreGraphics' CGRect, the frame of the views the program builds in code.
 using System.Runtime.InteropServices;
 

@@ -1,4 +1,4 @@
-// Stand-in of the macOS host (AppKit/Foundation) for issue "Build, start and the window":
+// Stand-in of the macOS host (AppKit/Foundation):
 // the Foundation members the program calls (NSObject with the main-thread calls, NSString,
 // notifications, NSUrl, NSBundle and the Register/Outlet/Action attributes).
 using System;

@@ -1,4 +1,4 @@
-// Stand-in of the macOS host (AppKit/Foundation) for issue "Build, start and the window":
+// Stand-in of the macOS host (AppKit/Foundation):
 // NSApplication.Main's body. It loads Main.storyboard, shows the window and runs the main loop:
 // the queue of main-thread work (BeginInvokeOnMainThread, the SynchronizationContext that
 // BackgroundWorker posts to) and the user's actions read from standard input, one a line:

@@ -1,4 +1,4 @@
-// Replacement helper for iText 7 and Aspose.Words (issue "Back up to PST, OLM, PDF, DOC and TXT"):
+// Replacement helper for iText 7 and Aspose.Words:
 // PDFsharp 6 finds no fonts on Linux by itself, so every family (Helvetica included) is drawn with
 // DejaVu Sans from Debian's fonts-dejavu-core. Compiled into both stub assemblies.
 using System.IO;

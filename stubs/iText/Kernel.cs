@@ -1,4 +1,4 @@
-// Replacement for iText 7.1 (kernel part; issue "Back up to PST, OLM, PDF, DOC and TXT"), written over
+// Replacement for iText 7.1 (kernel part), written over
 // PDFsharp 6.2.4: opens a PDF, embeds files in its /Names /EmbeddedFiles tree, keeps the pages for the
 // watermark drawing, and writes the result to the writer's path on Close. Only what src calls.
 using System.Collections.Generic;

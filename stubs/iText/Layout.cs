@@ -1,4 +1,4 @@
-// Replacement for iText 7.1 (layout part; issue "Back up to PST, OLM, PDF, DOC and TXT"), written over
+// Replacement for iText 7.1 (layout part), written over
 // PDFsharp 6.2.4: Canvas.ShowTextAligned really draws the paragraph's text on the canvas's page, in its
 // colour and opacity, so a text extractor finds it. Only what src calls.
 using PdfSharp.Drawing;

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace IxvaNex.Tests
 {
-	// Issue 7: authorising Google Drive (against the stand-in server) and Dropbox (its account folder), the backup of
+	// Authorising Google Drive (against the stand-in server) and Dropbox (its account folder), the backup of
 	// alice's mailbox uploaded as .eml, and a failed upload.
 	public class CloudBackupTests
 	{

@@ -9,7 +9,7 @@ using static IxvaNex.Tests.LocalFileBackupTests;
 
 namespace IxvaNex.Tests
 {
-	// Issue 5: Start Backup to PST, OLM, PDF, DOC and TXT against alice's mailbox on the test IMAP server.
+	// Start Backup to PST, OLM, PDF, DOC and TXT against alice's mailbox on the test IMAP server.
 	public class DocumentBackupTests
 	{
 		[Fact]

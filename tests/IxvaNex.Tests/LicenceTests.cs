@@ -4,7 +4,7 @@ using Xunit;
 
 namespace IxvaNex.Tests
 {
-	// Issue "Licence: the product type at start, Activation, and resuming an interrupted backup": the edition shown at start, the refused activation, and resuming an interrupted backup.
+	// The edition shown at start, the refused activation, and resuming an interrupted backup.
 	public class LicenceTests
 	{
 		const string Demo = "WINDOW: " + Constants.demoProductName;

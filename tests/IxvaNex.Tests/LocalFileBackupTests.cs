@@ -7,7 +7,7 @@ using Xunit;
 
 namespace IxvaNex.Tests
 {
-	// Issue 4: Start Backup to local files (EML, EMLx, MSG, HTML, MHT, MBOX, CSV, Thunderbird) against alice's
+	// Start Backup to local files (EML, EMLx, MSG, HTML, MHT, MBOX, CSV, Thunderbird) against alice's
 	// mailbox on the test IMAP server, with the filters, the selective-folder options, Stop and the trial limit.
 	public class LocalFileBackupTests
 	{

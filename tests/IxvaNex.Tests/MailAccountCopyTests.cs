@@ -7,7 +7,7 @@ using Xunit;
 
 namespace IxvaNex.Tests
 {
-	// Issue 6: copying the chosen folders into another mail account, the export type "IMAP" against the test server
+	// Copying the chosen folders into another mail account, the export type "IMAP" against the test server
 	// (alice's mailbox into bob's).
 	public class MailAccountCopyTests
 	{

@@ -2,7 +2,7 @@ using Xunit;
 
 namespace IxvaNex.Tests
 {
-	// Issue "Sign in to the source mailbox and load its folder tree".
+	// Signing in to the source mailbox and loading its folder tree.
 	public class SignInTests
 	{
 		[Fact]

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace IxvaNex.Tests
 {
-	// Issue "Build, start and the window": the window a user sees and works before any sign-in.
+	// The window a user sees and works before any sign-in.
 	public class WindowTests
 	{
 		static string Line(string output, string prefix) => output.Split('\n').LastOrDefault(l => l.StartsWith(prefix));
