@@ -13,7 +13,7 @@ using Google.Apis.Drive.v3.Data;
 using Google.Apis.Requests;
 using System.Security.Cryptography.X509Certificates;
 using System.Security.Authentication;
-using MailBeeNetCore;
+using MailBee;
 using iText.Kernel.Pdf;
 using iText.Layout;
 using iText.Kernel.Pdf.Canvas.Parser.Listener;
@@ -22,7 +22,7 @@ using iText.Layout.Element;
 using Dropbox.Api;
 using Dropbox.Api.Files;
 using Paragraph = iText.Layout.Element.Paragraph;
-using MailBeeNetCore.Mail;
+using MailBee.Mime;
 
 namespace IxvaNex
 {

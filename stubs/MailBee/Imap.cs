@@ -140,5 +140,3 @@ namespace MailBee.Mime
 // Namespaces the app imports without using a type from them.
 namespace MailBee { internal static class NamespacePlaceholder { } }
 namespace MailBee.Security { internal static class NamespacePlaceholder { } }
-namespace MailBeeNetCore { internal static class NamespacePlaceholder { } }
-namespace MailBeeNetCore.Mail { internal static class NamespacePlaceholder { } }
