@@ -37,7 +37,7 @@ namespace IxvaNex
 			{ // root item
 				return Tab2TableList[(int)childIndex];
 			}
-			return (NSObject)((Node)item).Tab2TableList[(int)childIndex];
+			return ((Node)item).Tab2TableList[(int)childIndex];
 		}
 
 		public override bool ItemExpandable(NSOutlineView outlineView, NSObject item)
