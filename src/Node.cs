@@ -16,7 +16,7 @@ namespace IxvaNex
 		}
 
 		public int State { get; set; }
-		internal bool isItemgroup = Convert.ToBoolean(0);
+		internal bool isItemgroup = false;
 		public int MSGCount { get; set; }
 		public bool IsItemGroup
 		{
