@@ -124,7 +124,6 @@ namespace IxvaNex
 
 			button.Activated += (object sender, EventArgs e) =>
 			{
-				var bt = (NSButton)sender;
 				if (node.State == 1 || node.State == 0)
 					node.State = 2;
 				else if (node.State == 2)
@@ -139,9 +138,8 @@ namespace IxvaNex
 			cellView.ImageView = new NSImageView(new CGRect(22, 0, 16, 16));
 			cellView.AddSubview(cellView.ImageView);
 			// is the specified tableColumn the one we want to present ?
-			string tc = tableColumn.Title;
 			string defaulticon = "Folder.png";
-			if (tc == "Folders")
+			if (tableColumn.Title == "Folders")
 			{
 				if (node.Files.ToLower().Trim().Contains("contact") || node.Files.ToLower().Trim().Contains("addressbook") || node.Files.ToLower().Trim().Contains("whitelist") || node.Files.ToLower().Trim().Contains("blacklist") || node.Files.ToLower().Trim().Contains("kontakte") || node.Files.ToLower().Trim().Contains("addressbuch"))
 					defaulticon = "Contact.png";
