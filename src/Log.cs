@@ -58,9 +58,7 @@ namespace IxvaNex
 
 					StreamWriter sw = new StreamWriter (fs);
 
-					string str = Constants.PRODUCTNAMEDIR + " config Info";
-
-					sw.WriteLine (str);
+					sw.WriteLine (Constants.PRODUCTNAMEDIR + " config Info");
 					sw.Close ();
 					fs.Close ();
 				}
