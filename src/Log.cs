@@ -9,14 +9,14 @@ namespace IxvaNex
 	public class Log
 	{
 		//Write InfoFile Entries
-		public static bool WriteLog(string str)
+		public static bool WriteLog(string message)
 		{
 			try
 			{
 				FileStream fs = new FileStream(Environment.GetFolderPath(Environment.SpecialFolder.Desktop) + "/MineNix/EmailBackup/SavingLog.txt", FileMode.Append, FileAccess.Write);
 
 				StreamWriter sw = new StreamWriter(fs);
-				sw.WriteLine(str);
+				sw.WriteLine(message);
 				sw.Close();
 				fs.Close();
 				return true;
@@ -26,14 +26,14 @@ namespace IxvaNex
 			}
 		}
 		//Write Error Logs
-		public static bool WriteErrorLog(string str)
+		public static bool WriteErrorLog(string message)
 		{
 			try
 			{
 				FileStream fs = new FileStream(Environment.GetFolderPath(Environment.SpecialFolder.Desktop) + "/IxvaNexErrorLog.txt", FileMode.Append, FileAccess.Write);
 
 				StreamWriter sw = new StreamWriter(fs);
-				sw.WriteLine(DateTime.Now.ToString() + " " + str);
+				sw.WriteLine(DateTime.Now.ToString() + " " + message);
 				sw.Close();
 				fs.Close();
 				return true;
@@ -91,24 +91,24 @@ namespace IxvaNex
 				StreamReader sr = new StreamReader(fs);
 
 				int Cnt = 0;
-				string str;
-				while ((str = sr.ReadLine()) != null)
+				string line;
+				while ((line = sr.ReadLine()) != null)
 				{
 					if (Cnt > 0)
 					{
-						if (Security.Decrypt(str, Constants.encdeckey).StartsWith(sScanInfoData + ","))
+						if (Security.Decrypt(line, Constants.encdeckey).StartsWith(sScanInfoData + ","))
 						{
 							flag = true;
-							str = Security.Encrypt(sScanInfoData + "," + iLastCount.ToString(), Constants.encdeckey);
+							line = Security.Encrypt(sScanInfoData + "," + iLastCount.ToString(), Constants.encdeckey);
 						}
 					}
-					sw.WriteLine(str);
+					sw.WriteLine(line);
 					Cnt++;
 				}
 				if (!flag)
 				{
-					str = Security.Encrypt(sScanInfoData + "," + iLastCount.ToString(), Constants.encdeckey);
-					sw.WriteLine(str);
+					line = Security.Encrypt(sScanInfoData + "," + iLastCount.ToString(), Constants.encdeckey);
+					sw.WriteLine(line);
 				}
 				sw.Close();
 				fs2.Close();
@@ -138,10 +138,10 @@ namespace IxvaNex
 				StreamReader sr = new StreamReader(fs);
 
 				int Cnt = 0;
-				string str;
-				while ((str = sr.ReadLine()) != null)
+				string line;
+				while ((line = sr.ReadLine()) != null)
 				{
-					string decrpted_string = Security.Decrypt(str, Constants.encdeckey);
+					string decrpted_string = Security.Decrypt(line, Constants.encdeckey);
 					if (Cnt > 0)
 					{
 						data.Add(decrpted_string);
@@ -178,12 +178,12 @@ namespace IxvaNex
 				using StreamReader sr = new StreamReader(fs);
 
 				int Cnt = 0;
-				string str;
-				while ((str = sr.ReadLine()) != null)
+				string line;
+				while ((line = sr.ReadLine()) != null)
 				{
 					if (Cnt > 0)
 					{
-						string str_decrypt_data = Security.Decrypt(str, Constants.encdeckey);
+						string str_decrypt_data = Security.Decrypt(line, Constants.encdeckey);
 
 						int indexofLast = str_decrypt_data.LastIndexOf(",");
 						if (indexofLast != -1)
@@ -231,19 +231,19 @@ namespace IxvaNex
 				StreamReader sr = new StreamReader(fs);
 
 				int Cnt = 0;
-				string str;
-				while ((str = sr.ReadLine()) != null)
+				string line;
+				while ((line = sr.ReadLine()) != null)
 				{
 					if (Cnt > 0)
 					{
-						string str_decrypt_data = Security.Decrypt(str, Constants.encdeckey);
+						string str_decrypt_data = Security.Decrypt(line, Constants.encdeckey);
 						if (str_decrypt_data.StartsWith(sScanInfoData + ","))
 						{
 							Cnt++;
 							continue;
 						}
 					}
-					sw.WriteLine(str);
+					sw.WriteLine(line);
 					Cnt++;
 				}
 				sw.Close();
@@ -280,12 +280,12 @@ namespace IxvaNex
 				using StreamReader sr = new StreamReader(fs);
 
 				int Cnt = 0;
-				string str;
-				while ((str = sr.ReadLine()) != null)
+				string line;
+				while ((line = sr.ReadLine()) != null)
 				{
 					if (Cnt > 0)
 					{
-						string str_decrypt_data = Security.Decrypt(str, Constants.encdeckey);
+						string str_decrypt_data = Security.Decrypt(line, Constants.encdeckey);
 						foreach (Node nNode in lList)
 						{
 							string data = folder + "," + nNode.FullPath;
