@@ -75,9 +75,9 @@ namespace IxvaNex
 			try
 			{
 				bool flag = false;
-				String strOs = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
-				strOs = strOs + "/MineNix/" + Constants.PRODUCTNAMEDIR;
-				string infoFile1 = strOs + "/temp";
+				String privateDir = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
+				privateDir = privateDir + "/MineNix/" + Constants.PRODUCTNAMEDIR;
+				string infoFile1 = privateDir + "/temp";
 
 				if (File.Exists(infoFile1))
 				{
@@ -86,7 +86,7 @@ namespace IxvaNex
 				using FileStream fs2 = new FileStream(infoFile1, FileMode.Append, FileAccess.Write);
 				using StreamWriter sw = new StreamWriter(fs2);
 
-				string infoFile = strOs + "/" + Constants.Info_File;
+				string infoFile = privateDir + "/" + Constants.Info_File;
 				FileStream fs = new FileStream(infoFile, FileMode.Open, FileAccess.Read);
 				StreamReader sr = new StreamReader(fs);
 
@@ -130,9 +130,9 @@ namespace IxvaNex
 
 			try
 			{
-				String strOs = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
-				strOs = strOs + "/MineNix/" + Constants.PRODUCTNAMEDIR;
-				string infoFile = strOs + "/" + Constants.Info_File;
+				String privateDir = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
+				privateDir = privateDir + "/MineNix/" + Constants.PRODUCTNAMEDIR;
+				string infoFile = privateDir + "/" + Constants.Info_File;
 				FileStream fs = new FileStream(infoFile, FileMode.Open, FileAccess.Read);
 
 				StreamReader sr = new StreamReader(fs);
@@ -164,9 +164,9 @@ namespace IxvaNex
 			try
 			{
 
-				String strOs = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
-				strOs = strOs + "/MineNix/" + Constants.PRODUCTNAMEDIR;
-				string infoFile = strOs + "/" + Constants.Info_File;
+				String privateDir = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
+				privateDir = privateDir + "/MineNix/" + Constants.PRODUCTNAMEDIR;
+				string infoFile = privateDir + "/" + Constants.Info_File;
 
 				if (!File.Exists(infoFile))
 				{
@@ -215,9 +215,9 @@ namespace IxvaNex
 		{
 			try
 			{
-				String strOs = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
-				strOs = strOs + "/MineNix/" + Constants.PRODUCTNAMEDIR;
-				string infoFile1 = strOs + "/temp";
+				String privateDir = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
+				privateDir = privateDir + "/MineNix/" + Constants.PRODUCTNAMEDIR;
+				string infoFile1 = privateDir + "/temp";
 
 				if (File.Exists(infoFile1))
 				{
@@ -226,7 +226,7 @@ namespace IxvaNex
 				using FileStream fs2 = new FileStream(infoFile1, FileMode.Append, FileAccess.Write);
 				using StreamWriter sw = new StreamWriter(fs2);
 
-				string infoFile = strOs + "/" + Constants.Info_File;
+				string infoFile = privateDir + "/" + Constants.Info_File;
 				FileStream fs = new FileStream(infoFile, FileMode.Open, FileAccess.Read);
 				StreamReader sr = new StreamReader(fs);
 
@@ -265,9 +265,9 @@ namespace IxvaNex
 			try
 			{
 
-				String strOs = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
-				strOs = strOs + "/MineNix/" + Constants.PRODUCTNAMEDIR;
-				string infoFile = strOs + "/" + Constants.Info_File;
+				String privateDir = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
+				privateDir = privateDir + "/MineNix/" + Constants.PRODUCTNAMEDIR;
+				string infoFile = privateDir + "/" + Constants.Info_File;
 
 				if (!File.Exists(infoFile))
 				{
