@@ -207,7 +207,7 @@ namespace IxvaNex
 								var index = Constants.sourceEmail.IndexOf("@");
 								if (index != -1)
 								{
-									sourceemail_domain = (string)Constants.sourceEmail.Substring(index + 1);
+									sourceemail_domain = Constants.sourceEmail.Substring(index + 1);
 								}
 								Constants.sourceClient = new Aspose.Email.Clients.Imap.ImapClient(sourceemail_domain, ports, Constants.sourceEmail, Constants.sourcePass);
 								Constants.sourceClient.Timeout = 15000;
@@ -347,7 +347,7 @@ namespace IxvaNex
 								var index = Constants.sourceEmail.IndexOf("@");
 								if (index != -1)
 								{
-									sourceemail_domain = (string)Constants.sourceEmail.Substring(index + 1);
+									sourceemail_domain = Constants.sourceEmail.Substring(index + 1);
 								}
 								Constants.sourceClient = new Aspose.Email.Clients.Imap.ImapClient(sourceemail_domain, ports, Constants.sourceEmail, Constants.sourcePass);
 								Constants.sourceClient.Timeout = 15000;
