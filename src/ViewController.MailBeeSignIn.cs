@@ -614,12 +614,12 @@ namespace IxvaNex
 
         /// <summary>
         /// Runs the same login sequence as the parameterless overload, but hands the Imap object
-        /// back through ojmailbee instead of Constants.objMailBee. The caller gets the object used
+        /// back through imap instead of Constants.objMailBee. The caller gets the object used
         /// for the last attempt whether or not it logged in. Returns 0 on the first successful
         /// login and 1 otherwise. TryImapLogin sets sourceLoginFlag true on success; it is set
         /// false only after every host fails.
         /// </summary>
-        public int Tab1NextThread_LoginForLib1(ref Imap ojmailbee)
+        public int Tab1NextThread_LoginForLib1(ref Imap imap)
         {
             try
             {
@@ -629,7 +629,7 @@ namespace IxvaNex
                 port = int.Parse(Constants.sourcePort);
                 // Each named-source branch below replaces this instance, so it is the one used
                 // only for an unlisted source.
-                ojmailbee = new Imap();
+                imap = new Imap();
 
                 // Hosts are delegates, so each one is worked out only when its attempt runs. An
                 // exception while building a host, such as from a null sourceHost or sourceEmail,
@@ -658,31 +658,31 @@ namespace IxvaNex
                 string source = Constants.selectedSource;
                 if (source == "Amazon Workmail")
                 {
-                    ojmailbee = new Imap();
+                    imap = new Imap();
                     hosts = new Func<string>[] { givenHost, () => "imap.mail.us-west-2.awsapps.com", () => "imap.mail.us-west-1.awsapps.com" };
                     errorCodes = new[] { "T1NT_LFL101001", "T1NT_LFL101002", "T1NT_LFL101003" };
                 }
                 else if (source == "GoDaddy")
                 {
-                    ojmailbee = new Imap();
+                    imap = new Imap();
                     hosts = new Func<string>[] { givenHost, () => "imap.europe.secureserver.net", () => "imap.asia.secureserver.net" };
                     errorCodes = new[] { "T1NT_LFL101004", "T1NT_LFL101005", "T1NT_LFL101006" };
                 }
                 else if (source == "Horde Webmail")
                 {
-                    ojmailbee = new Imap();
+                    imap = new Imap();
                     hosts = new Func<string>[] { givenHost, hostWithoutMailPrefix, hostFromEmail };
                     errorCodes = new[] { "T1NT_LFL101007", "T1NT_LFL101008", "T1NT_LFL101009" };
                 }
                 else if (source == "IBM Verse")
                 {
-                    ojmailbee = new Imap();
+                    imap = new Imap();
                     hosts = new Func<string>[] { givenHost, () => "imap.notes.ap.collabserv.com", () => "imap.notes.ce.collabserv.com" };
                     errorCodes = new[] { "T1NT_LFL101010", "T1NT_LFL1010011", "T1NT_LFL1010012" };
                 }
                 else if (Array.IndexOf(genericImapSources, source) >= 0)
                 {
-                    ojmailbee = new Imap();
+                    imap = new Imap();
                     hosts = new Func<string>[] { givenHost, hostWithoutMailPrefix, hostFromEmail };
                     errorCodes = new[] { "T1NT_LFL1010013", "T1NT_LFL1010014", "T1NT_LFL101015" };
                 }
@@ -700,7 +700,7 @@ namespace IxvaNex
                 {
                     // TryImapLogin sets sourceLoginFlag true before returning true, so nothing
                     // more is needed here.
-                    if (TryImapLogin(ojmailbee, hosts[attempt], port, errorCodes[attempt]))
+                    if (TryImapLogin(imap, hosts[attempt], port, errorCodes[attempt]))
                     {
                         return 0;
                     }
