@@ -577,10 +577,10 @@ namespace IxvaNex
                 // When isthunderbirdinstalled returns the exact string "Not Found", the path is
                 // cleared and the user must choose a folder. Any other return value is used as the
                 // path.
-                string strtext = isthunderbirdinstalled();
-                if (strtext != "Not Found")
+                string thunderbirdPath = isthunderbirdinstalled();
+                if (thunderbirdPath != "Not Found")
                 {
-                    destPath.StringValue = strtext;
+                    destPath.StringValue = thunderbirdPath;
                 }
                 else
                 {
@@ -725,7 +725,7 @@ namespace IxvaNex
                 try
                 {
                     bool bFound = false;
-                    string guid="";
+                    string profileEmail="";
                     bool bnewprofile = false;
                     // With profiles in the list, free text in the box wins over the selected
                     // index. A typed value counts as an existing profile only if it exactly
@@ -734,7 +734,7 @@ namespace IxvaNex
                     {
                         if (AuthCombo.StringValue != null && AuthCombo.StringValue.Length > 0)
                         {
-                            guid = AuthCombo.StringValue;
+                            profileEmail = AuthCombo.StringValue;
                             for (int i = 0; i < AuthCombo.Count; i++)
                             {
                                 try
@@ -772,14 +772,14 @@ namespace IxvaNex
                         }
                         else
                         {
-                            guid = AuthCombo.GetItemObject(AuthCombo.SelectedIndex).ToString();
+                            profileEmail = AuthCombo.GetItemObject(AuthCombo.SelectedIndex).ToString();
                         }
                     }
                     else
                     {
-                        guid = AuthCombo.StringValue;
+                        profileEmail = AuthCombo.StringValue;
                         // The prompt the box shows after this alert is no profile.
-                        if (guid.Length <= 0 || guid == "Enter google drive profile email id")
+                        if (profileEmail.Length <= 0 || profileEmail == "Enter google drive profile email id")
                         {
                             new NSAlert()
                             {
@@ -818,19 +818,19 @@ namespace IxvaNex
                                 try
                                 {
                                     FileInfo file = new FileInfo(currentFile);
-                                    var dest = file.Name;
+                                    var fileName = file.Name;
                                     // A parked token file is named "<profile>___<original name>".
                                     // A file without the triple underscore is the active one and
                                     // is skipped here.
-                                    var dest1 = dest.IndexOf("___");
-                                    if (dest1 != -1)
+                                    var separatorIndex = fileName.IndexOf("___");
+                                    if (separatorIndex != -1)
                                     {
-                                        var dest2 = dest.Substring(0, dest1);
-                                        if (dest2 == guid)
+                                        var namePart = fileName.Substring(0, separatorIndex);
+                                        if (namePart == profileEmail)
                                         {
-                                            dest2 = dest.Remove(0, dest1 + 3);
-                                            System.IO.File.Move(currentFile, directoryToken + "/" + dest2);
-                                            Constants.strSelectedGDProfile = guid;
+                                            namePart = fileName.Remove(0, separatorIndex + 3);
+                                            System.IO.File.Move(currentFile, directoryToken + "/" + namePart);
+                                            Constants.strSelectedGDProfile = profileEmail;
                                             break;
                                         }
                                     }
@@ -863,8 +863,8 @@ namespace IxvaNex
                             // then cleared.
                             if (bnewprofile)
                             {
-                                var selectedRole = new NSString(guid);
-                                AuthCombo.Add(selectedRole);
+                                var profileItem = new NSString(profileEmail);
+                                AuthCombo.Add(profileItem);
                                 AuthCombo.StringValue = "";
                             }
                             else
@@ -873,8 +873,8 @@ namespace IxvaNex
                                 {
                                     try
                                     {
-                                        var selectedRole = new NSString(guid);
-                                        AuthCombo.Add(selectedRole);
+                                        var profileItem = new NSString(profileEmail);
+                                        AuthCombo.Add(profileItem);
                                         AuthCombo.StringValue = "";
                                     }
                                     catch (Exception ex2)
@@ -895,7 +895,7 @@ namespace IxvaNex
                                 if (currentFile.IndexOf("___") == -1)
                                 {
                                     FileInfo file = new FileInfo(currentFile);
-                                    string dest = directoryToken + "/" + guid + "___" + file.Name;
+                                    string dest = directoryToken + "/" + profileEmail + "___" + file.Name;
                                     System.IO.File.Move(currentFile, dest);
                                     break;
                                 }
