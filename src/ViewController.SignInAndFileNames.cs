@@ -774,7 +774,7 @@ namespace IxvaNex
         /// </summary>
         public static string get_email_file_path_using_message(MapiMessage msg, int message_num, string folder_name)
         {
-            var c_array = Path.GetInvalidFileNameChars();
+            var invalidChars = Path.GetInvalidFileNameChars();
             // pad_with_zero.Length + 1 is passed as pad_len, so the separator character is counted
             // in the length budget.
             string pad_with_zero = "[" + message_num + "]" + Constants.ext;
@@ -794,7 +794,7 @@ namespace IxvaNex
             var email_file_name = get_email_file_name(from, subject, msg.DeliveryTime, folder_name.Length, (pad_with_zero.Length) + 1, message_num);
             // Characters that are invalid in a file name, including the directory separator, are
             // replaced with "_" in the built name. The folder name is not changed.
-            foreach (var ch in c_array)
+            foreach (var ch in invalidChars)
             {
                 email_file_name = email_file_name.Replace(ch.ToString(), "_");
             }
