@@ -21,10 +21,10 @@ namespace IxvaNex
 		{
 			try
 			{
-				int ports = 993;
+				int port = 993;
 				// The 993 default is overwritten here. A non-numeric or empty sourcePort throws a
 				// FormatException, which goes to the outer catch and shows IMAPAlert.
-				ports = int.Parse(Constants.sourcePort);
+				port = int.Parse(Constants.sourcePort);
 				// Each named provider gets three tries. First the host the user entered, then two
 				// fixed regional hosts, all on the same port. Each try sets a new client into
 				// Constants.sourceClient.
@@ -32,7 +32,7 @@ namespace IxvaNex
 				{
 					try
 					{
-						Constants.sourceClient = new Aspose.Email.Clients.Imap.ImapClient(Constants.sourceHost, ports, Constants.sourceEmail, Constants.sourcePass);
+						Constants.sourceClient = new Aspose.Email.Clients.Imap.ImapClient(Constants.sourceHost, port, Constants.sourceEmail, Constants.sourcePass);
 						// The timeout is in milliseconds (10 s). It is set only after construction
 						// returns, so it does not apply to anything the constructor itself does.
 						Constants.sourceClient.Timeout = 10000;
@@ -48,7 +48,7 @@ namespace IxvaNex
 						{
 							Constants.sourceClient?.Dispose();
 							// First regional fallback, used when the entered host fails.
-							Constants.sourceClient = new Aspose.Email.Clients.Imap.ImapClient("imap.mail.us-west-2.awsapps.com", ports, Constants.sourceEmail, Constants.sourcePass);
+							Constants.sourceClient = new Aspose.Email.Clients.Imap.ImapClient("imap.mail.us-west-2.awsapps.com", port, Constants.sourceEmail, Constants.sourcePass);
 							Constants.sourceClient.Timeout = 10000;
 						}
 						catch (Exception exp1)
@@ -60,7 +60,7 @@ namespace IxvaNex
 								Constants.sourceClient?.Dispose();
 								// Last regional fallback. If it also fails, the error handling
 								// below runs.
-								Constants.sourceClient = new Aspose.Email.Clients.Imap.ImapClient("imap.mail.us-west-1.awsapps.com", ports, Constants.sourceEmail, Constants.sourcePass);
+								Constants.sourceClient = new Aspose.Email.Clients.Imap.ImapClient("imap.mail.us-west-1.awsapps.com", port, Constants.sourceEmail, Constants.sourcePass);
 								Constants.sourceClient.Timeout = 10000;
 							}
 							catch (Exception exp2)
@@ -113,7 +113,7 @@ namespace IxvaNex
 				{
 					try
 					{
-						Constants.sourceClient = new Aspose.Email.Clients.Imap.ImapClient(Constants.sourceHost, ports, Constants.sourceEmail, Constants.sourcePass);
+						Constants.sourceClient = new Aspose.Email.Clients.Imap.ImapClient(Constants.sourceHost, port, Constants.sourceEmail, Constants.sourcePass);
 						Constants.sourceClient.Timeout = 10000;
 					}
 					catch (Exception exp)
@@ -125,7 +125,7 @@ namespace IxvaNex
 							Constants.sourceClient?.Dispose();
 							// Same three-step pattern as Amazon Workmail, with GoDaddy's regional
 							// hosts.
-							Constants.sourceClient = new Aspose.Email.Clients.Imap.ImapClient("imap.europe.secureserver.net", ports, Constants.sourceEmail, Constants.sourcePass);
+							Constants.sourceClient = new Aspose.Email.Clients.Imap.ImapClient("imap.europe.secureserver.net", port, Constants.sourceEmail, Constants.sourcePass);
 							Constants.sourceClient.Timeout = 10000;
 						}
 						catch (Exception exp1)
@@ -135,7 +135,7 @@ namespace IxvaNex
 							try
 							{
 								Constants.sourceClient?.Dispose();
-								Constants.sourceClient = new Aspose.Email.Clients.Imap.ImapClient("imap.asia.secureserver.net", ports, Constants.sourceEmail, Constants.sourcePass);
+								Constants.sourceClient = new Aspose.Email.Clients.Imap.ImapClient("imap.asia.secureserver.net", port, Constants.sourceEmail, Constants.sourcePass);
 								Constants.sourceClient.Timeout = 10000;
 							}
 							catch (Exception exp2)
@@ -180,7 +180,7 @@ namespace IxvaNex
 				{
 					try
 					{
-						Constants.sourceClient = new Aspose.Email.Clients.Imap.ImapClient(Constants.sourceHost, ports, Constants.sourceEmail, Constants.sourcePass);
+						Constants.sourceClient = new Aspose.Email.Clients.Imap.ImapClient(Constants.sourceHost, port, Constants.sourceEmail, Constants.sourcePass);
 						// Horde and the generic hosting providers use 15 s instead of 10 s.
 						Constants.sourceClient.Timeout = 15000;
 					}
@@ -193,7 +193,7 @@ namespace IxvaNex
 							Constants.sourceClient?.Dispose();
 							// Second try with a leading "mail." removed from the host, e.g.
 							// "mail.example.com" becomes "example.com".
-							Constants.sourceClient = new Aspose.Email.Clients.Imap.ImapClient((Constants.sourceHost.StartsWith("mail.") ? Constants.sourceHost.Substring(5) : Constants.sourceHost), ports, Constants.sourceEmail, Constants.sourcePass);
+							Constants.sourceClient = new Aspose.Email.Clients.Imap.ImapClient((Constants.sourceHost.StartsWith("mail.") ? Constants.sourceHost.Substring(5) : Constants.sourceHost), port, Constants.sourceEmail, Constants.sourcePass);
 							Constants.sourceClient.Timeout = 15000;
 						}
 						catch (Exception exp1)
@@ -209,7 +209,7 @@ namespace IxvaNex
 								{
 									sourceemail_domain = Constants.sourceEmail.Substring(index + 1);
 								}
-								Constants.sourceClient = new Aspose.Email.Clients.Imap.ImapClient(sourceemail_domain, ports, Constants.sourceEmail, Constants.sourcePass);
+								Constants.sourceClient = new Aspose.Email.Clients.Imap.ImapClient(sourceemail_domain, port, Constants.sourceEmail, Constants.sourcePass);
 								Constants.sourceClient.Timeout = 15000;
 							}
 							catch (Exception exp2)
@@ -254,7 +254,7 @@ namespace IxvaNex
 				{
 					try
 					{
-						Constants.sourceClient = new Aspose.Email.Clients.Imap.ImapClient(Constants.sourceHost, ports, Constants.sourceEmail, Constants.sourcePass);
+						Constants.sourceClient = new Aspose.Email.Clients.Imap.ImapClient(Constants.sourceHost, port, Constants.sourceEmail, Constants.sourcePass);
 						Constants.sourceClient.Timeout = 10000;
 					}
 					catch (Exception exp)
@@ -266,7 +266,7 @@ namespace IxvaNex
 							Constants.sourceClient?.Dispose();
 							// IBM Verse fallbacks are tried in this order: the entered host, then
 							// the two regional hosts.
-							Constants.sourceClient = new Aspose.Email.Clients.Imap.ImapClient("imap.notes.ap.collabserv.com", ports, Constants.sourceEmail, Constants.sourcePass);
+							Constants.sourceClient = new Aspose.Email.Clients.Imap.ImapClient("imap.notes.ap.collabserv.com", port, Constants.sourceEmail, Constants.sourcePass);
 							Constants.sourceClient.Timeout = 10000;
 						}
 						catch (Exception exp1)
@@ -276,7 +276,7 @@ namespace IxvaNex
 							try
 							{
 								Constants.sourceClient?.Dispose();
-								Constants.sourceClient = new Aspose.Email.Clients.Imap.ImapClient("imap.notes.ce.collabserv.com", ports, Constants.sourceEmail, Constants.sourcePass);
+								Constants.sourceClient = new Aspose.Email.Clients.Imap.ImapClient("imap.notes.ce.collabserv.com", port, Constants.sourceEmail, Constants.sourcePass);
 								Constants.sourceClient.Timeout = 10000;
 							}
 							catch (Exception exp2)
@@ -323,7 +323,7 @@ namespace IxvaNex
 				{
 					try
 					{
-						Constants.sourceClient = new Aspose.Email.Clients.Imap.ImapClient(Constants.sourceHost, ports, Constants.sourceEmail, Constants.sourcePass);
+						Constants.sourceClient = new Aspose.Email.Clients.Imap.ImapClient(Constants.sourceHost, port, Constants.sourceEmail, Constants.sourcePass);
 						Constants.sourceClient.Timeout = 15000;
 					}
 					catch (Exception exp)
@@ -333,7 +333,7 @@ namespace IxvaNex
 						try
 						{
 							Constants.sourceClient?.Dispose();
-							Constants.sourceClient = new Aspose.Email.Clients.Imap.ImapClient((Constants.sourceHost.StartsWith("mail.") ? Constants.sourceHost.Substring(5) : Constants.sourceHost), ports, Constants.sourceEmail, Constants.sourcePass);
+							Constants.sourceClient = new Aspose.Email.Clients.Imap.ImapClient((Constants.sourceHost.StartsWith("mail.") ? Constants.sourceHost.Substring(5) : Constants.sourceHost), port, Constants.sourceEmail, Constants.sourcePass);
 							Constants.sourceClient.Timeout = 15000;
 						}
 						catch (Exception exp1)
@@ -349,7 +349,7 @@ namespace IxvaNex
 								{
 									sourceemail_domain = Constants.sourceEmail.Substring(index + 1);
 								}
-								Constants.sourceClient = new Aspose.Email.Clients.Imap.ImapClient(sourceemail_domain, ports, Constants.sourceEmail, Constants.sourcePass);
+								Constants.sourceClient = new Aspose.Email.Clients.Imap.ImapClient(sourceemail_domain, port, Constants.sourceEmail, Constants.sourcePass);
 								Constants.sourceClient.Timeout = 15000;
 							}
 							catch (Exception exp2)
@@ -396,7 +396,7 @@ namespace IxvaNex
 					{
 						// Any other provider gets one attempt with no fallback host and no timeout
 						// set.
-						Constants.sourceClient = new Aspose.Email.Clients.Imap.ImapClient(Constants.sourceHost, ports, Constants.sourceEmail, Constants.sourcePass);
+						Constants.sourceClient = new Aspose.Email.Clients.Imap.ImapClient(Constants.sourceHost, port, Constants.sourceEmail, Constants.sourcePass);
 						// Explicit SSL is set after the constructor returns, so it applies only to
 						// work the client does later.
 						Constants.sourceClient.SecurityOptions = Aspose.Email.Clients.SecurityOptions.SSLExplicit;
