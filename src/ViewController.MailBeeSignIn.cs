@@ -75,8 +75,8 @@ namespace IxvaNex
                     }
                     catch (Exception exp)
                     {
-                        string messq = string.Format("{0} exception caught", exp);
-                        Log.WriteErrorLog(" " + messq + " in VC.T1NT_LFL101001");
+                        string errMsg = string.Format("{0} exception caught", exp);
+                        Log.WriteErrorLog(" " + errMsg + " in VC.T1NT_LFL101001");
                         // A login that threw leaves the connection open, so it is closed before the
                         // next host's Connect.
                         if (Constants.objMailBee.IsConnected)
@@ -114,8 +114,8 @@ namespace IxvaNex
                         }
                         catch (Exception exp)
                         {
-                            string messq = string.Format("{0} exception caught", exp);
-                            Log.WriteErrorLog(" " + messq + " in VC.T1NT_LFL101002");
+                            string errMsg = string.Format("{0} exception caught", exp);
+                            Log.WriteErrorLog(" " + errMsg + " in VC.T1NT_LFL101002");
                             if (Constants.objMailBee.IsConnected)
                                 Constants.objMailBee.Disconnect();
                             abort = true;
@@ -146,8 +146,8 @@ namespace IxvaNex
                         }
                         catch (Exception exp)
                         {
-                            string messq = string.Format("{0} exception caught", exp);
-                            Log.WriteErrorLog(" " + messq + " in VC.T1NT_LFL101003");
+                            string errMsg = string.Format("{0} exception caught", exp);
+                            Log.WriteErrorLog(" " + errMsg + " in VC.T1NT_LFL101003");
                             abort = true;
                         }
                     }
@@ -177,8 +177,8 @@ namespace IxvaNex
                     }
                     catch (Exception exp)
                     {
-                        string messq = string.Format("{0} exception caught", exp);
-                        Log.WriteErrorLog(" " + messq + " in VC.T1NT_LFL101004");
+                        string errMsg = string.Format("{0} exception caught", exp);
+                        Log.WriteErrorLog(" " + errMsg + " in VC.T1NT_LFL101004");
                         if (Constants.objMailBee.IsConnected)
                             Constants.objMailBee.Disconnect();
                         abort = true;
@@ -210,8 +210,8 @@ namespace IxvaNex
                         }
                         catch (Exception exp)
                         {
-                            string messq = string.Format("{0} exception caught", exp);
-                            Log.WriteErrorLog(" " + messq + " in VC.T1NT_LFL101005");
+                            string errMsg = string.Format("{0} exception caught", exp);
+                            Log.WriteErrorLog(" " + errMsg + " in VC.T1NT_LFL101005");
                             if (Constants.objMailBee.IsConnected)
                                 Constants.objMailBee.Disconnect();
                             abort = true;
@@ -242,8 +242,8 @@ namespace IxvaNex
                         }
                         catch (Exception exp)
                         {
-                            string messq = string.Format("{0} exception caught", exp);
-                            Log.WriteErrorLog(" " + messq + " in VC.T1NT_LFL101006");
+                            string errMsg = string.Format("{0} exception caught", exp);
+                            Log.WriteErrorLog(" " + errMsg + " in VC.T1NT_LFL101006");
                             abort = true;
                         }
                     }
@@ -273,8 +273,8 @@ namespace IxvaNex
                     }
                     catch (Exception exp)
                     {
-                        string messq = string.Format("{0} exception caught", exp);
-                        Log.WriteErrorLog(" " + messq + " in VC.T1NT_LFL101007");
+                        string errMsg = string.Format("{0} exception caught", exp);
+                        Log.WriteErrorLog(" " + errMsg + " in VC.T1NT_LFL101007");
                         if (Constants.objMailBee.IsConnected)
                             Constants.objMailBee.Disconnect();
                         abort = true;
@@ -308,8 +308,8 @@ namespace IxvaNex
                         }
                         catch (Exception exp)
                         {
-                            string messq = string.Format("{0} exception caught", exp);
-                            Log.WriteErrorLog(" " + messq + " in VC.T1NT_LFL101008");
+                            string errMsg = string.Format("{0} exception caught", exp);
+                            Log.WriteErrorLog(" " + errMsg + " in VC.T1NT_LFL101008");
                             if (Constants.objMailBee.IsConnected)
                                 Constants.objMailBee.Disconnect();
                             abort = true;
@@ -348,8 +348,8 @@ namespace IxvaNex
                         }
                         catch (Exception exp)
                         {
-                            string messq = string.Format("{0} exception caught", exp);
-                            Log.WriteErrorLog(" " + messq + " in VC.T1NT_LFL101009");
+                            string errMsg = string.Format("{0} exception caught", exp);
+                            Log.WriteErrorLog(" " + errMsg + " in VC.T1NT_LFL101009");
                             abort = true;
                         }
                     }
@@ -379,8 +379,8 @@ namespace IxvaNex
                     }
                     catch (Exception exp)
                     {
-                        string messq = string.Format("{0} exception caught", exp);
-                        Log.WriteErrorLog(" " + messq + " in VC.T1NT_LFL101010");
+                        string errMsg = string.Format("{0} exception caught", exp);
+                        Log.WriteErrorLog(" " + errMsg + " in VC.T1NT_LFL101010");
                         if (Constants.objMailBee.IsConnected)
                             Constants.objMailBee.Disconnect();
                         abort = true;
@@ -412,8 +412,8 @@ namespace IxvaNex
                         }
                         catch (Exception exp)
                         {
-                            string messq = string.Format("{0} exception caught", exp);
-                            Log.WriteErrorLog(" " + messq + " in VC.T1NT_LFL1010011");
+                            string errMsg = string.Format("{0} exception caught", exp);
+                            Log.WriteErrorLog(" " + errMsg + " in VC.T1NT_LFL1010011");
                             if (Constants.objMailBee.IsConnected)
                                 Constants.objMailBee.Disconnect();
                             abort = true;
@@ -444,8 +444,8 @@ namespace IxvaNex
                         }
                         catch (Exception exp)
                         {
-                            string messq = string.Format("{0} exception caught", exp);
-                            Log.WriteErrorLog(" " + messq + " in VC.T1NT_LFL1010012");
+                            string errMsg = string.Format("{0} exception caught", exp);
+                            Log.WriteErrorLog(" " + errMsg + " in VC.T1NT_LFL1010012");
                             abort = true;
                         }
                     }
@@ -489,8 +489,8 @@ namespace IxvaNex
                     }
                     catch (Exception exp)
                     {
-                        string messq = string.Format("{0} exception caught", exp);
-                        Log.WriteErrorLog(" " + messq + " in VC.T1NT_LFL1010013");
+                        string errMsg = string.Format("{0} exception caught", exp);
+                        Log.WriteErrorLog(" " + errMsg + " in VC.T1NT_LFL1010013");
                         if (Constants.objMailBee.IsConnected)
                             Constants.objMailBee.Disconnect();
                         abort = true;
@@ -522,8 +522,8 @@ namespace IxvaNex
                         }
                         catch (Exception exp)
                         {
-                            string messq = string.Format("{0} exception caught", exp);
-                            Log.WriteErrorLog(" " + messq + " in VC.T1NT_LFL1010014");
+                            string errMsg = string.Format("{0} exception caught", exp);
+                            Log.WriteErrorLog(" " + errMsg + " in VC.T1NT_LFL1010014");
                             if (Constants.objMailBee.IsConnected)
                                 Constants.objMailBee.Disconnect();
                             abort = true;
@@ -560,8 +560,8 @@ namespace IxvaNex
                         }
                         catch (Exception exp)
                         {
-                            string messq = string.Format("{0} exception caught", exp);
-                            Log.WriteErrorLog(" " + messq + " in VC.T1NT_LFL101015");
+                            string errMsg = string.Format("{0} exception caught", exp);
+                            Log.WriteErrorLog(" " + errMsg + " in VC.T1NT_LFL101015");
                             abort = true;
                         }
                     }
@@ -593,8 +593,8 @@ namespace IxvaNex
                     }
                     catch (Exception exp)
                     {
-                        string messq = string.Format("{0} exception caught", exp);
-                        Log.WriteErrorLog(" " + messq + " in VC.T1NT_LFL10016");
+                        string errMsg = string.Format("{0} exception caught", exp);
+                        Log.WriteErrorLog(" " + errMsg + " in VC.T1NT_LFL10016");
                     }
                 }
                 // Reached only when every attempt of the chosen branch failed or none returned
@@ -742,10 +742,10 @@ namespace IxvaNex
             }
             catch (Exception exp)
             {
-                string messq = string.Format("{0} exception caught", exp);
+                string errMsg = string.Format("{0} exception caught", exp);
                 // Same message format as the parameterless overload: the full exception text, then
                 // " in VC." and the attempt's code.
-                Log.WriteErrorLog(" " + messq + " in VC." + errorCode);
+                Log.WriteErrorLog(" " + errMsg + " in VC." + errorCode);
                 // A login that threw leaves the connection open, so it is closed before the next
                 // host's Connect on the same object.
                 if (imap.IsConnected)
