@@ -323,10 +323,10 @@ namespace IxvaNex
                             string newHost = Constants.sourceHost;
                             // With no "@" in the address, newHost stays the given host and this
                             // attempt repeats the first one.
-                            int posn = Constants.sourceEmail.IndexOf("@");
-                            if (posn != -1)
+                            int domainIndex = Constants.sourceEmail.IndexOf("@");
+                            if (domainIndex != -1)
                             {
-                                newHost = Constants.sourceEmail.Substring(posn + 1);
+                                newHost = Constants.sourceEmail.Substring(domainIndex + 1);
                             }
                             if (Constants.objMailBee.Connect(newHost, port))
                             {
@@ -535,10 +535,10 @@ namespace IxvaNex
                         {
                             abort = false;
                             string newSourceHost = Constants.sourceHost;
-                            int posnn = Constants.sourceEmail.IndexOf("@");
-                            if (posnn != -1)
+                            int domainIndex = Constants.sourceEmail.IndexOf("@");
+                            if (domainIndex != -1)
                             {
-                                newSourceHost = Constants.sourceEmail.Substring(posnn + 1);
+                                newSourceHost = Constants.sourceEmail.Substring(domainIndex + 1);
                             }
                             if (Constants.objMailBee.Connect(newSourceHost, port))
                             {
@@ -642,10 +642,10 @@ namespace IxvaNex
                 Func<string> hostFromEmail = () =>
                 {
                     string newHost = Constants.sourceHost;
-                    int posn = Constants.sourceEmail.IndexOf("@");
-                    if (posn != -1)
+                    int domainIndex = Constants.sourceEmail.IndexOf("@");
+                    if (domainIndex != -1)
                     {
-                        newHost = Constants.sourceEmail.Substring(posn + 1);
+                        newHost = Constants.sourceEmail.Substring(domainIndex + 1);
                     }
                     return newHost;
                 };
