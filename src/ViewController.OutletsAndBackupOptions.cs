@@ -837,8 +837,8 @@ namespace IxvaNex
                                 }
                                 catch (Exception ex)
                                 {
-                                    String strResult2 = String.Format("{0} exception caught", ex);
-                                    Log.WriteErrorLog(" " + strResult2 + " in VC.DPAC04");
+                                    String errorMsg = String.Format("{0} exception caught", ex);
+                                    Log.WriteErrorLog(" " + errorMsg + " in VC.DPAC04");
                                 }
 
                             }
@@ -879,8 +879,8 @@ namespace IxvaNex
                                     }
                                     catch (Exception ex2)
                                     {
-                                        String strResult3 = String.Format("{0} exception caught", ex2);
-                                        Log.WriteErrorLog(" " + strResult3 + " in VC.DPAC02");
+                                        String errorMsg = String.Format("{0} exception caught", ex2);
+                                        Log.WriteErrorLog(" " + errorMsg + " in VC.DPAC02");
                                     }
                                 }
                             }
@@ -920,8 +920,8 @@ namespace IxvaNex
                     catch (Exception ex)
                     {
                         Console.WriteLine(ex);
-                        String strResult2 = String.Format("{0} exception caught", ex);
-                        Log.WriteErrorLog(" " + strResult2 + " in VC.DPAC05");
+                        String errorMsg = String.Format("{0} exception caught", ex);
+                        Log.WriteErrorLog(" " + errorMsg + " in VC.DPAC05");
                         BeginInvokeOnMainThread(EnableAuthButton);
                     }                        
 
@@ -930,8 +930,8 @@ namespace IxvaNex
                 {
                     // The outer catch logs errors raised before the authorization call. On that
                     // path the button state is left as it was.
-                    String strResult2 = String.Format("{0} exception caught", ex);
-                    Log.WriteErrorLog(" " + strResult2 + " in VC.DPAC06");
+                    String errorMsg = String.Format("{0} exception caught", ex);
+                    Log.WriteErrorLog(" " + errorMsg + " in VC.DPAC06");
                 }
             }
             // The main window is brought back to the front after the auth flow, which may have
