@@ -80,8 +80,8 @@ namespace IxvaNex
             }
             catch (Exception ex2)
             {
-                string str = string.Format("{0} exception caught", (object)ex2);
-                Log.WriteErrorLog(" " + (object)str + " in VC.VDL0202");
+                string str = string.Format("{0} exception caught", ex2);
+                Log.WriteErrorLog(" " + str + " in VC.VDL0202");
             }
 
             try
@@ -90,8 +90,8 @@ namespace IxvaNex
             }
             catch (Exception ex2)
             {
-                string str = string.Format("{0} exception caught", (object)ex2);
-                Log.WriteErrorLog(" " + (object)str + " in VC.VDL0202");
+                string str = string.Format("{0} exception caught", ex2);
+                Log.WriteErrorLog(" " + str + " in VC.VDL0202");
             }
 
 
@@ -101,8 +101,8 @@ namespace IxvaNex
             }
             catch (Exception ex2)
             {
-                string str = string.Format("{0} exception caught", (object)ex2);
-                Log.WriteErrorLog(" " + (object)str + " in VC.VDL0202");
+                string str = string.Format("{0} exception caught", ex2);
+                Log.WriteErrorLog(" " + str + " in VC.VDL0202");
             }
 
             base.ViewDidLoad();
@@ -696,8 +696,8 @@ namespace IxvaNex
             }
             catch (Exception ex2)
             {
-                string str = string.Format("{0} exception caught", (object)ex2);
-                Log.WriteErrorLog(" " + (object)str + " in VC.C1A01");
+                string str = string.Format("{0} exception caught", ex2);
+                Log.WriteErrorLog(" " + str + " in VC.C1A01");
                 // If the alert itself fails, the flag is set to true, the same as pressing Ok.
                 Connection1AlertFlag = true;
             }
@@ -719,8 +719,8 @@ namespace IxvaNex
             }
             catch (Exception ex)
             {
-                string str = string.Format("{0} exception caught", (object)ex);
-                Log.WriteErrorLog(" " + (object)str + " in VC.MEA01");
+                string str = string.Format("{0} exception caught", ex);
+                Log.WriteErrorLog(" " + str + " in VC.MEA01");
             }
         }
 
@@ -747,8 +747,8 @@ namespace IxvaNex
             }
             catch (Exception ex2)
             {
-                string str = string.Format("{0} exception caught", (object)ex2);
-                Log.WriteErrorLog(" " + (object)str + " in VC.C1A01");
+                string str = string.Format("{0} exception caught", ex2);
+                Log.WriteErrorLog(" " + str + " in VC.C1A01");
             }
         }
         /// <summary>
@@ -769,8 +769,8 @@ namespace IxvaNex
             }
             catch (Exception ex2)
             {
-                string str = string.Format("{0} exception caught", (object)ex2);
-                Log.WriteErrorLog(" " + (object)str + " in VC.CFIC1.01");
+                string str = string.Format("{0} exception caught", ex2);
+                Log.WriteErrorLog(" " + str + " in VC.CFIC1.01");
                 return false;
             }
         }
@@ -807,8 +807,8 @@ namespace IxvaNex
             }
             catch (Exception ex2)
             {
-                string str = string.Format("{0} exception caught", (object)ex2);
-                Log.WriteErrorLog(" " + (object)str + " in UPBFT1.01");
+                string str = string.Format("{0} exception caught", ex2);
+                Log.WriteErrorLog(" " + str + " in UPBFT1.01");
             }
 
         }
@@ -837,8 +837,8 @@ namespace IxvaNex
             }
             catch (Exception ex2)
             {
-                string str = string.Format("{0} exception caught", (object)ex2);
-                Log.WriteErrorLog(" " + (object)str + " in UPBFGDT.01");
+                string str = string.Format("{0} exception caught", ex2);
+                Log.WriteErrorLog(" " + str + " in UPBFGDT.01");
             }
 
         }
@@ -867,8 +867,8 @@ namespace IxvaNex
             }
             catch (Exception ex2)
             {
-                string str = string.Format("{0} exception caught", (object)ex2);
-                Log.WriteErrorLog(" " + (object)str + " in UPBFGDT.01");
+                string str = string.Format("{0} exception caught", ex2);
+                Log.WriteErrorLog(" " + str + " in UPBFGDT.01");
             }
 
         }
@@ -885,8 +885,8 @@ namespace IxvaNex
             }
             catch (Exception ex2)
             {
-                string str = string.Format("{0} exception caught", (object)ex2);
-                Log.WriteErrorLog(" " + (object)str + " in UPBFT2.01");
+                string str = string.Format("{0} exception caught", ex2);
+                Log.WriteErrorLog(" " + str + " in UPBFT2.01");
             }
         }
 
@@ -898,8 +898,8 @@ namespace IxvaNex
             }
             catch (Exception ex2)
             {
-                string str = string.Format("{0} exception caught", (object)ex2);
-                Log.WriteErrorLog(" " + (object)str + " in UpdateIntermediateProgressBar func");
+                string str = string.Format("{0} exception caught", ex2);
+                Log.WriteErrorLog(" " + str + " in UpdateIntermediateProgressBar func");
             }
         }
 
