@@ -94,7 +94,7 @@ namespace IxvaNex
 						UInt16 length = (UInt16)Encoding.UTF8.GetByteCount(strpath);
 						byte lowbyte = (byte)length;
 						flStreamOrdinaryOLMFile.WriteByte(lowbyte);
-						byte hibyte = (byte)((int)length >> 8);
+						byte hibyte = (byte)(length >> 8);
 						flStreamOrdinaryOLMFile.WriteByte(hibyte);
 						byte[] zipOrdinary20 = { 0x14, 0x00 };
 						flStreamOrdinaryOLMFile.Write(zipOrdinary20, 0, 2);
@@ -200,7 +200,7 @@ namespace IxvaNex
 						UInt16 length = (UInt16)Encoding.UTF8.GetByteCount(strpath);
 						byte lowbyte = (byte)length;
 						flStreamOrdinaryOLMFile.WriteByte(lowbyte);
-						byte hibyte = (byte)((int)length >> 8);
+						byte hibyte = (byte)(length >> 8);
 						flStreamOrdinaryOLMFile.WriteByte(hibyte);
 						flStreamOrdinaryOLMFile.Write(zipOrdinary28, 0, 2);
 						byte[] modify = new byte[8];
