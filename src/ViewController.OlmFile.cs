@@ -444,8 +444,7 @@ namespace IxvaNex
 										}
 									}
 									MessageAttachment = MessageAttachment + "OPFAttachmentContentExtension=\"" + SecurityElement.Escape(Extension) + "\" ";
-									string attsize = "E4";
-									string attsizestring = AttachmentSize.ToString(attsize);
+									string attsizestring = AttachmentSize.ToString("E4");
 									MessageAttachment = MessageAttachment + "OPFAttachmentContentFileSize=\"" + attsizestring + "\" ";
 									if (strContentID.Length > 0)
 									{
@@ -484,8 +483,7 @@ namespace IxvaNex
 									Extension = attach.Name.Substring(loc + 1);
 								}
 								MessageAttachment = MessageAttachment + "OPFAttachmentContentExtension=\"" + SecurityElement.Escape(Extension) + "\" ";
-								string attsize = "E4";
-								string attsizestring = AttachmentSize.ToString(attsize);
+								string attsizestring = AttachmentSize.ToString("E4");
 								MessageAttachment = MessageAttachment + "OPFAttachmentContentFileSize=\"" + attsizestring + "\" ";
 								MessageAttachment = MessageAttachment + "OPFAttachmentContentType=\"" + attach.ContentType.MediaType.ToString() + "\" ";
 								MessageAttachment = MessageAttachment + "OPFAttachmentName=\"" + SecurityElement.Escape(attach.Name) + "\" ";
@@ -506,8 +504,7 @@ namespace IxvaNex
 					if ((mailMessage.Attachments.Count > 0) || (mapiMessage.Attachments.Count > 0))
 					{
 						strResult = strResult + "</OPFMessageCopyAttachmentList>";
-						string sourcePath = "<OPFMessageCopyBody";
-						int loc = strXMLContent.IndexOf(sourcePath, 0);
+						int loc = strXMLContent.IndexOf("<OPFMessageCopyBody", 0);
 						strXMLContent = strXMLContent.Insert(loc, strResult);
 					}
 				}
@@ -582,8 +579,7 @@ namespace IxvaNex
 					}
 					if ((mailMessage.CC.Count > 0) && (strResult.Length > 0))
 					{
-						string sourcePath = "<OPFMessageCopyToAddresses";
-						int loc = strXMLContent.IndexOf(sourcePath, 0);
+						int loc = strXMLContent.IndexOf("<OPFMessageCopyToAddresses", 0);
 						strXMLContent = strXMLContent.Insert(loc, strResult);
 					}
 				}
