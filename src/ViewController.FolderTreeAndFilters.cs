@@ -92,10 +92,9 @@ namespace IxvaNex
                 // quoted field and the columns stay aligned.
                 try
                 {
-                    var now = mapiMessageObj.DeliveryTime;
                     // The delivery time uses the current culture's DateTime format, so the text
                     // varies by machine locale.
-                    strResult += quotes.ToString() + now + quotes.ToString() + coma.ToString();
+                    strResult += quotes.ToString() + mapiMessageObj.DeliveryTime + quotes.ToString() + coma.ToString();
                 }
                 catch
                 {
