@@ -451,7 +451,7 @@ namespace IxvaNex
             sourcehostText.StringValue = "";
             // Resetting restores the port box to 993, the standard port for IMAP over TLS, and
             // does not leave it empty.
-            sourceportText.StringValue = "993";
+            sourceportText.StringValue = Constants.IMAP_PORT;
         }
 
         partial void SelectiveFolderClick(NSObject sender)
