@@ -1532,9 +1532,9 @@ namespace IxvaNex
                     // with a comma, so the same address under a different provider entry counts as
                     // a separate account.
                     string findEmailAccountName = Constants.selectedSource + "," + Constants.sourceEmail;
-                    bool v = false;
-                    Log.CheckForPrevScan(findEmailAccountName, Constants.selectedFiles,ref v);
-                    if (v)
+                    bool hasPreviousScan = false;
+                    Log.CheckForPrevScan(findEmailAccountName, Constants.selectedFiles,ref hasPreviousScan);
+                    if (hasPreviousScan)
                     {
                         // Resume defaults to off and is switched on only when the user presses the
                         // first button. The value 1000 is AppKit's code for the first added
