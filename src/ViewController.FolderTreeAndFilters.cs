@@ -1056,9 +1056,9 @@ namespace IxvaNex
 
         /// <summary>
         /// An unknown month title falls back to January. Any parse failure or invalid day, such as
-        /// Feb 30, is logged, and SD and ED keep whatever they held before.
+        /// Feb 30, is logged, and startDate and endDate keep whatever they held before.
         /// </summary>
-        public void GetTab3Date(ref DateTime SD, ref DateTime ED)
+        public void GetTab3Date(ref DateTime startDate, ref DateTime endDate)
         {
             try
             {
@@ -1104,9 +1104,9 @@ namespace IxvaNex
                         break;
                     default: break;
                 }
-                int date = Int32.Parse(fromdate.SelectedItem.Title);
+                int day = Int32.Parse(fromdate.SelectedItem.Title);
                 // A day past the month's end, such as Feb 30, is its last day.
-                SD = new DateTime(year, month, Math.Min(date, DateTime.DaysInMonth(year, month)));
+                startDate = new DateTime(year, month, Math.Min(day, DateTime.DaysInMonth(year, month)));
 
                 year = Int32.Parse(toyear.SelectedItem.Title);
                 month = 1;
@@ -1150,8 +1150,8 @@ namespace IxvaNex
                         break;
                     default: break;
                 }
-                date = Int32.Parse(todate.SelectedItem.Title);
-                ED = new DateTime(year, month, Math.Min(date, DateTime.DaysInMonth(year, month)));
+                day = Int32.Parse(todate.SelectedItem.Title);
+                endDate = new DateTime(year, month, Math.Min(day, DateTime.DaysInMonth(year, month)));
             }
             catch (Exception e)
             {
