@@ -713,13 +713,13 @@ namespace IxvaNex
         {
             try
             {
-                int port_1 = 993;
+                int port = 993;
                 // The default of 993 is overwritten at once. A non-numeric port throws and is
                 // reported through the outer catch.
-                port_1 = Int32.Parse(Constants.port);
+                port = Int32.Parse(Constants.port);
                 try
                 {
-                    Constants.destClient = new Aspose.Email.Clients.Imap.ImapClient(Constants.host, port_1, Constants.emailId, Constants.password);
+                    Constants.destClient = new Aspose.Email.Clients.Imap.ImapClient(Constants.host, port, Constants.emailId, Constants.password);
                     // SecurityOptions is set after the constructor has already run, so it only
                     // affects what the client does later.
                     Constants.destClient.SecurityOptions = Aspose.Email.Clients.SecurityOptions.Auto;
