@@ -136,7 +136,7 @@ namespace IxvaNex
 				long ostartCentralDirectory = flStreamOrdinaryOLMFile.Position;
 				byte[] zipOrdinary36 = { 0x50, 0x4B, 0x01, 0x02, 0x2D, 0x00, 0x0A, 0x00, 0x00, 0x08, 0x00, 0x00 };
 
-				int Oi = 0;
+				int entryIndex = 0;
 				#region write sections
 				iSectionsCount = 0;
 				foreach (string strContent in writtenContents)
@@ -222,16 +222,16 @@ namespace IxvaNex
 						flStreamOrdinaryOLMFile.Write(Contents, 0, 4);
 						flStreamOrdinaryOLMFile.Write(zipOrdinary00, 0, 4);
 						byte[] localfileheaderoffset = new byte[8];
-						localfileheaderoffset[7] = (byte)((fileStartOffset[Oi] >> 56) & 0xFF);
-						localfileheaderoffset[6] = (byte)((fileStartOffset[Oi] >> 48) & 0xFF);
-						localfileheaderoffset[5] = (byte)((fileStartOffset[Oi] >> 40) & 0xFF);
-						localfileheaderoffset[4] = (byte)((fileStartOffset[Oi] >> 32) & 0xFF);
-						localfileheaderoffset[3] = (byte)((fileStartOffset[Oi] >> 24) & 0xFF);
-						localfileheaderoffset[2] = (byte)((fileStartOffset[Oi] >> 16) & 0xFF);
-						localfileheaderoffset[1] = (byte)((fileStartOffset[Oi] >> 8) & 0xFF);
-						localfileheaderoffset[0] = (byte)((fileStartOffset[Oi] >> 0) & 0xFF);
+						localfileheaderoffset[7] = (byte)((fileStartOffset[entryIndex] >> 56) & 0xFF);
+						localfileheaderoffset[6] = (byte)((fileStartOffset[entryIndex] >> 48) & 0xFF);
+						localfileheaderoffset[5] = (byte)((fileStartOffset[entryIndex] >> 40) & 0xFF);
+						localfileheaderoffset[4] = (byte)((fileStartOffset[entryIndex] >> 32) & 0xFF);
+						localfileheaderoffset[3] = (byte)((fileStartOffset[entryIndex] >> 24) & 0xFF);
+						localfileheaderoffset[2] = (byte)((fileStartOffset[entryIndex] >> 16) & 0xFF);
+						localfileheaderoffset[1] = (byte)((fileStartOffset[entryIndex] >> 8) & 0xFF);
+						localfileheaderoffset[0] = (byte)((fileStartOffset[entryIndex] >> 0) & 0xFF);
 						flStreamOrdinaryOLMFile.Write(localfileheaderoffset, 0, 8);
-						Oi++;
+						entryIndex++;
 					}
 					catch
 					{
