@@ -804,7 +804,7 @@ namespace IxvaNex
 
         /// <summary>
         /// Returns true when no filter is on, or when every enabled filter matches. Each filter
-        /// adds 1 to MSGCount and, on a match, 1 to MSGCountSave.
+        /// adds 1 to filterCount and, on a match, 1 to matchCount.
         /// </summary>
         public bool CheckMessageSave(string strFromMailMessage, string strToMailMessage, string strSubMailMessage, DateTime dtTimeMailMessage)
         {
@@ -833,8 +833,8 @@ namespace IxvaNex
             else {
                 dtTime = dtTimeMailMessage;
             }
-            int MSGCount = 0;
-            int MSGCountSave = 0;
+            int filterCount = 0;
+            int matchCount = 0;
 
 
             try
@@ -845,7 +845,7 @@ namespace IxvaNex
                     // before the case-insensitive substring test.
                     if (T3C14)
                     {
-                        MSGCount++;
+                        filterCount++;
                         if (strSub.Length > 0)
                         {
                             // Trim's result is discarded here as well.
@@ -869,7 +869,7 @@ namespace IxvaNex
                         }
                         if (strSub.Length > 0 && strSubCtrlTemp.Length > 0 && strSub.ToLower().IndexOf(strSubCtrlTemp.ToLower(), 0) != -1)
                         {
-                            MSGCountSave++;
+                            matchCount++;
                         }
                     }
                 }
@@ -881,7 +881,7 @@ namespace IxvaNex
                 {
                     if (T3C12)
                     {
-                        MSGCount++;
+                        filterCount++;
                         if (strFrm.Length > 0)
                         {
                             strFrm.Trim();
@@ -904,7 +904,7 @@ namespace IxvaNex
                         }
                         if (strFrm.Length > 0 && strFromCtrlTemp.Length > 0 && strFrm.ToLower().IndexOf(strFromCtrlTemp.ToLower(), 0) != -1)
                         {
-                            MSGCountSave++;
+                            matchCount++;
                         }
                     }
                 }
@@ -918,7 +918,7 @@ namespace IxvaNex
 
                     if (T3C13)
                     {
-                        MSGCount++;
+                        filterCount++;
                         if (strTo.Length > 0)
                         {
                             strTo.Trim();
@@ -941,7 +941,7 @@ namespace IxvaNex
                         }
                         if (strTo.Length > 0 && strToCtrlTemp.Length > 0 && strTo.ToLower().IndexOf(strToCtrlTemp.ToLower(), 0) != -1)
                         {
-                            MSGCountSave++;
+                            matchCount++;
                         }
                     }
 
@@ -955,7 +955,7 @@ namespace IxvaNex
                 {
                     if (T3C11)
                     {
-                        MSGCount++;
+                        filterCount++;
                         // Only the date part is compared. The range includes the start date and
                         // excludes the end date, so From Jan 1 to Jan 3 keeps Jan 1 and Jan 2.
                         DateTime dtFrom = new DateTime(nsDate1.Year, nsDate1.Month, nsDate1.Day);
@@ -965,7 +965,7 @@ namespace IxvaNex
                             DateTime dtTo = new DateTime(nsDate2.Year, nsDate2.Month, nsDate2.Day);
                             if (DateTime.Compare(dtMsg, dtTo) < 0)
                             {
-                                MSGCountSave++;
+                                matchCount++;
                             }
                         }
                     }
@@ -982,10 +982,10 @@ namespace IxvaNex
 
 
             // With no filter enabled, every message is kept.
-            if (MSGCount == 0)
+            if (filterCount == 0)
                 return true;
 
-            if (MSGCountSave > 0 && MSGCount == MSGCountSave)
+            if (matchCount > 0 && filterCount == matchCount)
                 return true;
 
             return false;
