@@ -112,15 +112,15 @@ namespace IxvaNex
                 }
                 try
                 {
-                    String strSubject1 = mapiMessageObj.Body;
-                    strSubject1 = strSubject1.Replace("\"", "");
+                    String fieldValue = mapiMessageObj.Body;
+                    fieldValue = fieldValue.Replace("\"", "");
                     // The body is cut at 32,500 characters, which keeps it under a spreadsheet's
                     // cell text limit of 32,767 characters.
-                    if (strSubject1.Length > 32500)
+                    if (fieldValue.Length > 32500)
                     {
-                        strSubject1 = strSubject1.Remove(32500);
+                        fieldValue = fieldValue.Remove(32500);
                     }
-                    strResult += (quotes.ToString() + strSubject1 + quotes.ToString() + coma.ToString());
+                    strResult += (quotes.ToString() + fieldValue + quotes.ToString() + coma.ToString());
                 }
                 catch
                 {
@@ -128,12 +128,12 @@ namespace IxvaNex
                 }
                 try
                 {
-                    String strSubject1 = mapiMessageObj.SenderEmailAddress;
-                    strSubject1 = strSubject1.Replace("\"", "");
+                    String fieldValue = mapiMessageObj.SenderEmailAddress;
+                    fieldValue = fieldValue.Replace("\"", "");
                     // Commas inside the address lists become semicolons; the field is already
                     // quoted, and this keeps the addresses in one column for simple parsers.
-                    strSubject1 = strSubject1.Replace(",", ";");
-                    strResult += (quotes.ToString() + strSubject1 + quotes.ToString() + coma.ToString());
+                    fieldValue = fieldValue.Replace(",", ";");
+                    strResult += (quotes.ToString() + fieldValue + quotes.ToString() + coma.ToString());
                 }
                 catch
                 {
@@ -141,10 +141,10 @@ namespace IxvaNex
                 }
                 try
                 {
-                    String strSubject1 = mapiMessageObj.DisplayTo;
-                    strSubject1 = strSubject1.Replace("\"", "");
-                    strSubject1 = strSubject1.Replace(",", ";");
-                    strResult += (quotes.ToString() + strSubject1 + quotes.ToString() + coma.ToString());
+                    String fieldValue = mapiMessageObj.DisplayTo;
+                    fieldValue = fieldValue.Replace("\"", "");
+                    fieldValue = fieldValue.Replace(",", ";");
+                    strResult += (quotes.ToString() + fieldValue + quotes.ToString() + coma.ToString());
                 }
                 catch
                 {
@@ -152,10 +152,10 @@ namespace IxvaNex
                 }
                 try
                 {
-                    String strSubject1 = mapiMessageObj.DisplayCc;
-                    strSubject1 = strSubject1.Replace("\"", "");
-                    strSubject1 = strSubject1.Replace(",", ";");
-                    strResult += (quotes.ToString() + strSubject1 + quotes.ToString() + coma.ToString());
+                    String fieldValue = mapiMessageObj.DisplayCc;
+                    fieldValue = fieldValue.Replace("\"", "");
+                    fieldValue = fieldValue.Replace(",", ";");
+                    strResult += (quotes.ToString() + fieldValue + quotes.ToString() + coma.ToString());
                 }
                 catch
                 {
