@@ -166,53 +166,53 @@ namespace IxvaNex
                 {
                     foreach (MapiAttachment attAtt in mapiMessageObj.Attachments)
                     {
-                        string strSubject = string.Empty;
+                        string fileName = string.Empty;
                         // Takes the first non-null of the long file name, the display name and the
                         // short file name. If all three are null the name stays empty and the
                         // attachment is skipped.
                         if (attAtt.LongFileName != null)
                         {
-                            strSubject = attAtt.LongFileName;
+                            fileName = attAtt.LongFileName;
                         }
                         else if (attAtt.DisplayName != null)
                         {
-                            strSubject = attAtt.DisplayName;
+                            fileName = attAtt.DisplayName;
                         }
                         else if (attAtt.FileName != null)
                         {
-                            strSubject = attAtt.FileName;
+                            fileName = attAtt.FileName;
                         }
 
-                        if (strSubject.Length > 0)
+                        if (fileName.Length > 0)
                         {
                             // The CSV lists the original name of each saved attachment; only the
                             // name used on disk is sanitised below.
-                            string strName = strSubject;
-                            strSubject = strSubject.Trim();
+                            string strName = fileName;
+                            fileName = fileName.Trim();
                             // Replaces characters that are illegal or awkward in file names on
                             // Windows or macOS, plus path separators. This keeps the saved file
                             // inside strFolderPath.
-                            strSubject = strSubject.Replace(':', '_');
-                            strSubject = strSubject.Replace('*', '_');
-                            strSubject = strSubject.Replace('?', '_');
-                            strSubject = strSubject.Replace('>', '_');
-                            strSubject = strSubject.Replace('<', '_');
-                            strSubject = strSubject.Replace('|', '_');
-                            strSubject = strSubject.Replace('\"', '_');
-                            strSubject = strSubject.Replace('\\', '_');
-                            strSubject = strSubject.Replace('/', '_');
-                            strSubject = strSubject.Replace('\t', '_');
-                            strSubject = strSubject.Replace('\n', '_');
+                            fileName = fileName.Replace(':', '_');
+                            fileName = fileName.Replace('*', '_');
+                            fileName = fileName.Replace('?', '_');
+                            fileName = fileName.Replace('>', '_');
+                            fileName = fileName.Replace('<', '_');
+                            fileName = fileName.Replace('|', '_');
+                            fileName = fileName.Replace('\"', '_');
+                            fileName = fileName.Replace('\\', '_');
+                            fileName = fileName.Replace('/', '_');
+                            fileName = fileName.Replace('\t', '_');
+                            fileName = fileName.Replace('\n', '_');
                             try
                             {
                                 // A name already taken in the folder gets "_0", "_1", and so on
                                 // before its extension. A failed save is logged and left out of
                                 // the CSV.
-                                string attName = strFolderPath + "/" + strSubject;
+                                string attName = strFolderPath + "/" + fileName;
                                 int num = 0;
                                 while (File.Exists(attName))
                                 {
-                                    attName = strFolderPath + "/" + Path.GetFileNameWithoutExtension(strSubject) + "_" + num.ToString() + Path.GetExtension(strSubject);
+                                    attName = strFolderPath + "/" + Path.GetFileNameWithoutExtension(fileName) + "_" + num.ToString() + Path.GetExtension(fileName);
                                     num++;
                                 }
                                 attAtt.Save(attName);
