@@ -446,8 +446,8 @@ namespace IxvaNex
 
                     foreach (string sNames in Constants.thirdlist)
                     {
-                        string[] s = (sNames.Split(strdelimiter));
-                        if (s.Length == num)
+                        string[] parts = (sNames.Split(strdelimiter));
+                        if (parts.Length == num)
                         {
                             Constants.firstlist.Add(sNames);
                             Constants.secondlist.Remove(sNames);
