@@ -548,8 +548,8 @@ namespace IxvaNex
                     try
                     {
                         string timeAppend = DateTime.Now.ToString("dd-MM-yyyy HH-mm");
-                        string myPath = "Outlook for Mac Archive_" + timeAppend + ".olm";
-                        string olmPath = Constants.destination + "/" + myPath;
+                        string olmFileName = "Outlook for Mac Archive_" + timeAppend + ".olm";
+                        string olmPath = Constants.destination + "/" + olmFileName;
                         CreateOLMFile(Constants.destination, olmPath);
 
                     }
