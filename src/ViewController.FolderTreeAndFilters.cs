@@ -449,7 +449,7 @@ namespace IxvaNex
                 // SepChar is passed by ref, so OrganizeFolder may replace the default "/" with the
                 // server's delimiter before the names are split.
                 OrganizeFolder(folderColl, ref SepChar);
-                foreach (string s in Constants.firstlist)
+                foreach (string folderPath in Constants.firstlist)
                 {
                     if (Constants.stopLoad)
                         return;
@@ -459,7 +459,7 @@ namespace IxvaNex
                     {
                         // Selecting each folder is one IMAP round trip per folder. If the select
                         // fails the count stays 0 and the folder is still listed.
-                        if (Constants.objMailBee.SelectFolder(s))
+                        if (Constants.objMailBee.SelectFolder(folderPath))
                         {
                             messageCount = Constants.objMailBee.MessageCount;
                         }
@@ -471,11 +471,11 @@ namespace IxvaNex
                         if (Constants.stopLoad)
                             return;
 
-                        if (s.IndexOf(SepChar, 0) != -1)
+                        if (folderPath.IndexOf(SepChar, 0) != -1)
                         {
 
                             Node top = this.nodeTree;
-                            string[] folder = s.Split(SepChar);
+                            string[] folder = folderPath.Split(SepChar);
                             // Parents are found by their full path, so a name used under two
                             // parents resolves to the right one. A parent that is not in the tree
                             // leaves the folder at the top.
@@ -483,13 +483,13 @@ namespace IxvaNex
                                 top = this.nodeTree;
                             BeginInvokeOnMainThread(() =>
                             {
-                                FolderStatus.StringValue = Constants.sourceEmail + " / " + s;
+                                FolderStatus.StringValue = Constants.sourceEmail + " / " + folderPath;
                             });
                             Node nc;
 
                             // The label shows the name and count, for example "Sent (42)". The
-                            // full path s is kept separately for later selection.
-                            nc = new Node(folder[folder.Length - 1] + " (" + messageCount.ToString() + ")", folder[folder.Length - 1], s, messageCount);
+                            // full path, folderPath, is kept separately for later selection.
+                            nc = new Node(folder[folder.Length - 1] + " (" + messageCount.ToString() + ")", folder[folder.Length - 1], folderPath, messageCount);
 
 
                             // nc is never null here.
@@ -508,10 +508,10 @@ namespace IxvaNex
 
                             BeginInvokeOnMainThread(() =>
                             {
-                                FolderStatus.StringValue = Constants.sourceEmail + " / " + s;
+                                FolderStatus.StringValue = Constants.sourceEmail + " / " + folderPath;
                             });
 
-                            Node nc = new Node(s + " (" + messageCount.ToString() + ")", s, s, messageCount);
+                            Node nc = new Node(folderPath + " (" + messageCount.ToString() + ")", folderPath, folderPath, messageCount);
 
                             nc.Parent = this.nodeTree;
                             nc.State = 2;
