@@ -226,7 +226,7 @@ namespace IxvaNex
 								// Progress jumps to the end of this folder's share. For example,
 								// with ProgressValue 10 and fileCount 2, the bar reads 10 * 3 =
 								// 30.
-								Constants.Progress = (double)Constants.ProgressValue * (double)(this.fileCount + 1);
+								Constants.Progress = (double)Constants.ProgressValue * (this.fileCount + 1);
 								this.BeginInvokeOnMainThread(delegate
 								{
 									this.exportProgress.DoubleValue = Constants.Progress;
@@ -1640,7 +1640,7 @@ namespace IxvaNex
 													// + 5*(10/20) = 22.5. The division is done in
 													// double, so a zero item count gives Infinity or NaN
 													// instead of throwing.
-													Constants.IntermediateProgress = (double)num27 * Constants.ProgressValue + (double)i * (Constants.ProgressValue / (double)Constants.totItemCountlist[num27]);
+													Constants.IntermediateProgress = (double)num27 * Constants.ProgressValue + i * (Constants.ProgressValue / (double)Constants.totItemCountlist[num27]);
 													this.BeginInvokeOnMainThread(delegate
 													{
 														this.exportProgress.DoubleValue = Constants.IntermediateProgress;
@@ -2460,7 +2460,7 @@ namespace IxvaNex
 												// uses the folder's exported count instead of a
 												// message position. With ProgressValue 10, index22
 												// 1, 8 exported and 16 items: 10 + 8*(10/16) = 15.
-												Constants.IntermediateProgress = (double)index22 * Constants.ProgressValue + (double)Constants.totExportedCountlist[index22] * (Constants.ProgressValue / (double)Constants.totItemCountlist[index22]);
+												Constants.IntermediateProgress = (double)index22 * Constants.ProgressValue + Constants.totExportedCountlist[index22] * (Constants.ProgressValue / (double)Constants.totItemCountlist[index22]);
 												this.BeginInvokeOnMainThread(delegate
 												{
 													this.exportProgress.DoubleValue = Constants.IntermediateProgress;
@@ -2571,7 +2571,7 @@ namespace IxvaNex
 								}
 								// fileCount is still the current folder's index here. It is
 								// incremented only after the log lines read its counts.
-								Constants.Progress = (double)Constants.ProgressValue * (double)(this.fileCount + 1);
+								Constants.Progress = (double)Constants.ProgressValue * (this.fileCount + 1);
 								this.BeginInvokeOnMainThread(delegate
 								{
 									this.exportProgress.DoubleValue = Constants.Progress;
