@@ -80,8 +80,7 @@ namespace IxvaNex
 						}
 						catch (Exception ex)
 						{
-							string text = string.Format("{0} exception caught", ex);
-							Log.WriteErrorLog(" " + text + " in VC.Thread03001");
+							Log.WriteErrorLog(" " + string.Format("{0} exception caught", ex) + " in VC.Thread03001");
 							imap = null;
 						}
 						// If library 1 threw, the Aspose client is tried. On success iLibFlag
@@ -94,8 +93,7 @@ namespace IxvaNex
 							}
 							catch (Exception ex2)
 							{
-								string text2 = string.Format("{0} exception caught", ex2);
-								Log.WriteErrorLog(" " + text2 + " in VC.Thread03002");
+								Log.WriteErrorLog(" " + string.Format("{0} exception caught", ex2) + " in VC.Thread03002");
 								imapClient = null;
 							}
 							if (imapClient != null)
@@ -179,15 +177,9 @@ namespace IxvaNex
 							Constants.totFailedCountlist.Insert(this.fileCount, 0);
 							Constants.exportStatlist.Insert(this.fileCount, "Skipped");
 							Log.WriteLog("Folder: " + Constants.mboxfilesList[this.fileCount]);
-							string text7 = "Converted Messages Count: ";
-							num2 = 0;
-							Log.WriteLog(text7 + num2.ToString());
-							string text8 = "Failed Messages Count: ";
-							num2 = 0;
-							Log.WriteLog(text8 + num2.ToString());
-							string text9 = "Total Messages: ";
-							num2 = 0;
-							Log.WriteLog(text9 + num2.ToString());
+							Log.WriteLog("Converted Messages Count: " + 0.ToString());
+							Log.WriteLog("Failed Messages Count: " + 0.ToString());
+							Log.WriteLog("Total Messages: " + 0.ToString());
 							Log.WriteLog("Status: Skipped");
 							Log.WriteLog("\n");
 							Constants.skippedCount++;
@@ -234,12 +226,8 @@ namespace IxvaNex
 								Log.WriteLog("Folder: " + Constants.mboxfile);
 								Log.WriteLog("Messages Starting Point: " + num.ToString());
 								Log.WriteLog("Converted Messages Count: " + Constants.emailperfolderCount.ToString());
-								string text105 = "Failed Messages Count: ";
-								num2 = Constants.totFailedCountlist[this.fileCount];
-								Log.WriteLog(text105 + num2.ToString());
-								string text106 = "Total Messages: ";
-								num2 = Constants.totItemCountlist[this.fileCount];
-								Log.WriteLog(text106 + num2.ToString());
+								Log.WriteLog("Failed Messages Count: " + Constants.totFailedCountlist[this.fileCount].ToString());
+								Log.WriteLog("Total Messages: " + Constants.totItemCountlist[this.fileCount].ToString());
 								Log.WriteLog("---------------------------------------------------------------");
 								Log.WriteLog("\n");
 								this.fileCount++;
@@ -252,8 +240,7 @@ namespace IxvaNex
 									// The OLM layout starts with a fixed directory chain under the
 									// destination. The folder path from node.Tag is then split on
 									// backslashes and nested inside it.
-									string[] array3 = "/Local/com.microsoft.__Messages/".Split(Path.DirectorySeparatorChar, StringSplitOptions.None);
-									array = array3;
+									array = "/Local/com.microsoft.__Messages/".Split(Path.DirectorySeparatorChar, StringSplitOptions.None);
 									for (num2 = 0; num2 < array.Length; num2++)
 									{
 										string text10 = array[num2];
@@ -317,8 +304,7 @@ namespace IxvaNex
 										// becomes "a  b", which still holds a double space.
 										if (text11.Contains("  "))
 										{
-											string text14 = text11.Replace("  ", " ");
-											text13 = imapParent + "/" + text14;
+											text13 = imapParent + "/" + text11.Replace("  ", " ");
 										}
 										else
 										{
@@ -609,8 +595,7 @@ namespace IxvaNex
 												Constants.FailedemailCount++;
 												try
 												{
-													int index;
-													Constants.totFailedCountlist[index = num27]++;
+													Constants.totFailedCountlist[num27]++;
 													Constants.FailedList.Add(i);
 													this.BeginInvokeOnMainThread(delegate
 													{
@@ -619,8 +604,7 @@ namespace IxvaNex
 												}
 												catch (Exception ex4)
 												{
-													string text70 = string.Format("{0} exception caught", ex4);
-													Log.WriteErrorLog(" " + text70 + " in pstmailmsgreading");
+													Log.WriteErrorLog(" " + string.Format("{0} exception caught", ex4) + " in pstmailmsgreading");
 												}
 												continue;
 											}
@@ -657,21 +641,18 @@ namespace IxvaNex
 											}
 											catch (Exception ex6)
 											{
-												string text71 = string.Format("{0} exception caught", ex6);
-												Log.WriteErrorLog(" " + text71 + " in connection");
+												Log.WriteErrorLog(" " + string.Format("{0} exception caught", ex6) + " in connection");
 											}
 											if (!Connection1AlertFlag)
 											{
 												break;
 											}
-											string text72 = string.Format("{0} exception caught", ex5);
-											Log.WriteErrorLog(" " + text72 + " in VC.TP01");
+											Log.WriteErrorLog(" " + string.Format("{0} exception caught", ex5) + " in VC.TP01");
 											Log.WriteErrorLog("Message no : " + i.ToString() + ", Folder : " + node.FullPath);
 											Constants.FailedemailCount++;
 											try
 											{
-												int index2;
-												Constants.totFailedCountlist[index2 = num27]++;
+												Constants.totFailedCountlist[num27]++;
 												Constants.FailedList.Add(i);
 												this.BeginInvokeOnMainThread(delegate
 												{
@@ -699,8 +680,7 @@ namespace IxvaNex
 											}
 											catch (Exception ex7)
 											{
-												string text73 = string.Format("{0} exception caught", ex7);
-												Log.WriteErrorLog(" " + text73 + " in VC.Thread03001");
+												Log.WriteErrorLog(" " + string.Format("{0} exception caught", ex7) + " in VC.Thread03001");
 												imap = null;
 											}
 											if (imap != null)
@@ -727,8 +707,7 @@ namespace IxvaNex
 											Constants.FailedemailCount++;
 											try
 											{
-												int index3;
-												Constants.totFailedCountlist[index3 = num27]++;
+												Constants.totFailedCountlist[num27]++;
 												Constants.FailedList.Add(i);
 												this.BeginInvokeOnMainThread(delegate
 												{
@@ -767,8 +746,7 @@ namespace IxvaNex
 											}
 											catch (Exception ex8)
 											{
-												string text74 = string.Format("{0} exception caught", ex8);
-												Log.WriteErrorLog(" " + text74 + " in VC.TP03");
+												Log.WriteErrorLog(" " + string.Format("{0} exception caught", ex8) + " in VC.TP03");
 											}
 											// With both options set, the body text, HTML body,
 											// attachments and inline resources are cleared before
@@ -784,8 +762,7 @@ namespace IxvaNex
 												}
 												catch (Exception ex9)
 												{
-													string text75 = string.Format("{0} exception caught", ex9);
-													Log.WriteErrorLog(" " + text75 + " in VC.TP04");
+													Log.WriteErrorLog(" " + string.Format("{0} exception caught", ex9) + " in VC.TP04");
 												}
 												try
 												{
@@ -796,8 +773,7 @@ namespace IxvaNex
 												}
 												catch (Exception ex10)
 												{
-													string text76 = string.Format("{0} exception caught", ex10);
-													Log.WriteErrorLog(" " + text76 + " in VC.TP05");
+													Log.WriteErrorLog(" " + string.Format("{0} exception caught", ex10) + " in VC.TP05");
 												}
 												try
 												{
@@ -808,8 +784,7 @@ namespace IxvaNex
 												}
 												catch (Exception ex11)
 												{
-													string text77 = string.Format("{0} exception caught", ex11);
-													Log.WriteErrorLog(" " + text77 + " in VC.TP06");
+													Log.WriteErrorLog(" " + string.Format("{0} exception caught", ex11) + " in VC.TP06");
 												}
 											}
 											MapiMessage mapiMessage3 = null;
@@ -827,8 +802,7 @@ namespace IxvaNex
 													Constants.FailedemailCount++;
 													try
 													{
-														int index4;
-														Constants.totFailedCountlist[index4 = num27]++;
+														Constants.totFailedCountlist[num27]++;
 														this.BeginInvokeOnMainThread(delegate
 														{
 															this.FailedMessagesLabel.StringValue = "Exported Messages: " + Constants.totExportedCountlist[0].ToString() + " out of " + Constants.totItemCountlist[0].ToString();
@@ -845,8 +819,7 @@ namespace IxvaNex
 												Constants.FailedemailCount++;
 												try
 												{
-													int index5;
-													Constants.totFailedCountlist[index5 = num27]++;
+													Constants.totFailedCountlist[num27]++;
 													this.BeginInvokeOnMainThread(delegate
 													{
 														this.FailedMessagesLabel.StringValue = "Exported Messages: " + Constants.totExportedCountlist[0].ToString() + " out of " + Constants.totItemCountlist[0].ToString();
@@ -867,8 +840,7 @@ namespace IxvaNex
 													Constants.FailedemailCount++;
 													try
 													{
-														int index6;
-														Constants.totFailedCountlist[index6 = num27]++;
+														Constants.totFailedCountlist[num27]++;
 														this.BeginInvokeOnMainThread(delegate
 														{
 															this.FailedMessagesLabel.StringValue = "Exported Messages: " + Constants.totExportedCountlist[0].ToString() + " out of " + Constants.totItemCountlist[0].ToString();
@@ -880,8 +852,7 @@ namespace IxvaNex
 												}
 												try
 												{
-													int index7;
-													Constants.totExportedCountlist[index7 = num27]++;
+													Constants.totExportedCountlist[num27]++;
 													Constants.emailCount++;
 													this.BeginInvokeOnMainThread(delegate
 													{
@@ -908,8 +879,7 @@ namespace IxvaNex
 													Constants.FailedemailCount++;
 													try
 													{
-														int index8;
-														Constants.totFailedCountlist[index8 = num27]++;
+														Constants.totFailedCountlist[num27]++;
 														this.BeginInvokeOnMainThread(delegate
 														{
 															this.FailedMessagesLabel.StringValue = "Exported Messages: " + Constants.totExportedCountlist[0].ToString() + " out of " + Constants.totItemCountlist[0].ToString();
@@ -921,8 +891,7 @@ namespace IxvaNex
 												}
 												try
 												{
-													int index9;
-													Constants.totExportedCountlist[index9 = num27]++;
+													Constants.totExportedCountlist[num27]++;
 													Constants.emailCount++;
 													this.BeginInvokeOnMainThread(delegate
 													{
@@ -944,8 +913,7 @@ namespace IxvaNex
 													Constants.FailedemailCount++;
 													try
 													{
-														int index10;
-														Constants.totFailedCountlist[index10 = num27]++;
+														Constants.totFailedCountlist[num27]++;
 														this.BeginInvokeOnMainThread(delegate
 														{
 															this.FailedMessagesLabel.StringValue = "Exported Messages: " + Constants.totExportedCountlist[0].ToString() + " out of " + Constants.totItemCountlist[0].ToString();
@@ -957,8 +925,7 @@ namespace IxvaNex
 												}
 												try
 												{
-													int index11;
-													Constants.totExportedCountlist[index11 = num27]++;
+													Constants.totExportedCountlist[num27]++;
 													Constants.emailCount++;
 													this.BeginInvokeOnMainThread(delegate
 													{
@@ -990,8 +957,7 @@ namespace IxvaNex
 													// folder only append rows.
 													if (!File.Exists(text5))
 													{
-														string contents = "\"Date\",\"Subject\",\"Body\",\"From:\",\"To:\",\"CC:\",\"Attachments:\",\"Attachments Path:\"";
-														File.WriteAllText(text5, contents, System.Text.Encoding.UTF8);
+														File.WriteAllText(text5, "\"Date\",\"Subject\",\"Body\",\"From:\",\"To:\",\"CC:\",\"Attachments:\",\"Attachments Path:\"", System.Text.Encoding.UTF8);
 													}
 												}
 												catch
@@ -1013,8 +979,7 @@ namespace IxvaNex
 													Constants.FailedemailCount++;
 													try
 													{
-														int index12;
-														Constants.totFailedCountlist[index12 = num27]++;
+														Constants.totFailedCountlist[num27]++;
 														this.BeginInvokeOnMainThread(delegate
 														{
 															this.FailedMessagesLabel.StringValue = "Exported Messages: " + Constants.totExportedCountlist[0].ToString() + " out of " + Constants.totItemCountlist[0].ToString();
@@ -1026,8 +991,7 @@ namespace IxvaNex
 												}
 												try
 												{
-													int index13;
-													Constants.totExportedCountlist[index13 = num27]++;
+													Constants.totExportedCountlist[num27]++;
 													Constants.emailCount++;
 													this.BeginInvokeOnMainThread(delegate
 													{
@@ -1064,8 +1028,7 @@ namespace IxvaNex
 													Constants.FailedemailCount++;
 													try
 													{
-														int index14;
-														Constants.totFailedCountlist[index14 = num27]++;
+														Constants.totFailedCountlist[num27]++;
 														this.BeginInvokeOnMainThread(delegate
 														{
 															this.FailedMessagesLabel.StringValue = "Exported Messages: " + Constants.totExportedCountlist[0].ToString() + " out of " + Constants.totItemCountlist[0].ToString();
@@ -1080,13 +1043,11 @@ namespace IxvaNex
 												// unchanged.
 												if (Constants.exportType == "GoogleDrive" || Constants.exportType == "Dropbox")
 												{
-													int driveemailcount = Constants.driveemailcount;
-													Constants.driveemailcount = driveemailcount + 1;
+													Constants.driveemailcount++;
 												}
 												else
 												{
-													int index15;
-													Constants.totExportedCountlist[index15 = num27]++;
+													Constants.totExportedCountlist[num27]++;
 													Constants.emailCount++;
 												}
 												// Cloud targets upload in batches. Once 10 files
@@ -1103,16 +1064,12 @@ namespace IxvaNex
 														// iLastUpload 0 marks a batch upload. The final
 														// upload after the folder sets it to 1.
 														Constants.iLastUpload = 0;
-														string text80 = Constants.destination;
-														string searchPattern = "*.eml";
-														SearchOption searchOption = SearchOption.AllDirectories;
-														IEnumerator<string> enumerator3 = Directory.EnumerateFiles(text80, searchPattern, searchOption).GetEnumerator();
+														IEnumerator<string> enumerator3 = Directory.EnumerateFiles(Constants.destination, "*.eml", SearchOption.AllDirectories).GetEnumerator();
 														try
 														{
 															while (enumerator3.MoveNext())
 															{
-																string item = enumerator3.Current;
-																Constants.lUploadFiles.Add(item);
+																Constants.lUploadFiles.Add(enumerator3.Current);
 															}
 														}
 														finally
@@ -1134,16 +1091,12 @@ namespace IxvaNex
 													{
 														Constants.lUploadFiles.Clear();
 														Constants.iLastUpload = 0;
-														string text81 = Constants.destination;
-														string searchPattern2 = "*.eml";
-														SearchOption searchOption = SearchOption.AllDirectories;
-														IEnumerator<string> enumerator3 = Directory.EnumerateFiles(text81, searchPattern2, searchOption).GetEnumerator();
+														IEnumerator<string> enumerator3 = Directory.EnumerateFiles(Constants.destination, "*.eml", SearchOption.AllDirectories).GetEnumerator();
 														try
 														{
 															while (enumerator3.MoveNext())
 															{
-																string item2 = enumerator3.Current;
-																Constants.lUploadFiles.Add(item2);
+																Constants.lUploadFiles.Add(enumerator3.Current);
 															}
 														}
 														finally
@@ -1188,8 +1141,7 @@ namespace IxvaNex
 													Constants.FailedemailCount++;
 													try
 													{
-														int index16;
-														Constants.totFailedCountlist[index16 = num27]++;
+														Constants.totFailedCountlist[num27]++;
 														this.BeginInvokeOnMainThread(delegate
 														{
 															this.FailedMessagesLabel.StringValue = "Exported Messages: " + Constants.totExportedCountlist[0].ToString() + " out of " + Constants.totItemCountlist[0].ToString();
@@ -1317,8 +1269,7 @@ namespace IxvaNex
 													// The HTML file is read back as UTF-8 and handed to
 													// Aspose.Words with a UTF-8 load option. This keeps
 													// non-ASCII text in the converted document.
-													byte[] bytes = File.ReadAllBytes(fileDest);
-													string @string = System.Text.Encoding.UTF8.GetString(bytes);
+													string @string = System.Text.Encoding.UTF8.GetString(File.ReadAllBytes(fileDest));
 													MemoryStream memoryStream2 = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(@string));
 													StreamWriter streamWriter = new StreamWriter(memoryStream2);
 													streamWriter.Write(@string);
@@ -1356,8 +1307,7 @@ namespace IxvaNex
 															{
 																string text88 = enumerator3.Current;
 																FileInfo fileInfo = new FileInfo(text88);
-																byte[] contents2 = File.ReadAllBytes(text88);
-																PdfFileSpec pdfFileSpec = PdfFileSpec.CreateEmbeddedFileSpec(pdfDocument, contents2, null, fileInfo.Name, null, null, null);
+																PdfFileSpec pdfFileSpec = PdfFileSpec.CreateEmbeddedFileSpec(pdfDocument, File.ReadAllBytes(text88), null, fileInfo.Name, null, null, null);
 																pdfDocument.AddFileAttachment(fileInfo.Name, pdfFileSpec);
 																if (File.Exists(text88))
 																{
@@ -1396,12 +1346,11 @@ namespace IxvaNex
 												}
 												if (Constants.exportType == "DOC")
 												{
-													int num31 = fileDest.Length;
 													string text89 = "";
 													// Same derivation as the PDF case: "dir/mail.html"
 													// becomes "dir/mail.doc". The intermediate HTML file
 													// is deleted only when the conversion succeeded.
-													text89 = fileDest.Substring(0, num31 - 4);
+													text89 = fileDest.Substring(0, fileDest.Length - 4);
 													text89 += "doc";
 													if (text89.Length > 250)
 													{
@@ -1416,8 +1365,7 @@ namespace IxvaNex
 													}
 													try
 													{
-														byte[] bytes2 = File.ReadAllBytes(fileDest);
-														string string2 = System.Text.Encoding.UTF8.GetString(bytes2);
+														string string2 = System.Text.Encoding.UTF8.GetString(File.ReadAllBytes(fileDest));
 														MemoryStream memoryStream3 = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(string2));
 														StreamWriter streamWriter2 = new StreamWriter(memoryStream3);
 														streamWriter2.Write(string2);
@@ -1437,12 +1385,11 @@ namespace IxvaNex
 												}
 												if (Constants.exportType == "TXT")
 												{
-													int num33 = fileDest.Length;
 													string text90 = "";
 													// Same derivation again: "dir/mail.html" becomes
 													// "dir/mail.txt". If the conversion fails, the HTML
 													// file stays on disk.
-													text90 = fileDest.Substring(0, num33 - 4);
+													text90 = fileDest.Substring(0, fileDest.Length - 4);
 													text90 += "txt";
 													if (text90.Length > 250)
 													{
@@ -1457,8 +1404,7 @@ namespace IxvaNex
 													}
 													try
 													{
-														byte[] bytes3 = File.ReadAllBytes(fileDest);
-														string string3 = System.Text.Encoding.UTF8.GetString(bytes3);
+														string string3 = System.Text.Encoding.UTF8.GetString(File.ReadAllBytes(fileDest));
 														MemoryStream memoryStream4 = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(string3));
 														StreamWriter streamWriter3 = new StreamWriter(memoryStream4);
 														streamWriter3.Write(string3);
@@ -1477,8 +1423,7 @@ namespace IxvaNex
 												}
 												try
 												{
-													int index17;
-													Constants.totExportedCountlist[index17 = num27]++;
+													Constants.totExportedCountlist[num27]++;
 													Constants.emailCount++;
 													this.BeginInvokeOnMainThread(delegate
 													{
@@ -1505,8 +1450,7 @@ namespace IxvaNex
 													Constants.FailedemailCount++;
 													try
 													{
-														int index18;
-														Constants.totFailedCountlist[index18 = num27]++;
+														Constants.totFailedCountlist[num27]++;
 														this.BeginInvokeOnMainThread(delegate
 														{
 															this.FailedMessagesLabel.StringValue = "Exported Messages: " + Constants.totExportedCountlist[0].ToString() + " out of " + Constants.totItemCountlist[0].ToString();
@@ -1582,8 +1526,7 @@ namespace IxvaNex
 												}
 												try
 												{
-													int index19;
-													Constants.totExportedCountlist[index19 = num27]++;
+													Constants.totExportedCountlist[num27]++;
 													Constants.emailCount++;
 													this.BeginInvokeOnMainThread(delegate
 													{
@@ -1605,8 +1548,7 @@ namespace IxvaNex
 													Constants.FailedemailCount++;
 													try
 													{
-														int index20;
-														Constants.totFailedCountlist[index20 = num27]++;
+														Constants.totFailedCountlist[num27]++;
 														this.BeginInvokeOnMainThread(delegate
 														{
 															this.FailedMessagesLabel.StringValue = "Exported Messages: " + Constants.totExportedCountlist[0].ToString() + " out of " + Constants.totItemCountlist[0].ToString();
@@ -1618,8 +1560,7 @@ namespace IxvaNex
 												}
 												try
 												{
-													int index21;
-													Constants.totExportedCountlist[index21 = num27]++;
+													Constants.totExportedCountlist[num27]++;
 													Constants.emailCount++;
 													this.BeginInvokeOnMainThread(delegate
 													{
@@ -1649,8 +1590,7 @@ namespace IxvaNex
 											}
 											catch (Exception ex15)
 											{
-												string text93 = string.Format("{0} exception caught", ex15);
-												Log.WriteErrorLog(" " + text93 + " in VC.TP94-01");
+												Log.WriteErrorLog(" " + string.Format("{0} exception caught", ex15) + " in VC.TP94-01");
 											}
 											// The next message to save is recorded, so a resumed run starts after this one.
 											Log.AddEntryToInfoFile(folderNameAndPath, i + 1);
@@ -1700,8 +1640,7 @@ namespace IxvaNex
 													Constants.FailedemailCount++;
 													try
 													{
-														int index23;
-														Constants.totFailedCountlist[index23 = index22]++;
+														Constants.totFailedCountlist[index22]++;
 														this.BeginInvokeOnMainThread(delegate
 														{
 															this.FailedMessagesLabel.StringValue = "Exported Messages: " + Constants.totExportedCountlist[0].ToString() + " out of " + Constants.totItemCountlist[0].ToString();
@@ -1709,8 +1648,7 @@ namespace IxvaNex
 													}
 													catch (Exception ex16)
 													{
-														string text94 = string.Format("{0} exception caught", ex16);
-														Log.WriteErrorLog(" " + text94 + " in pstmailmsgreading");
+														Log.WriteErrorLog(" " + string.Format("{0} exception caught", ex16) + " in pstmailmsgreading");
 													}
 													continue;
 												}
@@ -1720,8 +1658,7 @@ namespace IxvaNex
 												Constants.FailedemailCount++;
 												try
 												{
-													int index24;
-													Constants.totFailedCountlist[index24 = index22]++;
+													Constants.totFailedCountlist[index22]++;
 													this.BeginInvokeOnMainThread(delegate
 													{
 														this.FailedMessagesLabel.StringValue = "Exported Messages: " + Constants.totExportedCountlist[0].ToString() + " out of " + Constants.totItemCountlist[0].ToString();
@@ -1748,8 +1685,7 @@ namespace IxvaNex
 												}
 												catch (Exception ex18)
 												{
-													string text95 = string.Format("{0} exception caught", ex18);
-													Log.WriteErrorLog(" " + text95 + " in VC.TP04");
+													Log.WriteErrorLog(" " + string.Format("{0} exception caught", ex18) + " in VC.TP04");
 												}
 												try
 												{
@@ -1760,8 +1696,7 @@ namespace IxvaNex
 												}
 												catch (Exception ex19)
 												{
-													string text96 = string.Format("{0} exception caught", ex19);
-													Log.WriteErrorLog(" " + text96 + " in VC.TP05");
+													Log.WriteErrorLog(" " + string.Format("{0} exception caught", ex19) + " in VC.TP05");
 												}
 												try
 												{
@@ -1772,8 +1707,7 @@ namespace IxvaNex
 												}
 												catch (Exception ex20)
 												{
-													string text97 = string.Format("{0} exception caught", ex20);
-													Log.WriteErrorLog(" " + text97 + " in VC.TP06");
+													Log.WriteErrorLog(" " + string.Format("{0} exception caught", ex20) + " in VC.TP06");
 												}
 											}
 											if (this.T3C2 && this.T3C21 && category != null && !category.DisplayName.Contains("Sent"))
@@ -1794,8 +1728,7 @@ namespace IxvaNex
 													Constants.FailedemailCount++;
 													try
 													{
-														int index25;
-														Constants.totFailedCountlist[index25 = index22]++;
+														Constants.totFailedCountlist[index22]++;
 														this.BeginInvokeOnMainThread(delegate
 														{
 															this.FailedMessagesLabel.StringValue = "Exported Messages: " + Constants.totExportedCountlist[0].ToString() + " out of " + Constants.totItemCountlist[0].ToString();
@@ -1812,8 +1745,7 @@ namespace IxvaNex
 												Constants.FailedemailCount++;
 												try
 												{
-													int index26;
-													Constants.totFailedCountlist[index26 = index22]++;
+													Constants.totFailedCountlist[index22]++;
 													this.BeginInvokeOnMainThread(delegate
 													{
 														this.FailedMessagesLabel.StringValue = "Exported Messages: " + Constants.totExportedCountlist[0].ToString() + " out of " + Constants.totItemCountlist[0].ToString();
@@ -1834,8 +1766,7 @@ namespace IxvaNex
 													Constants.FailedemailCount++;
 													try
 													{
-														int index27;
-														Constants.totFailedCountlist[index27 = index22]++;
+														Constants.totFailedCountlist[index22]++;
 														this.BeginInvokeOnMainThread(delegate
 														{
 															this.FailedMessagesLabel.StringValue = "Exported Messages: " + Constants.totExportedCountlist[0].ToString() + " out of " + Constants.totItemCountlist[0].ToString();
@@ -1847,8 +1778,7 @@ namespace IxvaNex
 												}
 												try
 												{
-													int index28;
-													Constants.totExportedCountlist[index28 = index22]++;
+													Constants.totExportedCountlist[index22]++;
 													Constants.emailCount++;
 													this.BeginInvokeOnMainThread(delegate
 													{
@@ -1871,8 +1801,7 @@ namespace IxvaNex
 													Constants.FailedemailCount++;
 													try
 													{
-														int index29;
-														Constants.totFailedCountlist[index29 = index22]++;
+														Constants.totFailedCountlist[index22]++;
 														this.BeginInvokeOnMainThread(delegate
 														{
 															this.FailedMessagesLabel.StringValue = "Exported Messages: " + Constants.totExportedCountlist[0].ToString() + " out of " + Constants.totItemCountlist[0].ToString();
@@ -1884,8 +1813,7 @@ namespace IxvaNex
 												}
 												try
 												{
-													int index30;
-													Constants.totExportedCountlist[index30 = index22]++;
+													Constants.totExportedCountlist[index22]++;
 													Constants.emailCount++;
 													this.BeginInvokeOnMainThread(delegate
 													{
@@ -1907,8 +1835,7 @@ namespace IxvaNex
 													Constants.FailedemailCount++;
 													try
 													{
-														int index31;
-														Constants.totFailedCountlist[index31 = index22]++;
+														Constants.totFailedCountlist[index22]++;
 														this.BeginInvokeOnMainThread(delegate
 														{
 															this.FailedMessagesLabel.StringValue = "Exported Messages: " + Constants.totExportedCountlist[0].ToString() + " out of " + Constants.totItemCountlist[0].ToString();
@@ -1920,8 +1847,7 @@ namespace IxvaNex
 												}
 												try
 												{
-													int index32;
-													Constants.totExportedCountlist[index32 = index22]++;
+													Constants.totExportedCountlist[index22]++;
 													Constants.emailCount++;
 													this.BeginInvokeOnMainThread(delegate
 													{
@@ -1947,8 +1873,7 @@ namespace IxvaNex
 												{
 													if (!File.Exists(text5))
 													{
-														string contents3 = "\"Date\",\"Subject\",\"Body\",\"From:\",\"To:\",\"CC:\",\"Attachments:\",\"Attachments Path:\"";
-														File.WriteAllText(text5, contents3, System.Text.Encoding.UTF8);
+														File.WriteAllText(text5, "\"Date\",\"Subject\",\"Body\",\"From:\",\"To:\",\"CC:\",\"Attachments:\",\"Attachments Path:\"", System.Text.Encoding.UTF8);
 													}
 												}
 												catch
@@ -1967,8 +1892,7 @@ namespace IxvaNex
 													Constants.FailedemailCount++;
 													try
 													{
-														int index33;
-														Constants.totFailedCountlist[index33 = index22]++;
+														Constants.totFailedCountlist[index22]++;
 														this.BeginInvokeOnMainThread(delegate
 														{
 															this.FailedMessagesLabel.StringValue = "Exported Messages: " + Constants.totExportedCountlist[0].ToString() + " out of " + Constants.totItemCountlist[0].ToString();
@@ -1980,8 +1904,7 @@ namespace IxvaNex
 												}
 												try
 												{
-													int index34;
-													Constants.totExportedCountlist[index34 = index22]++;
+													Constants.totExportedCountlist[index22]++;
 													Constants.emailCount++;
 													this.BeginInvokeOnMainThread(delegate
 													{
@@ -2008,8 +1931,7 @@ namespace IxvaNex
 													Constants.FailedemailCount++;
 													try
 													{
-														int index35;
-														Constants.totFailedCountlist[index35 = index22]++;
+														Constants.totFailedCountlist[index22]++;
 														this.BeginInvokeOnMainThread(delegate
 														{
 															this.FailedMessagesLabel.StringValue = "Exported Messages: " + Constants.totExportedCountlist[0].ToString() + " out of " + Constants.totItemCountlist[0].ToString();
@@ -2019,8 +1941,7 @@ namespace IxvaNex
 													{
 													}
 												}
-												int index36;
-												Constants.totExportedCountlist[index36 = index22]++;
+												Constants.totExportedCountlist[index22]++;
 												Constants.emailCount++;
 												try
 												{
@@ -2049,8 +1970,7 @@ namespace IxvaNex
 													Constants.FailedemailCount++;
 													try
 													{
-														int index37;
-														Constants.totFailedCountlist[index37 = index22]++;
+														Constants.totFailedCountlist[index22]++;
 														this.BeginInvokeOnMainThread(delegate
 														{
 															this.FailedMessagesLabel.StringValue = "Exported Messages: " + Constants.totExportedCountlist[0].ToString() + " out of " + Constants.totItemCountlist[0].ToString();
@@ -2102,8 +2022,7 @@ namespace IxvaNex
 															Directory.CreateDirectory(text102);
 														}
 														string text106 = Path.Combine(text102, text105);
-														FileInfo fileInfo2 = new FileInfo(text106);
-														string extension3 = fileInfo2.Extension;
+														string extension3 = new FileInfo(text106).Extension;
 														string text107 = text105;
 														if (extension3.Length > 0)
 														{
@@ -2153,8 +2072,7 @@ namespace IxvaNex
 														}
 														continue;
 													}
-													byte[] bytes4 = File.ReadAllBytes(fileDest2);
-													string @string = System.Text.Encoding.UTF8.GetString(bytes4);
+													string @string = System.Text.Encoding.UTF8.GetString(File.ReadAllBytes(fileDest2));
 													MemoryStream memoryStream5 = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(@string));
 													StreamWriter streamWriter4 = new StreamWriter(memoryStream5);
 													streamWriter4.Write(@string);
@@ -2181,8 +2099,7 @@ namespace IxvaNex
 															{
 																string text109 = enumerator3.Current;
 																FileInfo fileInfo3 = new FileInfo(text109);
-																byte[] contents4 = File.ReadAllBytes(text109);
-																PdfFileSpec pdfFileSpec2 = PdfFileSpec.CreateEmbeddedFileSpec(pdfDocument2, contents4, null, fileInfo3.Name, null, null, null);
+																PdfFileSpec pdfFileSpec2 = PdfFileSpec.CreateEmbeddedFileSpec(pdfDocument2, File.ReadAllBytes(text109), null, fileInfo3.Name, null, null, null);
 																pdfDocument2.AddFileAttachment(fileInfo3.Name, pdfFileSpec2);
 																if (File.Exists(text109))
 																{
@@ -2213,9 +2130,8 @@ namespace IxvaNex
 												}
 												if (Constants.exportType == "DOC")
 												{
-													int num39 = fileDest2.Length;
 													string text110 = "";
-													text110 = fileDest2.Substring(0, num39 - 4);
+													text110 = fileDest2.Substring(0, fileDest2.Length - 4);
 													text110 += "doc";
 													if (text110.Length > 250)
 													{
@@ -2230,8 +2146,7 @@ namespace IxvaNex
 													}
 													try
 													{
-														byte[] bytes5 = File.ReadAllBytes(fileDest2);
-														string string4 = System.Text.Encoding.UTF8.GetString(bytes5);
+														string string4 = System.Text.Encoding.UTF8.GetString(File.ReadAllBytes(fileDest2));
 														MemoryStream memoryStream6 = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(string4));
 														StreamWriter streamWriter5 = new StreamWriter(memoryStream6);
 														streamWriter5.Write(string4);
@@ -2251,9 +2166,8 @@ namespace IxvaNex
 												}
 												if (Constants.exportType == "TXT")
 												{
-													int num41 = fileDest2.Length;
 													string text111 = "";
-													text111 = fileDest2.Substring(0, num41 - 4);
+													text111 = fileDest2.Substring(0, fileDest2.Length - 4);
 													text111 += "txt";
 													if (text111.Length > 250)
 													{
@@ -2268,8 +2182,7 @@ namespace IxvaNex
 													}
 													try
 													{
-														byte[] bytes6 = File.ReadAllBytes(fileDest2);
-														string string5 = System.Text.Encoding.UTF8.GetString(bytes6);
+														string string5 = System.Text.Encoding.UTF8.GetString(File.ReadAllBytes(fileDest2));
 														MemoryStream memoryStream7 = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(string5));
 														StreamWriter streamWriter6 = new StreamWriter(memoryStream7);
 														streamWriter6.Write(string5);
@@ -2288,8 +2201,7 @@ namespace IxvaNex
 												}
 												try
 												{
-													int index38;
-													Constants.totExportedCountlist[index38 = index22]++;
+													Constants.totExportedCountlist[index22]++;
 													Constants.emailCount++;
 													this.BeginInvokeOnMainThread(delegate
 													{
@@ -2316,8 +2228,7 @@ namespace IxvaNex
 													Constants.FailedemailCount++;
 													try
 													{
-														int index39;
-														Constants.totFailedCountlist[index39 = index22]++;
+														Constants.totFailedCountlist[index22]++;
 														this.BeginInvokeOnMainThread(delegate
 														{
 															this.FailedMessagesLabel.StringValue = "Exported Messages: " + Constants.totExportedCountlist[0].ToString() + " out of " + Constants.totItemCountlist[0].ToString();
@@ -2373,8 +2284,7 @@ namespace IxvaNex
 																Directory.CreateDirectory(text113);
 															}
 															string text117 = Path.Combine(text113, text116);
-															FileInfo fileInfo4 = new FileInfo(text117);
-															string extension4 = fileInfo4.Extension;
+															string extension4 = new FileInfo(text117).Extension;
 															string text118 = text116;
 															if (extension4.Length > 0)
 															{
@@ -2406,8 +2316,7 @@ namespace IxvaNex
 												}
 												try
 												{
-													int index40;
-													Constants.totExportedCountlist[index40 = index22]++;
+													Constants.totExportedCountlist[index22]++;
 													Constants.emailCount++;
 													this.BeginInvokeOnMainThread(delegate
 													{
@@ -2429,8 +2338,7 @@ namespace IxvaNex
 													Constants.FailedemailCount++;
 													try
 													{
-														int index41;
-														Constants.totFailedCountlist[index41 = index22]++;
+														Constants.totFailedCountlist[index22]++;
 														this.BeginInvokeOnMainThread(delegate
 														{
 															this.FailedMessagesLabel.StringValue = "Exported Messages: " + Constants.totExportedCountlist[0].ToString() + " out of " + Constants.totItemCountlist[0].ToString();
@@ -2442,8 +2350,7 @@ namespace IxvaNex
 												}
 												try
 												{
-													int index42;
-													Constants.totExportedCountlist[index42 = index22]++;
+													Constants.totExportedCountlist[index22]++;
 													Constants.emailCount++;
 													this.BeginInvokeOnMainThread(delegate
 													{
@@ -2468,8 +2375,7 @@ namespace IxvaNex
 											}
 											catch (Exception ex24)
 											{
-												string text99 = string.Format("{0} exception caught", ex24);
-												Log.WriteErrorLog(" " + text99 + " in VC.TP94-01");
+												Log.WriteErrorLog(" " + string.Format("{0} exception caught", ex24) + " in VC.TP94-01");
 											}
 											if (Constants.stopExport)
 											{
@@ -2579,12 +2485,8 @@ namespace IxvaNex
 								Log.WriteLog("Folder: " + Constants.mboxfile);
 								Log.WriteLog("Messages Starting Point: " + num.ToString());
 								Log.WriteLog("Converted Messages Count: " + Constants.emailperfolderCount.ToString());
-								string text103 = "Failed Messages Count: ";
-								num2 = Constants.totFailedCountlist[this.fileCount];
-								Log.WriteLog(text103 + num2.ToString());
-								string text104 = "Total Messages: ";
-								num2 = Constants.totItemCountlist[this.fileCount];
-								Log.WriteLog(text104 + num2.ToString());
+								Log.WriteLog("Failed Messages Count: " + Constants.totFailedCountlist[this.fileCount].ToString());
+								Log.WriteLog("Total Messages: " + Constants.totItemCountlist[this.fileCount].ToString());
 								Log.WriteLog("---------------------------------------------------------------");
 								Log.WriteLog("\n");
 								this.fileCount++;
@@ -2604,8 +2506,7 @@ namespace IxvaNex
 			{
 				// An error that escapes the folder loop ends the run as a stopped one: the clients
 				// are closed and the window is reset below.
-				string text119 = string.Format("{0} exception caught", ex);
-				Log.WriteErrorLog(" " + text119 + " in VC.Thread03");
+				Log.WriteErrorLog(" " + string.Format("{0} exception caught", ex) + " in VC.Thread03");
 				Constants.stopExport = true;
 			}
 			try
