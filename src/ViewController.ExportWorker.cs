@@ -154,8 +154,8 @@ namespace IxvaNex
 						{
 							break;
 						}
-						string text3 = null;
-						text3 = Constants.destination;
+						string outputFolder = null;
+						outputFolder = Constants.destination;
 						Constants.folder = node.FullPath;
 						Constants.mboxfile = node.FullPath;
 						// Entries are inserted at fileCount, so index i of mboxfilesList,
@@ -163,9 +163,9 @@ namespace IxvaNex
 						// the same folder.
 						Constants.mboxfilesList.Insert(this.fileCount, node.FullPath);
 						Aspose.Email.Storage.Pst.FolderInfo category = null;
-						string text4 = null;
-						string text5 = null;
-						string text6 = null;
+						string mboxPath = null;
+						string csvPath = null;
+						string rootFolderName = null;
 						string[] array;
 						int num2;
 						// A folder with no messages gets zero counts and the "Skipped" status.
@@ -244,10 +244,10 @@ namespace IxvaNex
 									for (num2 = 0; num2 < array.Length; num2++)
 									{
 										string text10 = array[num2];
-										text3 = Path.Combine(text3, text10);
-										if (!Directory.Exists(text3))
+										outputFolder = Path.Combine(outputFolder, text10);
+										if (!Directory.Exists(outputFolder))
 										{
-											Directory.CreateDirectory(text3);
+											Directory.CreateDirectory(outputFolder);
 										}
 									}
 									array2 = node.Tag.Split(new string[]
@@ -258,10 +258,10 @@ namespace IxvaNex
 									for (num2 = 0; num2 < array.Length; num2++)
 									{
 										string text10 = array[num2];
-										text3 = Path.Combine(text3, text10);
-										if (!Directory.Exists(text3))
+										outputFolder = Path.Combine(outputFolder, text10);
+										if (!Directory.Exists(outputFolder))
 										{
-											Directory.CreateDirectory(text3);
+											Directory.CreateDirectory(outputFolder);
 										}
 									}
 								}
@@ -282,14 +282,14 @@ namespace IxvaNex
 									{
 										Constants.rootname = Constants.rootname.Replace(".", "-");
 									}
-									text6 = Constants.rootname;
+									rootFolderName = Constants.rootname;
 									Aspose.Email.Clients.Imap.ImapFolderInfo imapFolderInfo = null;
-									Constants.destClient.ExistFolder(text6, out imapFolderInfo);
+									Constants.destClient.ExistFolder(rootFolderName, out imapFolderInfo);
 									if (imapFolderInfo == null)
 									{
-										Constants.destClient.CreateFolder(text6);
-										Constants.destClient.ListFolders(text6);
-										imapParent = text6;
+										Constants.destClient.CreateFolder(rootFolderName);
+										Constants.destClient.ListFolders(rootFolderName);
+										imapParent = rootFolderName;
 									}
 									else
 									{
@@ -299,24 +299,24 @@ namespace IxvaNex
 									for (num2 = 0; num2 < array.Length; num2++)
 									{
 										string text11 = array[num2];
-										string text13 = null;
+										string childFolderPath = null;
 										// A double space in a segment is collapsed once. "a   b"
 										// becomes "a  b", which still holds a double space.
 										if (text11.Contains("  "))
 										{
-											text13 = imapParent + "/" + text11.Replace("  ", " ");
+											childFolderPath = imapParent + "/" + text11.Replace("  ", " ");
 										}
 										else
 										{
-											text13 = imapParent + "/" + text11;
+											childFolderPath = imapParent + "/" + text11;
 										}
 										Aspose.Email.Clients.Imap.ImapFolderInfo imapFolderInfo2 = null;
-										Constants.destClient.ExistFolder(text13, out imapFolderInfo2);
+										Constants.destClient.ExistFolder(childFolderPath, out imapFolderInfo2);
 										if (imapFolderInfo2 == null)
 										{
-											Constants.destClient.SelectFolder(text6);
-											Constants.destClient.CreateFolder(text13);
-											imapParent = text13;
+											Constants.destClient.SelectFolder(rootFolderName);
+											Constants.destClient.CreateFolder(childFolderPath);
+											imapParent = childFolderPath;
 										}
 										else
 										{
@@ -377,13 +377,13 @@ namespace IxvaNex
 									for (num2 = 0; num2 < array.Length; num2++)
 									{
 										string text18 = array[num2];
-										text3 = Path.Combine(text3, text18);
-										if (!Directory.Exists(text3))
+										outputFolder = Path.Combine(outputFolder, text18);
+										if (!Directory.Exists(outputFolder))
 										{
-											Directory.CreateDirectory(text3);
+											Directory.CreateDirectory(outputFolder);
 										}
 									}
-									text4 = text3 + Path.DirectorySeparatorChar.ToString() + fileNameWithoutExtension + Constants.ext;
+									mboxPath = outputFolder + Path.DirectorySeparatorChar.ToString() + fileNameWithoutExtension + Constants.ext;
 								}
 								else if (Constants.exportType == "Thunderbird")
 								{
@@ -396,15 +396,15 @@ namespace IxvaNex
 										// file goes beside the last one: ".../Inbox.sbd/Work.sbd"
 										// gives ".../Inbox.sbd//Work" plus the current
 										// Constants.ext, which is not set in this branch.
-										text3 = Path.Combine(text3, text19 + ".sbd");
-										if (!Directory.Exists(text3))
+										outputFolder = Path.Combine(outputFolder, text19 + ".sbd");
+										if (!Directory.Exists(outputFolder))
 										{
-											Directory.CreateDirectory(text3);
+											Directory.CreateDirectory(outputFolder);
 										}
 									}
-									text4 = string.Concat(new string[]
+									mboxPath = string.Concat(new string[]
 									{
-										text3.Replace(Path.GetFileName(text3), ""),
+										outputFolder.Replace(Path.GetFileName(outputFolder), ""),
 										Path.DirectorySeparatorChar.ToString(),
 										fileNameWithoutExtension2,
 										Constants.ext
@@ -418,15 +418,15 @@ namespace IxvaNex
 									for (num2 = 0; num2 < array.Length; num2++)
 									{
 										string text21 = array[num2];
-										text3 = Path.Combine(text3, text21);
-										if (!Directory.Exists(text3))
+										outputFolder = Path.Combine(outputFolder, text21);
+										if (!Directory.Exists(outputFolder))
 										{
-											Directory.CreateDirectory(text3);
+											Directory.CreateDirectory(outputFolder);
 										}
 									}
-									text5 = string.Concat(new string[]
+									csvPath = string.Concat(new string[]
 									{
-										text3,
+										outputFolder,
 										Path.DirectorySeparatorChar.ToString(),
 										fileNameWithoutExtension3,
 										Constants.ext
@@ -438,10 +438,10 @@ namespace IxvaNex
 									for (num2 = 0; num2 < array.Length; num2++)
 									{
 										string text22 = array[num2];
-										text3 = Path.Combine(text3, text22);
-										if (!Directory.Exists(text3))
+										outputFolder = Path.Combine(outputFolder, text22);
+										if (!Directory.Exists(outputFolder))
 										{
-											Directory.CreateDirectory(text3);
+											Directory.CreateDirectory(outputFolder);
 										}
 									}
 								}
@@ -471,13 +471,13 @@ namespace IxvaNex
 								// One mbox writer is opened per folder and disposed after the
 								// folder finishes. FileMode.Create overwrites an mbox left by an
 								// earlier run.
-								if (text4 != null)
+								if (mboxPath != null)
 								{
 									if (Constants.exportType == "MBOX" || Constants.exportType == "Thunderbird")
 									{
 										try
 										{
-											mboxrdStorageWriter = new MboxrdStorageWriter(new FileStream(text4, System.IO.FileMode.Create, System.IO.FileAccess.Write), false);
+											mboxrdStorageWriter = new MboxrdStorageWriter(new FileStream(mboxPath, System.IO.FileMode.Create, System.IO.FileAccess.Write), false);
 										}
 										catch
 										{
@@ -869,10 +869,10 @@ namespace IxvaNex
 												// the per-folder counter, for example message_0.xml
 												// or message_1.xml, inside the OLM folder built
 												// above.
-												string filename = Path.Combine(text3, "message_" + Constants.emailperfolderCount.ToString() + ".xml");
+												string filename = Path.Combine(outputFolder, "message_" + Constants.emailperfolderCount.ToString() + ".xml");
 												try
 												{
-													CreateXMLFile(mailMessage, mapiMessage3, filename, text3);
+													CreateXMLFile(mailMessage, mapiMessage3, filename, outputFolder);
 												}
 												catch
 												{
@@ -944,7 +944,7 @@ namespace IxvaNex
 												// null is passed and no path is set up.
 												if (mapiMessage3.Attachments.Count > 0)
 												{
-													text78 = Path.Combine(text3, "Attachments");
+													text78 = Path.Combine(outputFolder, "Attachments");
 													if (!Directory.Exists(text78))
 													{
 														Directory.CreateDirectory(text78);
@@ -955,9 +955,9 @@ namespace IxvaNex
 													// The header row is written only when the CSV file
 													// does not exist yet. Later messages in the same
 													// folder only append rows.
-													if (!File.Exists(text5))
+													if (!File.Exists(csvPath))
 													{
-														File.WriteAllText(text5, "\"Date\",\"Subject\",\"Body\",\"From:\",\"To:\",\"CC:\",\"Attachments:\",\"Attachments Path:\"", System.Text.Encoding.UTF8);
+														File.WriteAllText(csvPath, "\"Date\",\"Subject\",\"Body\",\"From:\",\"To:\",\"CC:\",\"Attachments:\",\"Attachments Path:\"", System.Text.Encoding.UTF8);
 													}
 												}
 												catch
@@ -971,8 +971,8 @@ namespace IxvaNex
 													// Each row is preceded by CRLF. The header itself
 													// has no line break at its end, so each record
 													// starts on a new line.
-													File.AppendAllText(text5, "\r\n");
-													File.AppendAllText(text5, text79);
+													File.AppendAllText(csvPath, "\r\n");
+													File.AppendAllText(csvPath, text79);
 												}
 												catch
 												{
@@ -1018,7 +1018,7 @@ namespace IxvaNex
 												// EML-type files are named from the per-folder
 												// counter. HTML and MHT below use the overall
 												// emailCount.
-												fileDest = get_email_file_path_using_message(mapiMessage3, Constants.emailperfolderCount, text3);
+												fileDest = get_email_file_path_using_message(mapiMessage3, Constants.emailperfolderCount, outputFolder);
 												try
 												{
 													mailMessage.Save(fileDest, Constants.exportType == "MSG" ? SaveOptions.DefaultMsgUnicode : Constants.exportType == "EMLx" ? SaveOptions.DefaultEmlx : SaveOptions.DefaultEml);
@@ -1131,7 +1131,7 @@ namespace IxvaNex
 												HtmlSaveOptions htmlSaveOptions = new HtmlSaveOptions();
 												htmlSaveOptions.HtmlFormatOptions = (Aspose.Email.HtmlFormatOptions)65;
 												htmlSaveOptions.CheckBodyContentEncoding = true;
-												fileDest = get_email_file_path_using_message(mapiMessage3, Constants.emailCount, text3);
+												fileDest = get_email_file_path_using_message(mapiMessage3, Constants.emailCount, outputFolder);
 												try
 												{
 													mailMessage.Save(fileDest, htmlSaveOptions);
@@ -1195,7 +1195,7 @@ namespace IxvaNex
 														text84 = text84.Replace('/', '_');
 														text84 = text84.Replace('\t', '_');
 														text84 = text84.Replace('\n', '_');
-														text83 = Path.Combine(text3, "Attachments");
+														text83 = Path.Combine(outputFolder, "Attachments");
 														if (!Directory.Exists(text83))
 														{
 															Directory.CreateDirectory(text83);
@@ -1440,7 +1440,7 @@ namespace IxvaNex
 												MhtSaveOptions mhtSaveOptions = new MhtSaveOptions();
 												mhtSaveOptions.MhtFormatOptions = (Aspose.Email.MhtFormatOptions)4097;
 												mhtSaveOptions.CheckBodyContentEncoding = true;
-												fileDest = get_email_file_path_using_message(mapiMessage3, Constants.emailCount, text3);
+												fileDest = get_email_file_path_using_message(mapiMessage3, Constants.emailCount, outputFolder);
 												try
 												{
 													mailMessage.Save(fileDest, mhtSaveOptions);
@@ -1496,7 +1496,7 @@ namespace IxvaNex
 														text95 = text95.Replace('/', '_');
 														text95 = text95.Replace('\t', '_');
 														text95 = text95.Replace('\n', '_');
-														text92 = Path.Combine(text3, "Attachments");
+														text92 = Path.Combine(outputFolder, "Attachments");
 														if (!Directory.Exists(text92))
 														{
 															Directory.CreateDirectory(text92);
@@ -1791,10 +1791,10 @@ namespace IxvaNex
 											}
 											if (Constants.exportType == "OLM")
 											{
-												string filename2 = Path.Combine(text3, "message_" + Constants.emailperfolderCount.ToString() + ".xml");
+												string filename2 = Path.Combine(outputFolder, "message_" + Constants.emailperfolderCount.ToString() + ".xml");
 												try
 												{
-													CreateXMLFile(mailMessage2, mapiMessage5, filename2, text3);
+													CreateXMLFile(mailMessage2, mapiMessage5, filename2, outputFolder);
 												}
 												catch
 												{
@@ -1863,7 +1863,7 @@ namespace IxvaNex
 												string text98 = null;
 												if (mapiMessage5.Attachments.Count > 0)
 												{
-													text98 = Path.Combine(text3, "Attachments");
+													text98 = Path.Combine(outputFolder, "Attachments");
 													if (!Directory.Exists(text98))
 													{
 														Directory.CreateDirectory(text98);
@@ -1871,9 +1871,9 @@ namespace IxvaNex
 												}
 												try
 												{
-													if (!File.Exists(text5))
+													if (!File.Exists(csvPath))
 													{
-														File.WriteAllText(text5, "\"Date\",\"Subject\",\"Body\",\"From:\",\"To:\",\"CC:\",\"Attachments:\",\"Attachments Path:\"", System.Text.Encoding.UTF8);
+														File.WriteAllText(csvPath, "\"Date\",\"Subject\",\"Body\",\"From:\",\"To:\",\"CC:\",\"Attachments:\",\"Attachments Path:\"", System.Text.Encoding.UTF8);
 													}
 												}
 												catch
@@ -1884,8 +1884,8 @@ namespace IxvaNex
 												{
 													text100 = GetCSVStringFromEmail(mapiMessage5, mailMessage2, text98);
 													Constants.item = mailMessage2.Subject;
-													File.AppendAllText(text5, "\r\n");
-													File.AppendAllText(text5, text100);
+													File.AppendAllText(csvPath, "\r\n");
+													File.AppendAllText(csvPath, text100);
 												}
 												catch
 												{
@@ -1921,7 +1921,7 @@ namespace IxvaNex
 												// Here the extension always follows the export type,
 												// since cloud targets are not handled in this
 												// library's path.
-												fileDest2 = get_email_file_path_using_message(mapiMessage5, Constants.emailperfolderCount, text3);
+												fileDest2 = get_email_file_path_using_message(mapiMessage5, Constants.emailperfolderCount, outputFolder);
 												try
 												{
 													mailMessage2.Save(fileDest2, Constants.exportType == "MSG" ? SaveOptions.DefaultMsgUnicode : Constants.exportType == "EMLx" ? SaveOptions.DefaultEmlx : SaveOptions.DefaultEml);
@@ -1960,7 +1960,7 @@ namespace IxvaNex
 												HtmlSaveOptions htmlSaveOptions2 = new HtmlSaveOptions();
 												htmlSaveOptions2.HtmlFormatOptions = (Aspose.Email.HtmlFormatOptions)65;
 												htmlSaveOptions2.CheckBodyContentEncoding = true;
-												fileDest2 = get_email_file_path_using_message(mapiMessage5, Constants.emailCount, text3);
+												fileDest2 = get_email_file_path_using_message(mapiMessage5, Constants.emailCount, outputFolder);
 												try
 												{
 													mailMessage2.Save(fileDest2, htmlSaveOptions2);
@@ -2016,7 +2016,7 @@ namespace IxvaNex
 														text105 = text105.Replace('/', '_');
 														text105 = text105.Replace('\t', '_');
 														text105 = text105.Replace('\n', '_');
-														text102 = Path.Combine(text3, "Attachments");
+														text102 = Path.Combine(outputFolder, "Attachments");
 														if (!Directory.Exists(text102))
 														{
 															Directory.CreateDirectory(text102);
@@ -2218,7 +2218,7 @@ namespace IxvaNex
 												MhtSaveOptions mhtSaveOptions2 = new MhtSaveOptions();
 												mhtSaveOptions2.MhtFormatOptions = (Aspose.Email.MhtFormatOptions)4097;
 												mhtSaveOptions2.CheckBodyContentEncoding = true;
-												fileDest2 = get_email_file_path_using_message(mapiMessage5, Constants.emailCount, text3);
+												fileDest2 = get_email_file_path_using_message(mapiMessage5, Constants.emailCount, outputFolder);
 												try
 												{
 													mailMessage2.Save(fileDest2, mhtSaveOptions2);
@@ -2278,7 +2278,7 @@ namespace IxvaNex
 															text116 = text116.Replace('/', '_');
 															text116 = text116.Replace('\t', '_');
 															text116 = text116.Replace('\n', '_');
-															text113 = Path.Combine(text3, "Attachments");
+															text113 = Path.Combine(outputFolder, "Attachments");
 															if (!Directory.Exists(text113))
 															{
 																Directory.CreateDirectory(text113);
