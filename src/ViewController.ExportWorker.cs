@@ -133,20 +133,20 @@ namespace IxvaNex
 						// The resume key is source, account and folder path joined by commas. The
 						// same folder under another account or source gets its own starting point.
 						string folderNameAndPath = Constants.selectedSource + "," + Constants.sourceEmail + "," + node.FullPath;
-						bool flag2 = false;
-						int num = 1;
+						bool entryFound = false;
+						int startNumber = 1;
 						try
 						{
 							if (Constants.resumefromlast)
 							{
 								// Only when resuming is the start number read from the info file.
 								// Any exception there falls back to message 1.
-								Log.FindEntryInInfoFile(folderNameAndPath, ref num, ref flag2);
+								Log.FindEntryInInfoFile(folderNameAndPath, ref startNumber, ref entryFound);
 							}
 						}
 						catch
 						{
-							num = 1;
+							startNumber = 1;
 						}
 						// The loop stops before the next folder once a stop is requested, or once
 						// productType "1" has exported 25 messages.
@@ -166,8 +166,8 @@ namespace IxvaNex
 						string mboxPath = null;
 						string csvPath = null;
 						string rootFolderName = null;
-						string[] array;
-						int num2;
+						string[] segments;
+						int segmentIndex;
 						// A folder with no messages gets zero counts and the "Skipped" status.
 						// fileCount is still advanced, so the next folder's list entries stay
 						// aligned.
@@ -224,7 +224,7 @@ namespace IxvaNex
 									this.exportProgress.DoubleValue = Constants.Progress;
 								});
 								Log.WriteLog("Folder: " + Constants.mboxfile);
-								Log.WriteLog("Messages Starting Point: " + num.ToString());
+								Log.WriteLog("Messages Starting Point: " + startNumber.ToString());
 								Log.WriteLog("Converted Messages Count: " + Constants.emailperfolderCount.ToString());
 								Log.WriteLog("Failed Messages Count: " + Constants.totFailedCountlist[this.fileCount].ToString());
 								Log.WriteLog("Total Messages: " + Constants.totItemCountlist[this.fileCount].ToString());
@@ -234,31 +234,31 @@ namespace IxvaNex
 							}
 							else
 							{
-								string[] array2 = node.FullPath.Split(Path.DirectorySeparatorChar, StringSplitOptions.None);
+								string[] pathSegments = node.FullPath.Split(Path.DirectorySeparatorChar, StringSplitOptions.None);
 								if (Constants.exportType == "OLM")
 								{
 									// The OLM layout starts with a fixed directory chain under the
 									// destination. The folder path from node.Tag is then split on
 									// backslashes and nested inside it.
-									array = "/Local/com.microsoft.__Messages/".Split(Path.DirectorySeparatorChar, StringSplitOptions.None);
-									for (num2 = 0; num2 < array.Length; num2++)
+									segments = "/Local/com.microsoft.__Messages/".Split(Path.DirectorySeparatorChar, StringSplitOptions.None);
+									for (segmentIndex = 0; segmentIndex < segments.Length; segmentIndex++)
 									{
-										string text10 = array[num2];
-										outputFolder = Path.Combine(outputFolder, text10);
+										string segment = segments[segmentIndex];
+										outputFolder = Path.Combine(outputFolder, segment);
 										if (!Directory.Exists(outputFolder))
 										{
 											Directory.CreateDirectory(outputFolder);
 										}
 									}
-									array2 = node.Tag.Split(new string[]
+									pathSegments = node.Tag.Split(new string[]
 									{
 										"\\"
 									}, StringSplitOptions.None);
-									array = array2;
-									for (num2 = 0; num2 < array.Length; num2++)
+									segments = pathSegments;
+									for (segmentIndex = 0; segmentIndex < segments.Length; segmentIndex++)
 									{
-										string text10 = array[num2];
-										outputFolder = Path.Combine(outputFolder, text10);
+										string segment = segments[segmentIndex];
+										outputFolder = Path.Combine(outputFolder, segment);
 										if (!Directory.Exists(outputFolder))
 										{
 											Directory.CreateDirectory(outputFolder);
@@ -295,20 +295,20 @@ namespace IxvaNex
 									{
 										imapParent = imapFolderInfo.Name;
 									}
-									array = array2;
-									for (num2 = 0; num2 < array.Length; num2++)
+									segments = pathSegments;
+									for (segmentIndex = 0; segmentIndex < segments.Length; segmentIndex++)
 									{
-										string text11 = array[num2];
+										string segment = segments[segmentIndex];
 										string childFolderPath = null;
 										// A double space in a segment is collapsed once. "a   b"
 										// becomes "a  b", which still holds a double space.
-										if (text11.Contains("  "))
+										if (segment.Contains("  "))
 										{
-											childFolderPath = imapParent + "/" + text11.Replace("  ", " ");
+											childFolderPath = imapParent + "/" + segment.Replace("  ", " ");
 										}
 										else
 										{
-											childFolderPath = imapParent + "/" + text11;
+											childFolderPath = imapParent + "/" + segment;
 										}
 										Aspose.Email.Clients.Imap.ImapFolderInfo imapFolderInfo2 = null;
 										Constants.destClient.ExistFolder(childFolderPath, out imapFolderInfo2);
@@ -326,10 +326,10 @@ namespace IxvaNex
 								}
 								else if (Constants.exportType == "PST")
 								{
-									array = array2;
-									for (num2 = 0; num2 < array.Length; num2++)
+									segments = pathSegments;
+									for (segmentIndex = 0; segmentIndex < segments.Length; segmentIndex++)
 									{
-										string text15 = array[num2];
+										string segment = segments[segmentIndex];
 										// The first segment is looked up or added under the PST
 										// root by file name only. Each later segment is nested
 										// under the previous one, and category ends up as the
@@ -337,10 +337,10 @@ namespace IxvaNex
 										if (num3 == 0)
 										{
 											Aspose.Email.Storage.Pst.FolderInfo folderInfo = new Aspose.Email.Storage.Pst.FolderInfo();
-											folderInfo = personalStorage.RootFolder.GetSubFolder(Path.GetFileName(text15));
+											folderInfo = personalStorage.RootFolder.GetSubFolder(Path.GetFileName(segment));
 											if (folderInfo == null)
 											{
-												rootfolder = personalStorage.RootFolder.AddSubFolder(Path.GetFileName(text15));
+												rootfolder = personalStorage.RootFolder.AddSubFolder(Path.GetFileName(segment));
 											}
 											else
 											{
@@ -352,10 +352,10 @@ namespace IxvaNex
 										else
 										{
 											Aspose.Email.Storage.Pst.FolderInfo folderInfo2 = new Aspose.Email.Storage.Pst.FolderInfo();
-											folderInfo2 = parentfolder.GetSubFolder(text15);
+											folderInfo2 = parentfolder.GetSubFolder(segment);
 											if (folderInfo2 == null)
 											{
-												parentfolder = parentfolder.AddSubFolder(text15);
+												parentfolder = parentfolder.AddSubFolder(segment);
 											}
 											else
 											{
@@ -373,11 +373,11 @@ namespace IxvaNex
 									// For example, "Inbox/Work" gives ".../Inbox/Work/Work.mbox".
 									string fileNameWithoutExtension = Path.GetFileNameWithoutExtension(node.FullPath);
 									Constants.ext = ".mbox";
-									array = array2;
-									for (num2 = 0; num2 < array.Length; num2++)
+									segments = pathSegments;
+									for (segmentIndex = 0; segmentIndex < segments.Length; segmentIndex++)
 									{
-										string text18 = array[num2];
-										outputFolder = Path.Combine(outputFolder, text18);
+										string segment = segments[segmentIndex];
+										outputFolder = Path.Combine(outputFolder, segment);
 										if (!Directory.Exists(outputFolder))
 										{
 											Directory.CreateDirectory(outputFolder);
@@ -388,15 +388,15 @@ namespace IxvaNex
 								else if (Constants.exportType == "Thunderbird")
 								{
 									string fileNameWithoutExtension2 = Path.GetFileNameWithoutExtension(node.FullPath);
-									array = array2;
-									for (num2 = 0; num2 < array.Length; num2++)
+									segments = pathSegments;
+									for (segmentIndex = 0; segmentIndex < segments.Length; segmentIndex++)
 									{
-										string text19 = array[num2];
+										string segment = segments[segmentIndex];
 										// Every segment becomes a ".sbd" directory. The mailbox
 										// file goes beside the last one: ".../Inbox.sbd/Work.sbd"
 										// gives ".../Inbox.sbd//Work" plus the current
 										// Constants.ext, which is not set in this branch.
-										outputFolder = Path.Combine(outputFolder, text19 + ".sbd");
+										outputFolder = Path.Combine(outputFolder, segment + ".sbd");
 										if (!Directory.Exists(outputFolder))
 										{
 											Directory.CreateDirectory(outputFolder);
@@ -414,11 +414,11 @@ namespace IxvaNex
 								{
 									Constants.ext = ".csv";
 									string fileNameWithoutExtension3 = Path.GetFileNameWithoutExtension(node.FullPath);
-									array = array2;
-									for (num2 = 0; num2 < array.Length; num2++)
+									segments = pathSegments;
+									for (segmentIndex = 0; segmentIndex < segments.Length; segmentIndex++)
 									{
-										string text21 = array[num2];
-										outputFolder = Path.Combine(outputFolder, text21);
+										string segment = segments[segmentIndex];
+										outputFolder = Path.Combine(outputFolder, segment);
 										if (!Directory.Exists(outputFolder))
 										{
 											Directory.CreateDirectory(outputFolder);
@@ -434,11 +434,11 @@ namespace IxvaNex
 								}
 								else
 								{
-									array = array2;
-									for (num2 = 0; num2 < array.Length; num2++)
+									segments = pathSegments;
+									for (segmentIndex = 0; segmentIndex < segments.Length; segmentIndex++)
 									{
-										string text22 = array[num2];
-										outputFolder = Path.Combine(outputFolder, text22);
+										string segment = segments[segmentIndex];
+										outputFolder = Path.Combine(outputFolder, segment);
 										if (!Directory.Exists(outputFolder))
 										{
 											Directory.CreateDirectory(outputFolder);
@@ -464,8 +464,8 @@ namespace IxvaNex
 								});
 								// For the Aspose library, the messages are listed in pages of up to
 								// 30, oldest first, until the last page.
-								int num12 = 30;
-								int num13 = 0;
+								int pageSize = 30;
+								int messageCount = 0;
 								Aspose.Email.Clients.Imap.PageSettings pageSettings = new Aspose.Email.Clients.Imap.PageSettings();
 								Aspose.Email.Clients.Imap.ImapMessageInfoCollection imapMessageInfoCollection = null;
 								// One mbox writer is opened per folder and disposed after the
@@ -505,13 +505,13 @@ namespace IxvaNex
 										// Aspose library, message infos are listed and fetched by
 										// UID.
 										imap.SelectFolder(node.FullPath);
-										num13 = imap.MessageCount;
+										messageCount = imap.MessageCount;
 									}
 									else if (Constants.iLibFlag == 2)
 									{
 										imapClient.SelectFolder(node.FullPath);
 										pageSettings.AscendingSorting = true;
-										Aspose.Email.Clients.Imap.ImapPageInfo imapPageInfo = imapClient.ListMessagesByPage(num12, pageSettings);
+										Aspose.Email.Clients.Imap.ImapPageInfo imapPageInfo = imapClient.ListMessagesByPage(pageSize, pageSettings);
 										imapMessageInfoCollection = imapPageInfo.Items;
 										while (!imapPageInfo.LastPage)
 										{
@@ -530,10 +530,10 @@ namespace IxvaNex
 								Constants.emailperfolderCount = 0;
 								if (Constants.iLibFlag == 1)
 								{
-									// Sequence numbers are 1-based and inclusive. num is the
-									// resume point, 1 by default. When num13 is 0 because the
+									// Sequence numbers are 1-based and inclusive. startNumber is the
+									// resume point, 1 by default. When messageCount is 0 because the
 									// select failed or the folder is empty, the loop does not run.
-									for (int i = num; i <= num13; i++)
+									for (int i = startNumber; i <= messageCount; i++)
 									{
 										// The labels are refreshed only on every 10th message, so
 										// the main-thread queue is not flooded with one update per
@@ -583,7 +583,7 @@ namespace IxvaNex
 										// list in this iteration uses. totExportedCountlist,
 										// totFailedCountlist and totItemCountlist must all hold an
 										// entry at this index.
-										int num27 = fileCount;
+										int folderIndex = fileCount;
 										MailMessage mailMessage = null;
 										string fileDest = null;
 										MailBee.Mime.MailMessage message = null;
@@ -595,7 +595,7 @@ namespace IxvaNex
 												Constants.FailedemailCount++;
 												try
 												{
-													Constants.totFailedCountlist[num27]++;
+													Constants.totFailedCountlist[folderIndex]++;
 													Constants.FailedList.Add(i);
 													this.BeginInvokeOnMainThread(delegate
 													{
@@ -652,7 +652,7 @@ namespace IxvaNex
 											Constants.FailedemailCount++;
 											try
 											{
-												Constants.totFailedCountlist[num27]++;
+												Constants.totFailedCountlist[folderIndex]++;
 												Constants.FailedList.Add(i);
 												this.BeginInvokeOnMainThread(delegate
 												{
@@ -670,7 +670,7 @@ namespace IxvaNex
 											{
 											}
 											// The old session is dropped and a new login is made.
-											// The folder is then selected again, and num13 is read
+											// The folder is then selected again, and messageCount is read
 											// again because the count may have changed while
 											// disconnected.
 											imap = null;
@@ -687,7 +687,7 @@ namespace IxvaNex
 											{
 												Log.WriteErrorLog("Server Connected again");
 												imap.SelectFolder(node.FullPath);
-												num13 = imap.MessageCount;
+												messageCount = imap.MessageCount;
 											}
 											// The failed sequence number was recorded in
 											// FailedList and is not retried. The loop goes on with
@@ -707,7 +707,7 @@ namespace IxvaNex
 											Constants.FailedemailCount++;
 											try
 											{
-												Constants.totFailedCountlist[num27]++;
+												Constants.totFailedCountlist[folderIndex]++;
 												Constants.FailedList.Add(i);
 												this.BeginInvokeOnMainThread(delegate
 												{
@@ -802,7 +802,7 @@ namespace IxvaNex
 													Constants.FailedemailCount++;
 													try
 													{
-														Constants.totFailedCountlist[num27]++;
+														Constants.totFailedCountlist[folderIndex]++;
 														this.BeginInvokeOnMainThread(delegate
 														{
 															this.FailedMessagesLabel.StringValue = "Exported Messages: " + Constants.totExportedCountlist[0].ToString() + " out of " + Constants.totItemCountlist[0].ToString();
@@ -819,7 +819,7 @@ namespace IxvaNex
 												Constants.FailedemailCount++;
 												try
 												{
-													Constants.totFailedCountlist[num27]++;
+													Constants.totFailedCountlist[folderIndex]++;
 													this.BeginInvokeOnMainThread(delegate
 													{
 														this.FailedMessagesLabel.StringValue = "Exported Messages: " + Constants.totExportedCountlist[0].ToString() + " out of " + Constants.totItemCountlist[0].ToString();
@@ -840,7 +840,7 @@ namespace IxvaNex
 													Constants.FailedemailCount++;
 													try
 													{
-														Constants.totFailedCountlist[num27]++;
+														Constants.totFailedCountlist[folderIndex]++;
 														this.BeginInvokeOnMainThread(delegate
 														{
 															this.FailedMessagesLabel.StringValue = "Exported Messages: " + Constants.totExportedCountlist[0].ToString() + " out of " + Constants.totItemCountlist[0].ToString();
@@ -852,7 +852,7 @@ namespace IxvaNex
 												}
 												try
 												{
-													Constants.totExportedCountlist[num27]++;
+													Constants.totExportedCountlist[folderIndex]++;
 													Constants.emailCount++;
 													this.BeginInvokeOnMainThread(delegate
 													{
@@ -879,7 +879,7 @@ namespace IxvaNex
 													Constants.FailedemailCount++;
 													try
 													{
-														Constants.totFailedCountlist[num27]++;
+														Constants.totFailedCountlist[folderIndex]++;
 														this.BeginInvokeOnMainThread(delegate
 														{
 															this.FailedMessagesLabel.StringValue = "Exported Messages: " + Constants.totExportedCountlist[0].ToString() + " out of " + Constants.totItemCountlist[0].ToString();
@@ -891,7 +891,7 @@ namespace IxvaNex
 												}
 												try
 												{
-													Constants.totExportedCountlist[num27]++;
+													Constants.totExportedCountlist[folderIndex]++;
 													Constants.emailCount++;
 													this.BeginInvokeOnMainThread(delegate
 													{
@@ -913,7 +913,7 @@ namespace IxvaNex
 													Constants.FailedemailCount++;
 													try
 													{
-														Constants.totFailedCountlist[num27]++;
+														Constants.totFailedCountlist[folderIndex]++;
 														this.BeginInvokeOnMainThread(delegate
 														{
 															this.FailedMessagesLabel.StringValue = "Exported Messages: " + Constants.totExportedCountlist[0].ToString() + " out of " + Constants.totItemCountlist[0].ToString();
@@ -925,7 +925,7 @@ namespace IxvaNex
 												}
 												try
 												{
-													Constants.totExportedCountlist[num27]++;
+													Constants.totExportedCountlist[folderIndex]++;
 													Constants.emailCount++;
 													this.BeginInvokeOnMainThread(delegate
 													{
@@ -979,7 +979,7 @@ namespace IxvaNex
 													Constants.FailedemailCount++;
 													try
 													{
-														Constants.totFailedCountlist[num27]++;
+														Constants.totFailedCountlist[folderIndex]++;
 														this.BeginInvokeOnMainThread(delegate
 														{
 															this.FailedMessagesLabel.StringValue = "Exported Messages: " + Constants.totExportedCountlist[0].ToString() + " out of " + Constants.totItemCountlist[0].ToString();
@@ -991,7 +991,7 @@ namespace IxvaNex
 												}
 												try
 												{
-													Constants.totExportedCountlist[num27]++;
+													Constants.totExportedCountlist[folderIndex]++;
 													Constants.emailCount++;
 													this.BeginInvokeOnMainThread(delegate
 													{
@@ -1028,7 +1028,7 @@ namespace IxvaNex
 													Constants.FailedemailCount++;
 													try
 													{
-														Constants.totFailedCountlist[num27]++;
+														Constants.totFailedCountlist[folderIndex]++;
 														this.BeginInvokeOnMainThread(delegate
 														{
 															this.FailedMessagesLabel.StringValue = "Exported Messages: " + Constants.totExportedCountlist[0].ToString() + " out of " + Constants.totItemCountlist[0].ToString();
@@ -1047,7 +1047,7 @@ namespace IxvaNex
 												}
 												else
 												{
-													Constants.totExportedCountlist[num27]++;
+													Constants.totExportedCountlist[folderIndex]++;
 													Constants.emailCount++;
 												}
 												// Cloud targets upload in batches. Once 10 files
@@ -1141,7 +1141,7 @@ namespace IxvaNex
 													Constants.FailedemailCount++;
 													try
 													{
-														Constants.totFailedCountlist[num27]++;
+														Constants.totFailedCountlist[folderIndex]++;
 														this.BeginInvokeOnMainThread(delegate
 														{
 															this.FailedMessagesLabel.StringValue = "Exported Messages: " + Constants.totExportedCountlist[0].ToString() + " out of " + Constants.totItemCountlist[0].ToString();
@@ -1423,7 +1423,7 @@ namespace IxvaNex
 												}
 												try
 												{
-													Constants.totExportedCountlist[num27]++;
+													Constants.totExportedCountlist[folderIndex]++;
 													Constants.emailCount++;
 													this.BeginInvokeOnMainThread(delegate
 													{
@@ -1450,7 +1450,7 @@ namespace IxvaNex
 													Constants.FailedemailCount++;
 													try
 													{
-														Constants.totFailedCountlist[num27]++;
+														Constants.totFailedCountlist[folderIndex]++;
 														this.BeginInvokeOnMainThread(delegate
 														{
 															this.FailedMessagesLabel.StringValue = "Exported Messages: " + Constants.totExportedCountlist[0].ToString() + " out of " + Constants.totItemCountlist[0].ToString();
@@ -1526,7 +1526,7 @@ namespace IxvaNex
 												}
 												try
 												{
-													Constants.totExportedCountlist[num27]++;
+													Constants.totExportedCountlist[folderIndex]++;
 													Constants.emailCount++;
 													this.BeginInvokeOnMainThread(delegate
 													{
@@ -1548,7 +1548,7 @@ namespace IxvaNex
 													Constants.FailedemailCount++;
 													try
 													{
-														Constants.totFailedCountlist[num27]++;
+														Constants.totFailedCountlist[folderIndex]++;
 														this.BeginInvokeOnMainThread(delegate
 														{
 															this.FailedMessagesLabel.StringValue = "Exported Messages: " + Constants.totExportedCountlist[0].ToString() + " out of " + Constants.totItemCountlist[0].ToString();
@@ -1560,7 +1560,7 @@ namespace IxvaNex
 												}
 												try
 												{
-													Constants.totExportedCountlist[num27]++;
+													Constants.totExportedCountlist[folderIndex]++;
 													Constants.emailCount++;
 													this.BeginInvokeOnMainThread(delegate
 													{
@@ -1577,11 +1577,11 @@ namespace IxvaNex
 												{
 													// Progress is the finished folders' share plus this
 													// folder's share so far. For example, with
-													// ProgressValue 10, num27 2, i 5 and 20 items: 2*10
+													// ProgressValue 10, folderIndex 2, i 5 and 20 items: 2*10
 													// + 5*(10/20) = 22.5. The division is done in
 													// double, so a zero item count gives Infinity or NaN
 													// instead of throwing.
-													Constants.IntermediateProgress = (double)num27 * Constants.ProgressValue + i * (Constants.ProgressValue / (double)Constants.totItemCountlist[num27]);
+													Constants.IntermediateProgress = (double)folderIndex * Constants.ProgressValue + i * (Constants.ProgressValue / (double)Constants.totItemCountlist[folderIndex]);
 													this.BeginInvokeOnMainThread(delegate
 													{
 														this.exportProgress.DoubleValue = Constants.IntermediateProgress;
@@ -1626,7 +1626,7 @@ namespace IxvaNex
 										{
 											// fileCount is captured as the index into the
 											// per-folder count lists for the current message.
-											int index22 = this.fileCount;
+											int folderIndex = this.fileCount;
 											MailMessage mailMessage2 = null;
 											string fileDest2 = null;
 											try
@@ -1640,7 +1640,7 @@ namespace IxvaNex
 													Constants.FailedemailCount++;
 													try
 													{
-														Constants.totFailedCountlist[index22]++;
+														Constants.totFailedCountlist[folderIndex]++;
 														this.BeginInvokeOnMainThread(delegate
 														{
 															this.FailedMessagesLabel.StringValue = "Exported Messages: " + Constants.totExportedCountlist[0].ToString() + " out of " + Constants.totItemCountlist[0].ToString();
@@ -1658,7 +1658,7 @@ namespace IxvaNex
 												Constants.FailedemailCount++;
 												try
 												{
-													Constants.totFailedCountlist[index22]++;
+													Constants.totFailedCountlist[folderIndex]++;
 													this.BeginInvokeOnMainThread(delegate
 													{
 														this.FailedMessagesLabel.StringValue = "Exported Messages: " + Constants.totExportedCountlist[0].ToString() + " out of " + Constants.totItemCountlist[0].ToString();
@@ -1728,7 +1728,7 @@ namespace IxvaNex
 													Constants.FailedemailCount++;
 													try
 													{
-														Constants.totFailedCountlist[index22]++;
+														Constants.totFailedCountlist[folderIndex]++;
 														this.BeginInvokeOnMainThread(delegate
 														{
 															this.FailedMessagesLabel.StringValue = "Exported Messages: " + Constants.totExportedCountlist[0].ToString() + " out of " + Constants.totItemCountlist[0].ToString();
@@ -1745,7 +1745,7 @@ namespace IxvaNex
 												Constants.FailedemailCount++;
 												try
 												{
-													Constants.totFailedCountlist[index22]++;
+													Constants.totFailedCountlist[folderIndex]++;
 													this.BeginInvokeOnMainThread(delegate
 													{
 														this.FailedMessagesLabel.StringValue = "Exported Messages: " + Constants.totExportedCountlist[0].ToString() + " out of " + Constants.totItemCountlist[0].ToString();
@@ -1766,7 +1766,7 @@ namespace IxvaNex
 													Constants.FailedemailCount++;
 													try
 													{
-														Constants.totFailedCountlist[index22]++;
+														Constants.totFailedCountlist[folderIndex]++;
 														this.BeginInvokeOnMainThread(delegate
 														{
 															this.FailedMessagesLabel.StringValue = "Exported Messages: " + Constants.totExportedCountlist[0].ToString() + " out of " + Constants.totItemCountlist[0].ToString();
@@ -1778,7 +1778,7 @@ namespace IxvaNex
 												}
 												try
 												{
-													Constants.totExportedCountlist[index22]++;
+													Constants.totExportedCountlist[folderIndex]++;
 													Constants.emailCount++;
 													this.BeginInvokeOnMainThread(delegate
 													{
@@ -1801,7 +1801,7 @@ namespace IxvaNex
 													Constants.FailedemailCount++;
 													try
 													{
-														Constants.totFailedCountlist[index22]++;
+														Constants.totFailedCountlist[folderIndex]++;
 														this.BeginInvokeOnMainThread(delegate
 														{
 															this.FailedMessagesLabel.StringValue = "Exported Messages: " + Constants.totExportedCountlist[0].ToString() + " out of " + Constants.totItemCountlist[0].ToString();
@@ -1813,7 +1813,7 @@ namespace IxvaNex
 												}
 												try
 												{
-													Constants.totExportedCountlist[index22]++;
+													Constants.totExportedCountlist[folderIndex]++;
 													Constants.emailCount++;
 													this.BeginInvokeOnMainThread(delegate
 													{
@@ -1835,7 +1835,7 @@ namespace IxvaNex
 													Constants.FailedemailCount++;
 													try
 													{
-														Constants.totFailedCountlist[index22]++;
+														Constants.totFailedCountlist[folderIndex]++;
 														this.BeginInvokeOnMainThread(delegate
 														{
 															this.FailedMessagesLabel.StringValue = "Exported Messages: " + Constants.totExportedCountlist[0].ToString() + " out of " + Constants.totItemCountlist[0].ToString();
@@ -1847,7 +1847,7 @@ namespace IxvaNex
 												}
 												try
 												{
-													Constants.totExportedCountlist[index22]++;
+													Constants.totExportedCountlist[folderIndex]++;
 													Constants.emailCount++;
 													this.BeginInvokeOnMainThread(delegate
 													{
@@ -1892,7 +1892,7 @@ namespace IxvaNex
 													Constants.FailedemailCount++;
 													try
 													{
-														Constants.totFailedCountlist[index22]++;
+														Constants.totFailedCountlist[folderIndex]++;
 														this.BeginInvokeOnMainThread(delegate
 														{
 															this.FailedMessagesLabel.StringValue = "Exported Messages: " + Constants.totExportedCountlist[0].ToString() + " out of " + Constants.totItemCountlist[0].ToString();
@@ -1904,7 +1904,7 @@ namespace IxvaNex
 												}
 												try
 												{
-													Constants.totExportedCountlist[index22]++;
+													Constants.totExportedCountlist[folderIndex]++;
 													Constants.emailCount++;
 													this.BeginInvokeOnMainThread(delegate
 													{
@@ -1931,7 +1931,7 @@ namespace IxvaNex
 													Constants.FailedemailCount++;
 													try
 													{
-														Constants.totFailedCountlist[index22]++;
+														Constants.totFailedCountlist[folderIndex]++;
 														this.BeginInvokeOnMainThread(delegate
 														{
 															this.FailedMessagesLabel.StringValue = "Exported Messages: " + Constants.totExportedCountlist[0].ToString() + " out of " + Constants.totItemCountlist[0].ToString();
@@ -1941,7 +1941,7 @@ namespace IxvaNex
 													{
 													}
 												}
-												Constants.totExportedCountlist[index22]++;
+												Constants.totExportedCountlist[folderIndex]++;
 												Constants.emailCount++;
 												try
 												{
@@ -1970,7 +1970,7 @@ namespace IxvaNex
 													Constants.FailedemailCount++;
 													try
 													{
-														Constants.totFailedCountlist[index22]++;
+														Constants.totFailedCountlist[folderIndex]++;
 														this.BeginInvokeOnMainThread(delegate
 														{
 															this.FailedMessagesLabel.StringValue = "Exported Messages: " + Constants.totExportedCountlist[0].ToString() + " out of " + Constants.totItemCountlist[0].ToString();
@@ -2201,7 +2201,7 @@ namespace IxvaNex
 												}
 												try
 												{
-													Constants.totExportedCountlist[index22]++;
+													Constants.totExportedCountlist[folderIndex]++;
 													Constants.emailCount++;
 													this.BeginInvokeOnMainThread(delegate
 													{
@@ -2228,7 +2228,7 @@ namespace IxvaNex
 													Constants.FailedemailCount++;
 													try
 													{
-														Constants.totFailedCountlist[index22]++;
+														Constants.totFailedCountlist[folderIndex]++;
 														this.BeginInvokeOnMainThread(delegate
 														{
 															this.FailedMessagesLabel.StringValue = "Exported Messages: " + Constants.totExportedCountlist[0].ToString() + " out of " + Constants.totItemCountlist[0].ToString();
@@ -2316,7 +2316,7 @@ namespace IxvaNex
 												}
 												try
 												{
-													Constants.totExportedCountlist[index22]++;
+													Constants.totExportedCountlist[folderIndex]++;
 													Constants.emailCount++;
 													this.BeginInvokeOnMainThread(delegate
 													{
@@ -2338,7 +2338,7 @@ namespace IxvaNex
 													Constants.FailedemailCount++;
 													try
 													{
-														Constants.totFailedCountlist[index22]++;
+														Constants.totFailedCountlist[folderIndex]++;
 														this.BeginInvokeOnMainThread(delegate
 														{
 															this.FailedMessagesLabel.StringValue = "Exported Messages: " + Constants.totExportedCountlist[0].ToString() + " out of " + Constants.totItemCountlist[0].ToString();
@@ -2350,7 +2350,7 @@ namespace IxvaNex
 												}
 												try
 												{
-													Constants.totExportedCountlist[index22]++;
+													Constants.totExportedCountlist[folderIndex]++;
 													Constants.emailCount++;
 													this.BeginInvokeOnMainThread(delegate
 													{
@@ -2365,9 +2365,9 @@ namespace IxvaNex
 											{
 												// Same formula as the sequence-number path, but it
 												// uses the folder's exported count instead of a
-												// message position. With ProgressValue 10, index22
+												// message position. With ProgressValue 10, folderIndex
 												// 1, 8 exported and 16 items: 10 + 8*(10/16) = 15.
-												Constants.IntermediateProgress = (double)index22 * Constants.ProgressValue + Constants.totExportedCountlist[index22] * (Constants.ProgressValue / (double)Constants.totItemCountlist[index22]);
+												Constants.IntermediateProgress = (double)folderIndex * Constants.ProgressValue + Constants.totExportedCountlist[folderIndex] * (Constants.ProgressValue / (double)Constants.totItemCountlist[folderIndex]);
 												this.BeginInvokeOnMainThread(delegate
 												{
 													this.exportProgress.DoubleValue = Constants.IntermediateProgress;
@@ -2483,7 +2483,7 @@ namespace IxvaNex
 									this.exportProgress.DoubleValue = Constants.Progress;
 								});
 								Log.WriteLog("Folder: " + Constants.mboxfile);
-								Log.WriteLog("Messages Starting Point: " + num.ToString());
+								Log.WriteLog("Messages Starting Point: " + startNumber.ToString());
 								Log.WriteLog("Converted Messages Count: " + Constants.emailperfolderCount.ToString());
 								Log.WriteLog("Failed Messages Count: " + Constants.totFailedCountlist[this.fileCount].ToString());
 								Log.WriteLog("Total Messages: " + Constants.totItemCountlist[this.fileCount].ToString());
