@@ -938,16 +938,16 @@ namespace IxvaNex
 											}
 											if (Constants.exportType == "CSV")
 											{
-												string text78 = null;
+												string attachmentsFolder = null;
 												// The Attachments subfolder is created only when the
 												// message has at least one attachment. Otherwise
 												// null is passed and no path is set up.
 												if (mapiMessage3.Attachments.Count > 0)
 												{
-													text78 = Path.Combine(outputFolder, "Attachments");
-													if (!Directory.Exists(text78))
+													attachmentsFolder = Path.Combine(outputFolder, "Attachments");
+													if (!Directory.Exists(attachmentsFolder))
 													{
-														Directory.CreateDirectory(text78);
+														Directory.CreateDirectory(attachmentsFolder);
 													}
 												}
 												try
@@ -966,7 +966,7 @@ namespace IxvaNex
 												string text79 = string.Empty;
 												try
 												{
-													text79 = GetCSVStringFromEmail(mapiMessage3, mailMessage, text78);
+													text79 = GetCSVStringFromEmail(mapiMessage3, mailMessage, attachmentsFolder);
 													Constants.item = message.Subject;
 													// Each row is preceded by CRLF. The header itself
 													// has no line break at its end, so each record
@@ -1151,61 +1151,61 @@ namespace IxvaNex
 													{
 													}
 												}
-												string text82 = string.Empty;
-												string text83 = null;
+												string attachmentNames = string.Empty;
+												string attachmentsFolder = null;
 												try
 												{
 													foreach (MapiAttachment mapiAttachment in mapiMessage3.Attachments)
 													{
-														string text84 = string.Empty;
+														string attachmentName = string.Empty;
 														// The name comes from the first of LongFileName,
 														// DisplayName and FileName that is not null. If all
 														// three are null the name stays empty and is left
-														// out of the list in text82.
+														// out of the list in attachmentNames.
 														if (mapiAttachment.LongFileName != null)
 														{
-															text84 = mapiAttachment.LongFileName;
+															attachmentName = mapiAttachment.LongFileName;
 														}
 														else if (mapiAttachment.DisplayName != null)
 														{
-															text84 = mapiAttachment.DisplayName;
+															attachmentName = mapiAttachment.DisplayName;
 														}
 														else if (mapiAttachment.FileName != null)
 														{
-															text84 = mapiAttachment.FileName;
+															attachmentName = mapiAttachment.FileName;
 														}
-														if (text84.Length > 0)
+														if (attachmentName.Length > 0)
 														{
-															text82 += text84;
-															text82 += "; ";
+															attachmentNames += attachmentName;
+															attachmentNames += "; ";
 														}
-														text84 = text84.Trim();
+														attachmentName = attachmentName.Trim();
 														// Characters that are path separators or control
 														// characters in a file name become "_". A name like
 														// "a/b:c" cannot then create subfolders or a bad
 														// path.
-														text84 = text84.Replace(':', '_');
-														text84 = text84.Replace('*', '_');
-														text84 = text84.Replace('?', '_');
-														text84 = text84.Replace('>', '_');
-														text84 = text84.Replace('<', '_');
-														text84 = text84.Replace('|', '_');
-														text84 = text84.Replace('"', '_');
-														text84 = text84.Replace('\\', '_');
-														text84 = text84.Replace('/', '_');
-														text84 = text84.Replace('\t', '_');
-														text84 = text84.Replace('\n', '_');
-														text83 = Path.Combine(outputFolder, "Attachments");
-														if (!Directory.Exists(text83))
+														attachmentName = attachmentName.Replace(':', '_');
+														attachmentName = attachmentName.Replace('*', '_');
+														attachmentName = attachmentName.Replace('?', '_');
+														attachmentName = attachmentName.Replace('>', '_');
+														attachmentName = attachmentName.Replace('<', '_');
+														attachmentName = attachmentName.Replace('|', '_');
+														attachmentName = attachmentName.Replace('"', '_');
+														attachmentName = attachmentName.Replace('\\', '_');
+														attachmentName = attachmentName.Replace('/', '_');
+														attachmentName = attachmentName.Replace('\t', '_');
+														attachmentName = attachmentName.Replace('\n', '_');
+														attachmentsFolder = Path.Combine(outputFolder, "Attachments");
+														if (!Directory.Exists(attachmentsFolder))
 														{
-															Directory.CreateDirectory(text83);
+															Directory.CreateDirectory(attachmentsFolder);
 														}
-														string text85 = Path.Combine(text83, text84);
+														string text85 = Path.Combine(attachmentsFolder, attachmentName);
 														string extension = new FileInfo(text85).Extension;
-														string text86 = text84;
+														string text86 = attachmentName;
 														if (extension.Length > 0)
 														{
-															text86 = text84.Substring(0, text84.Length - extension.Length);
+															text86 = attachmentName.Substring(0, attachmentName.Length - extension.Length);
 														}
 														else
 														{
@@ -1218,7 +1218,7 @@ namespace IxvaNex
 														int num28 = 0;
 														while (File.Exists(text85))
 														{
-															text85 = text83 + "/" + text86 + "_" + num28.ToString() + extension;
+															text85 = attachmentsFolder + "/" + text86 + "_" + num28.ToString() + extension;
 															num28++;
 														}
 														mapiAttachment.Save(text85);
@@ -1294,24 +1294,24 @@ namespace IxvaNex
 													PdfWriter pdfWriter = new PdfWriter(oldFileName, new WriterProperties().SetPdfVersion(iText.Kernel.Pdf.PdfVersion.PDF_2_0));
 													PdfDocument pdfDocument = new PdfDocument(pdfReader, pdfWriter);
 													new iText.Layout.Document(pdfDocument);
-													if (text82.Length > 0)
+													if (attachmentNames.Length > 0)
 													{
 														// Each file in the Attachments folder is embedded in
 														// the PDF and then deleted from disk. This must
 														// finish before the non-recursive Directory.Delete
 														// below, which needs an empty folder.
-														IEnumerator<string> enumerator3 = Directory.EnumerateFiles(text83, ".", SearchOption.AllDirectories).GetEnumerator();
+														IEnumerator<string> enumerator3 = Directory.EnumerateFiles(attachmentsFolder, ".", SearchOption.AllDirectories).GetEnumerator();
 														try
 														{
 															while (enumerator3.MoveNext())
 															{
-																string text88 = enumerator3.Current;
-																FileInfo fileInfo = new FileInfo(text88);
-																PdfFileSpec pdfFileSpec = PdfFileSpec.CreateEmbeddedFileSpec(pdfDocument, File.ReadAllBytes(text88), null, fileInfo.Name, null, null, null);
+																string attachmentFile = enumerator3.Current;
+																FileInfo fileInfo = new FileInfo(attachmentFile);
+																PdfFileSpec pdfFileSpec = PdfFileSpec.CreateEmbeddedFileSpec(pdfDocument, File.ReadAllBytes(attachmentFile), null, fileInfo.Name, null, null, null);
 																pdfDocument.AddFileAttachment(fileInfo.Name, pdfFileSpec);
-																if (File.Exists(text88))
+																if (File.Exists(attachmentFile))
 																{
-																	File.Delete(text88);
+																	File.Delete(attachmentFile);
 																}
 															}
 														}
@@ -1322,9 +1322,9 @@ namespace IxvaNex
 																enumerator3.Dispose();
 															}
 														}
-														if (Directory.Exists(text83))
+														if (Directory.Exists(attachmentsFolder))
 														{
-															Directory.Delete(text83);
+															Directory.Delete(attachmentsFolder);
 														}
 													}
 													// Close must come before the file swap. Until then,
@@ -1460,53 +1460,53 @@ namespace IxvaNex
 													{
 													}
 												}
-												string text91 = string.Empty;
-												string text92 = null;
+												string attachmentNames = string.Empty;
+												string attachmentsFolder = null;
 												try
 												{
 													foreach (MapiAttachment mapiAttachment2 in mapiMessage3.Attachments)
 													{
-														string text95 = string.Empty;
+														string attachmentName = string.Empty;
 														if (mapiAttachment2.LongFileName != null)
 														{
-															text95 = mapiAttachment2.LongFileName;
+															attachmentName = mapiAttachment2.LongFileName;
 														}
 														else if (mapiAttachment2.DisplayName != null)
 														{
-															text95 = mapiAttachment2.DisplayName;
+															attachmentName = mapiAttachment2.DisplayName;
 														}
 														else if (mapiAttachment2.FileName != null)
 														{
-															text95 = mapiAttachment2.FileName;
+															attachmentName = mapiAttachment2.FileName;
 														}
-														if (text95.Length > 0)
+														if (attachmentName.Length > 0)
 														{
-															text91 += text95;
-															text91 += "; ";
+															attachmentNames += attachmentName;
+															attachmentNames += "; ";
 														}
-														text95 = text95.Trim();
-														text95 = text95.Replace(':', '_');
-														text95 = text95.Replace('*', '_');
-														text95 = text95.Replace('?', '_');
-														text95 = text95.Replace('>', '_');
-														text95 = text95.Replace('<', '_');
-														text95 = text95.Replace('|', '_');
-														text95 = text95.Replace('"', '_');
-														text95 = text95.Replace('\\', '_');
-														text95 = text95.Replace('/', '_');
-														text95 = text95.Replace('\t', '_');
-														text95 = text95.Replace('\n', '_');
-														text92 = Path.Combine(outputFolder, "Attachments");
-														if (!Directory.Exists(text92))
+														attachmentName = attachmentName.Trim();
+														attachmentName = attachmentName.Replace(':', '_');
+														attachmentName = attachmentName.Replace('*', '_');
+														attachmentName = attachmentName.Replace('?', '_');
+														attachmentName = attachmentName.Replace('>', '_');
+														attachmentName = attachmentName.Replace('<', '_');
+														attachmentName = attachmentName.Replace('|', '_');
+														attachmentName = attachmentName.Replace('"', '_');
+														attachmentName = attachmentName.Replace('\\', '_');
+														attachmentName = attachmentName.Replace('/', '_');
+														attachmentName = attachmentName.Replace('\t', '_');
+														attachmentName = attachmentName.Replace('\n', '_');
+														attachmentsFolder = Path.Combine(outputFolder, "Attachments");
+														if (!Directory.Exists(attachmentsFolder))
 														{
-															Directory.CreateDirectory(text92);
+															Directory.CreateDirectory(attachmentsFolder);
 														}
-														string text96 = Path.Combine(text92, text95);
+														string text96 = Path.Combine(attachmentsFolder, attachmentName);
 														string extension2 = new FileInfo(text96).Extension;
-														string text97 = text95;
+														string text97 = attachmentName;
 														if (extension2.Length > 0)
 														{
-															text97 = text95.Substring(0, text95.Length - extension2.Length);
+															text97 = attachmentName.Substring(0, attachmentName.Length - extension2.Length);
 														}
 														else
 														{
@@ -1515,7 +1515,7 @@ namespace IxvaNex
 														int num35 = 0;
 														while (File.Exists(text96))
 														{
-															text96 = text92 + "/" + text97 + "_" + num35.ToString() + extension2;
+															text96 = attachmentsFolder + "/" + text97 + "_" + num35.ToString() + extension2;
 															num35++;
 														}
 														mapiAttachment2.Save(text96);
@@ -1860,13 +1860,13 @@ namespace IxvaNex
 											}
 											if (Constants.exportType == "CSV")
 											{
-												string text98 = null;
+												string attachmentsFolder = null;
 												if (mapiMessage5.Attachments.Count > 0)
 												{
-													text98 = Path.Combine(outputFolder, "Attachments");
-													if (!Directory.Exists(text98))
+													attachmentsFolder = Path.Combine(outputFolder, "Attachments");
+													if (!Directory.Exists(attachmentsFolder))
 													{
-														Directory.CreateDirectory(text98);
+														Directory.CreateDirectory(attachmentsFolder);
 													}
 												}
 												try
@@ -1882,7 +1882,7 @@ namespace IxvaNex
 												string text100 = string.Empty;
 												try
 												{
-													text100 = GetCSVStringFromEmail(mapiMessage5, mailMessage2, text98);
+													text100 = GetCSVStringFromEmail(mapiMessage5, mailMessage2, attachmentsFolder);
 													Constants.item = mailMessage2.Subject;
 													File.AppendAllText(csvPath, "\r\n");
 													File.AppendAllText(csvPath, text100);
@@ -1980,53 +1980,53 @@ namespace IxvaNex
 													{
 													}
 												}
-												string text101 = string.Empty;
-												string text102 = null;
+												string attachmentNames = string.Empty;
+												string attachmentsFolder = null;
 												try
 												{
 													foreach (MapiAttachment mapiAttachment3 in mapiMessage5.Attachments)
 													{
-														string text105 = string.Empty;
+														string attachmentName = string.Empty;
 														if (mapiAttachment3.LongFileName != null)
 														{
-															text105 = mapiAttachment3.LongFileName;
+															attachmentName = mapiAttachment3.LongFileName;
 														}
 														else if (mapiAttachment3.DisplayName != null)
 														{
-															text105 = mapiAttachment3.DisplayName;
+															attachmentName = mapiAttachment3.DisplayName;
 														}
 														else if (mapiAttachment3.FileName != null)
 														{
-															text105 = mapiAttachment3.FileName;
+															attachmentName = mapiAttachment3.FileName;
 														}
-														if (text105.Length > 0)
+														if (attachmentName.Length > 0)
 														{
-															text101 += text105;
-															text101 += "; ";
+															attachmentNames += attachmentName;
+															attachmentNames += "; ";
 														}
-														text105 = text105.Trim();
-														text105 = text105.Replace(':', '_');
-														text105 = text105.Replace('*', '_');
-														text105 = text105.Replace('?', '_');
-														text105 = text105.Replace('>', '_');
-														text105 = text105.Replace('<', '_');
-														text105 = text105.Replace('|', '_');
-														text105 = text105.Replace('"', '_');
-														text105 = text105.Replace('\\', '_');
-														text105 = text105.Replace('/', '_');
-														text105 = text105.Replace('\t', '_');
-														text105 = text105.Replace('\n', '_');
-														text102 = Path.Combine(outputFolder, "Attachments");
-														if (!Directory.Exists(text102))
+														attachmentName = attachmentName.Trim();
+														attachmentName = attachmentName.Replace(':', '_');
+														attachmentName = attachmentName.Replace('*', '_');
+														attachmentName = attachmentName.Replace('?', '_');
+														attachmentName = attachmentName.Replace('>', '_');
+														attachmentName = attachmentName.Replace('<', '_');
+														attachmentName = attachmentName.Replace('|', '_');
+														attachmentName = attachmentName.Replace('"', '_');
+														attachmentName = attachmentName.Replace('\\', '_');
+														attachmentName = attachmentName.Replace('/', '_');
+														attachmentName = attachmentName.Replace('\t', '_');
+														attachmentName = attachmentName.Replace('\n', '_');
+														attachmentsFolder = Path.Combine(outputFolder, "Attachments");
+														if (!Directory.Exists(attachmentsFolder))
 														{
-															Directory.CreateDirectory(text102);
+															Directory.CreateDirectory(attachmentsFolder);
 														}
-														string text106 = Path.Combine(text102, text105);
+														string text106 = Path.Combine(attachmentsFolder, attachmentName);
 														string extension3 = new FileInfo(text106).Extension;
-														string text107 = text105;
+														string text107 = attachmentName;
 														if (extension3.Length > 0)
 														{
-															text107 = text105.Substring(0, text105.Length - extension3.Length);
+															text107 = attachmentName.Substring(0, attachmentName.Length - extension3.Length);
 														}
 														else
 														{
@@ -2035,7 +2035,7 @@ namespace IxvaNex
 														int num36 = 0;
 														while (File.Exists(text106))
 														{
-															text106 = text102 + "/" + text107 + "_" + num36.ToString() + extension3;
+															text106 = attachmentsFolder + "/" + text107 + "_" + num36.ToString() + extension3;
 															num36++;
 														}
 														mapiAttachment3.Save(text106);
@@ -2090,20 +2090,20 @@ namespace IxvaNex
 													PdfWriter pdfWriter2 = new PdfWriter(oldFileName2, new WriterProperties().SetPdfVersion(iText.Kernel.Pdf.PdfVersion.PDF_2_0));
 													PdfDocument pdfDocument2 = new PdfDocument(pdfReader2, pdfWriter2);
 													new iText.Layout.Document(pdfDocument2);
-													if (text101.Length > 0)
+													if (attachmentNames.Length > 0)
 													{
-														IEnumerator<string> enumerator3 = Directory.EnumerateFiles(text102, ".", SearchOption.AllDirectories).GetEnumerator();
+														IEnumerator<string> enumerator3 = Directory.EnumerateFiles(attachmentsFolder, ".", SearchOption.AllDirectories).GetEnumerator();
 														try
 														{
 															while (enumerator3.MoveNext())
 															{
-																string text109 = enumerator3.Current;
-																FileInfo fileInfo3 = new FileInfo(text109);
-																PdfFileSpec pdfFileSpec2 = PdfFileSpec.CreateEmbeddedFileSpec(pdfDocument2, File.ReadAllBytes(text109), null, fileInfo3.Name, null, null, null);
+																string attachmentFile = enumerator3.Current;
+																FileInfo fileInfo3 = new FileInfo(attachmentFile);
+																PdfFileSpec pdfFileSpec2 = PdfFileSpec.CreateEmbeddedFileSpec(pdfDocument2, File.ReadAllBytes(attachmentFile), null, fileInfo3.Name, null, null, null);
 																pdfDocument2.AddFileAttachment(fileInfo3.Name, pdfFileSpec2);
-																if (File.Exists(text109))
+																if (File.Exists(attachmentFile))
 																{
-																	File.Delete(text109);
+																	File.Delete(attachmentFile);
 																}
 															}
 														}
@@ -2114,9 +2114,9 @@ namespace IxvaNex
 																enumerator3.Dispose();
 															}
 														}
-														if (Directory.Exists(text102))
+														if (Directory.Exists(attachmentsFolder))
 														{
-															Directory.Delete(text102);
+															Directory.Delete(attachmentsFolder);
 														}
 													}
 													pdfDocument2.Close();
@@ -2238,8 +2238,8 @@ namespace IxvaNex
 													{
 													}
 												}
-												string text112 = string.Empty;
-												string text113 = null;
+												string attachmentNames = string.Empty;
+												string attachmentsFolder = null;
 												try
 												{
 													IEnumerator<MapiAttachment> enumerator3 = mapiMessage5.Attachments.GetEnumerator();
@@ -2248,47 +2248,47 @@ namespace IxvaNex
 														while (enumerator3.MoveNext())
 														{
 															MapiAttachment mapiAttachment4 = enumerator3.Current;
-															string text116 = string.Empty;
+															string attachmentName = string.Empty;
 															if (mapiAttachment4.LongFileName != null)
 															{
-																text116 = mapiAttachment4.LongFileName;
+																attachmentName = mapiAttachment4.LongFileName;
 															}
 															else if (mapiAttachment4.DisplayName != null)
 															{
-																text116 = mapiAttachment4.DisplayName;
+																attachmentName = mapiAttachment4.DisplayName;
 															}
 															else if (mapiAttachment4.FileName != null)
 															{
-																text116 = mapiAttachment4.FileName;
+																attachmentName = mapiAttachment4.FileName;
 															}
-															if (text116.Length > 0)
+															if (attachmentName.Length > 0)
 															{
-																text112 += text116;
-																text112 += "; ";
+																attachmentNames += attachmentName;
+																attachmentNames += "; ";
 															}
-															text116 = text116.Trim();
-															text116 = text116.Replace(':', '_');
-															text116 = text116.Replace('*', '_');
-															text116 = text116.Replace('?', '_');
-															text116 = text116.Replace('>', '_');
-															text116 = text116.Replace('<', '_');
-															text116 = text116.Replace('|', '_');
-															text116 = text116.Replace('"', '_');
-															text116 = text116.Replace('\\', '_');
-															text116 = text116.Replace('/', '_');
-															text116 = text116.Replace('\t', '_');
-															text116 = text116.Replace('\n', '_');
-															text113 = Path.Combine(outputFolder, "Attachments");
-															if (!Directory.Exists(text113))
+															attachmentName = attachmentName.Trim();
+															attachmentName = attachmentName.Replace(':', '_');
+															attachmentName = attachmentName.Replace('*', '_');
+															attachmentName = attachmentName.Replace('?', '_');
+															attachmentName = attachmentName.Replace('>', '_');
+															attachmentName = attachmentName.Replace('<', '_');
+															attachmentName = attachmentName.Replace('|', '_');
+															attachmentName = attachmentName.Replace('"', '_');
+															attachmentName = attachmentName.Replace('\\', '_');
+															attachmentName = attachmentName.Replace('/', '_');
+															attachmentName = attachmentName.Replace('\t', '_');
+															attachmentName = attachmentName.Replace('\n', '_');
+															attachmentsFolder = Path.Combine(outputFolder, "Attachments");
+															if (!Directory.Exists(attachmentsFolder))
 															{
-																Directory.CreateDirectory(text113);
+																Directory.CreateDirectory(attachmentsFolder);
 															}
-															string text117 = Path.Combine(text113, text116);
+															string text117 = Path.Combine(attachmentsFolder, attachmentName);
 															string extension4 = new FileInfo(text117).Extension;
-															string text118 = text116;
+															string text118 = attachmentName;
 															if (extension4.Length > 0)
 															{
-																text118 = text116.Substring(0, text116.Length - extension4.Length);
+																text118 = attachmentName.Substring(0, attachmentName.Length - extension4.Length);
 															}
 															else
 															{
@@ -2297,7 +2297,7 @@ namespace IxvaNex
 															int num43 = 0;
 															while (File.Exists(text117))
 															{
-																text117 = text113 + "/" + text118 + "_" + num43.ToString() + extension4;
+																text117 = attachmentsFolder + "/" + text118 + "_" + num43.ToString() + extension4;
 																num43++;
 															}
 															mapiAttachment4.Save(text117);
