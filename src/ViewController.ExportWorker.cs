@@ -1233,28 +1233,28 @@ namespace IxvaNex
 													// characters leaves the dot, so "dir/mail.html"
 													// becomes "dir/mail." and then "dir/mail.pdf".
 													int num29 = fileDest.Length;
-													string text87 = "";
+													string pdfPath = "";
 													try
 													{
-														text87 = fileDest.Substring(0, num29 - 4);
-														text87 += "pdf";
+														pdfPath = fileDest.Substring(0, num29 - 4);
+														pdfPath += "pdf";
 														// Above 250 characters, the first 250 characters of
 														// the HTML path are kept and "pdf" is appended
 														// directly. So the cut can fall anywhere in the
 														// name, with no dot added.
-														if (text87.Length > 250)
+														if (pdfPath.Length > 250)
 														{
-															text87 = fileDest.Remove(250, fileDest.Length - 250);
-															text87 += "pdf";
+															pdfPath = fileDest.Remove(250, fileDest.Length - 250);
+															pdfPath += "pdf";
 														}
 														int num30 = 0;
 														// On a name clash the suffix goes on the full HTML
 														// path. Tries run "dir/mail.html_0.pdf",
 														// "dir/mail.html_1.pdf", and so on until a free name
 														// is found.
-														while (File.Exists(text87))
+														while (File.Exists(pdfPath))
 														{
-															text87 = fileDest + "_" + num30.ToString() + ".pdf";
+															pdfPath = fileDest + "_" + num30.ToString() + ".pdf";
 															num30++;
 														}
 													}
@@ -1276,12 +1276,12 @@ namespace IxvaNex
 													streamWriter.Flush();
 													LoadOptions loadOptions = new LoadOptions();
 													loadOptions.Encoding = System.Text.Encoding.UTF8;
-													new Aspose.Words.Document(memoryStream2, loadOptions).Save(text87, Aspose.Words.SaveFormat.Pdf);
+													new Aspose.Words.Document(memoryStream2, loadOptions).Save(pdfPath, Aspose.Words.SaveFormat.Pdf);
 													// The iText pass needs a second file, because it
-													// reads text87 while writing the new one.
+													// reads pdfPath while writing the new one.
 													// "dir/mail.pdf" becomes "dir/mail1.pdf", which
-													// later replaces text87 through delete then move.
-													string oldFileName = text87.Remove(text87.Length - 4);
+													// later replaces pdfPath through delete then move.
+													string oldFileName = pdfPath.Remove(pdfPath.Length - 4);
 													oldFileName += "1.pdf";
 													if (File.Exists(fileDest))
 													{
@@ -1290,7 +1290,7 @@ namespace IxvaNex
 													// The PDF written by Aspose.Words is reopened and
 													// written again as PDF 2.0, so the saved attachments
 													// can be embedded in it.
-													iText.Kernel.Pdf.PdfReader pdfReader = new iText.Kernel.Pdf.PdfReader(text87);
+													iText.Kernel.Pdf.PdfReader pdfReader = new iText.Kernel.Pdf.PdfReader(pdfPath);
 													PdfWriter pdfWriter = new PdfWriter(oldFileName, new WriterProperties().SetPdfVersion(iText.Kernel.Pdf.PdfVersion.PDF_2_0));
 													PdfDocument pdfDocument = new PdfDocument(pdfReader, pdfWriter);
 													new iText.Layout.Document(pdfDocument);
@@ -1328,39 +1328,39 @@ namespace IxvaNex
 														}
 													}
 													// Close must come before the file swap. Until then,
-													// text87 is held open by the reader and oldFileName
+													// pdfPath is held open by the reader and oldFileName
 													// by the writer.
 													pdfDocument.Close();
-													File.Delete(text87);
+													File.Delete(pdfPath);
 													// After the move, oldFileName no longer exists, so
 													// the Delete that follows has nothing left to
 													// remove.
-													File.Move(oldFileName, text87);
+													File.Move(oldFileName, pdfPath);
 													File.Delete(oldFileName);
 													// For productType "1", a watermark is applied to the
 													// final PDF after the file swap.
 													if (Constants.productType == "1")
 													{
-														WaterMarkPdf(text87);
+														WaterMarkPdf(pdfPath);
 													}
 												}
 												if (Constants.exportType == "DOC")
 												{
-													string text89 = "";
+													string docPath = "";
 													// Same derivation as the PDF case: "dir/mail.html"
 													// becomes "dir/mail.doc". The intermediate HTML file
 													// is deleted only when the conversion succeeded.
-													text89 = fileDest.Substring(0, fileDest.Length - 4);
-													text89 += "doc";
-													if (text89.Length > 250)
+													docPath = fileDest.Substring(0, fileDest.Length - 4);
+													docPath += "doc";
+													if (docPath.Length > 250)
 													{
-														text89 = fileDest.Remove(250, fileDest.Length - 250);
-														text89 += "doc";
+														docPath = fileDest.Remove(250, fileDest.Length - 250);
+														docPath += "doc";
 													}
 													int num32 = 0;
-													while (File.Exists(text89))
+													while (File.Exists(docPath))
 													{
-														text89 = fileDest + "_" + num32.ToString() + ".doc";
+														docPath = fileDest + "_" + num32.ToString() + ".doc";
 														num32++;
 													}
 													try
@@ -1372,7 +1372,7 @@ namespace IxvaNex
 														streamWriter2.Flush();
 														LoadOptions loadOptions2 = new LoadOptions();
 														loadOptions2.Encoding = System.Text.Encoding.UTF8;
-														new Aspose.Words.Document(memoryStream3, loadOptions2).Save(text89, Aspose.Words.SaveFormat.Doc);
+														new Aspose.Words.Document(memoryStream3, loadOptions2).Save(docPath, Aspose.Words.SaveFormat.Doc);
 														if (File.Exists(fileDest))
 														{
 															File.Delete(fileDest);
@@ -1385,21 +1385,21 @@ namespace IxvaNex
 												}
 												if (Constants.exportType == "TXT")
 												{
-													string text90 = "";
+													string txtPath = "";
 													// Same derivation again: "dir/mail.html" becomes
 													// "dir/mail.txt". If the conversion fails, the HTML
 													// file stays on disk.
-													text90 = fileDest.Substring(0, fileDest.Length - 4);
-													text90 += "txt";
-													if (text90.Length > 250)
+													txtPath = fileDest.Substring(0, fileDest.Length - 4);
+													txtPath += "txt";
+													if (txtPath.Length > 250)
 													{
-														text90 = fileDest.Remove(250, fileDest.Length - 250);
-														text90 += "txt";
+														txtPath = fileDest.Remove(250, fileDest.Length - 250);
+														txtPath += "txt";
 													}
 													int num34 = 0;
-													while (File.Exists(text90))
+													while (File.Exists(txtPath))
 													{
-														text90 = fileDest + "_" + num34.ToString() + ".txt";
+														txtPath = fileDest + "_" + num34.ToString() + ".txt";
 														num34++;
 													}
 													try
@@ -1411,7 +1411,7 @@ namespace IxvaNex
 														streamWriter3.Flush();
 														LoadOptions loadOptions3 = new LoadOptions();
 														loadOptions3.Encoding = System.Text.Encoding.UTF8;
-														new Aspose.Words.Document(memoryStream4, loadOptions3).Save(text90, Aspose.Words.SaveFormat.Text);
+														new Aspose.Words.Document(memoryStream4, loadOptions3).Save(txtPath, Aspose.Words.SaveFormat.Text);
 														if (File.Exists(fileDest))
 														{
 															File.Delete(fileDest);
@@ -2047,20 +2047,20 @@ namespace IxvaNex
 												if (Constants.exportType == "PDF")
 												{
 													int num37 = fileDest2.Length;
-													string text108 = "";
+													string pdfPath = "";
 													try
 													{
-														text108 = fileDest2.Substring(0, num37 - 4);
-														text108 += "pdf";
-														if (text108.Length > 250)
+														pdfPath = fileDest2.Substring(0, num37 - 4);
+														pdfPath += "pdf";
+														if (pdfPath.Length > 250)
 														{
-															text108 = fileDest2.Remove(250, fileDest2.Length - 250);
-															text108 += "pdf";
+															pdfPath = fileDest2.Remove(250, fileDest2.Length - 250);
+															pdfPath += "pdf";
 														}
 														int num38 = 0;
-														while (File.Exists(text108))
+														while (File.Exists(pdfPath))
 														{
-															text108 = fileDest2 + "_" + num38.ToString() + ".pdf";
+															pdfPath = fileDest2 + "_" + num38.ToString() + ".pdf";
 															num38++;
 														}
 													}
@@ -2079,14 +2079,14 @@ namespace IxvaNex
 													streamWriter4.Flush();
 													LoadOptions loadOptions4 = new LoadOptions();
 													loadOptions4.Encoding = System.Text.Encoding.UTF8;
-													new Aspose.Words.Document(memoryStream5, loadOptions4).Save(text108, Aspose.Words.SaveFormat.Pdf);
-													string oldFileName2 = text108.Remove(text108.Length - 4);
+													new Aspose.Words.Document(memoryStream5, loadOptions4).Save(pdfPath, Aspose.Words.SaveFormat.Pdf);
+													string oldFileName2 = pdfPath.Remove(pdfPath.Length - 4);
 													oldFileName2 += "1.pdf";
 													if (File.Exists(fileDest2))
 													{
 														File.Delete(fileDest2);
 													}
-													iText.Kernel.Pdf.PdfReader pdfReader2 = new iText.Kernel.Pdf.PdfReader(text108);
+													iText.Kernel.Pdf.PdfReader pdfReader2 = new iText.Kernel.Pdf.PdfReader(pdfPath);
 													PdfWriter pdfWriter2 = new PdfWriter(oldFileName2, new WriterProperties().SetPdfVersion(iText.Kernel.Pdf.PdfVersion.PDF_2_0));
 													PdfDocument pdfDocument2 = new PdfDocument(pdfReader2, pdfWriter2);
 													new iText.Layout.Document(pdfDocument2);
@@ -2120,28 +2120,28 @@ namespace IxvaNex
 														}
 													}
 													pdfDocument2.Close();
-													File.Delete(text108);
-													File.Move(oldFileName2, text108);
+													File.Delete(pdfPath);
+													File.Move(oldFileName2, pdfPath);
 													File.Delete(oldFileName2);
 													if (Constants.productType == "1")
 													{
-														WaterMarkPdf(text108);
+														WaterMarkPdf(pdfPath);
 													}
 												}
 												if (Constants.exportType == "DOC")
 												{
-													string text110 = "";
-													text110 = fileDest2.Substring(0, fileDest2.Length - 4);
-													text110 += "doc";
-													if (text110.Length > 250)
+													string docPath = "";
+													docPath = fileDest2.Substring(0, fileDest2.Length - 4);
+													docPath += "doc";
+													if (docPath.Length > 250)
 													{
-														text110 = fileDest2.Remove(250, fileDest2.Length - 250);
-														text110 += "doc";
+														docPath = fileDest2.Remove(250, fileDest2.Length - 250);
+														docPath += "doc";
 													}
 													int num40 = 0;
-													while (File.Exists(text110))
+													while (File.Exists(docPath))
 													{
-														text110 = fileDest2 + "_" + num40.ToString() + ".doc";
+														docPath = fileDest2 + "_" + num40.ToString() + ".doc";
 														num40++;
 													}
 													try
@@ -2153,7 +2153,7 @@ namespace IxvaNex
 														streamWriter5.Flush();
 														LoadOptions loadOptions5 = new LoadOptions();
 														loadOptions5.Encoding = System.Text.Encoding.UTF8;
-														new Aspose.Words.Document(memoryStream6, loadOptions5).Save(text110, Aspose.Words.SaveFormat.Doc);
+														new Aspose.Words.Document(memoryStream6, loadOptions5).Save(docPath, Aspose.Words.SaveFormat.Doc);
 														if (File.Exists(fileDest2))
 														{
 															File.Delete(fileDest2);
@@ -2166,18 +2166,18 @@ namespace IxvaNex
 												}
 												if (Constants.exportType == "TXT")
 												{
-													string text111 = "";
-													text111 = fileDest2.Substring(0, fileDest2.Length - 4);
-													text111 += "txt";
-													if (text111.Length > 250)
+													string txtPath = "";
+													txtPath = fileDest2.Substring(0, fileDest2.Length - 4);
+													txtPath += "txt";
+													if (txtPath.Length > 250)
 													{
-														text111 = fileDest2.Remove(250, fileDest2.Length - 250);
-														text111 += "txt";
+														txtPath = fileDest2.Remove(250, fileDest2.Length - 250);
+														txtPath += "txt";
 													}
 													int num42 = 0;
-													while (File.Exists(text111))
+													while (File.Exists(txtPath))
 													{
-														text111 = fileDest2 + "_" + num42.ToString() + ".txt";
+														txtPath = fileDest2 + "_" + num42.ToString() + ".txt";
 														num42++;
 													}
 													try
@@ -2189,7 +2189,7 @@ namespace IxvaNex
 														streamWriter6.Flush();
 														LoadOptions loadOptions6 = new LoadOptions();
 														loadOptions6.Encoding = System.Text.Encoding.UTF8;
-														new Aspose.Words.Document(memoryStream7, loadOptions6).Save(text111, Aspose.Words.SaveFormat.Text);
+														new Aspose.Words.Document(memoryStream7, loadOptions6).Save(txtPath, Aspose.Words.SaveFormat.Text);
 														if (File.Exists(fileDest2))
 														{
 															File.Delete(fileDest2);
@@ -2400,16 +2400,16 @@ namespace IxvaNex
 									Constants.nSObject = this;
 									IEnumerable<string> enumerable2 = Directory.EnumerateFiles(Constants.destination, "*.failed", SearchOption.AllDirectories);
 									int num47 = 0;
-									foreach (string item3 in enumerable2)
+									foreach (string failedFile in enumerable2)
 									{
-										if (File.Exists(item3))
+										if (File.Exists(failedFile))
 										{
-											string text102 = item3;
+											string restoredPath = failedFile;
 											// Files the upload marked as failed end in ".failed",
 											// which is 7 characters. Dropping it restores the
 											// name: "a.eml.failed" becomes "a.eml".
-											text102 = item3.Remove(item3.Length - 7);
-											File.Move(item3, text102);
+											restoredPath = failedFile.Remove(failedFile.Length - 7);
+											File.Move(failedFile, restoredPath);
 											num47++;
 										}
 									}
@@ -2433,16 +2433,16 @@ namespace IxvaNex
 									Constants.nSObject = this;
 									IEnumerable<string> enumerable = Directory.EnumerateFiles(Constants.destination, "*.failed", SearchOption.AllDirectories);
 									int num46 = 0;
-									foreach (string item4 in enumerable)
+									foreach (string failedFile in enumerable)
 									{
-										if (File.Exists(item4))
+										if (File.Exists(failedFile))
 										{
-											string text102 = item4;
+											string restoredPath = failedFile;
 											// Same handling as Google Drive: ".failed" is 7
 											// characters, and removing it restores the original
 											// file name.
-											text102 = item4.Remove(item4.Length - 7);
-											File.Move(item4, text102);
+											restoredPath = failedFile.Remove(failedFile.Length - 7);
+											File.Move(failedFile, restoredPath);
 											num46++;
 										}
 									}
