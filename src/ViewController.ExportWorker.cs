@@ -1202,10 +1202,10 @@ namespace IxvaNex
 														}
 														string text85 = Path.Combine(attachmentsFolder, attachmentName);
 														string extension = new FileInfo(text85).Extension;
-														string text86 = attachmentName;
+														string baseName = attachmentName;
 														if (extension.Length > 0)
 														{
-															text86 = attachmentName.Substring(0, attachmentName.Length - extension.Length);
+															baseName = attachmentName.Substring(0, attachmentName.Length - extension.Length);
 														}
 														else
 														{
@@ -1218,7 +1218,7 @@ namespace IxvaNex
 														int num28 = 0;
 														while (File.Exists(text85))
 														{
-															text85 = attachmentsFolder + "/" + text86 + "_" + num28.ToString() + extension;
+															text85 = attachmentsFolder + "/" + baseName + "_" + num28.ToString() + extension;
 															num28++;
 														}
 														mapiAttachment.Save(text85);
@@ -1503,10 +1503,10 @@ namespace IxvaNex
 														}
 														string text96 = Path.Combine(attachmentsFolder, attachmentName);
 														string extension2 = new FileInfo(text96).Extension;
-														string text97 = attachmentName;
+														string baseName = attachmentName;
 														if (extension2.Length > 0)
 														{
-															text97 = attachmentName.Substring(0, attachmentName.Length - extension2.Length);
+															baseName = attachmentName.Substring(0, attachmentName.Length - extension2.Length);
 														}
 														else
 														{
@@ -1515,7 +1515,7 @@ namespace IxvaNex
 														int num35 = 0;
 														while (File.Exists(text96))
 														{
-															text96 = attachmentsFolder + "/" + text97 + "_" + num35.ToString() + extension2;
+															text96 = attachmentsFolder + "/" + baseName + "_" + num35.ToString() + extension2;
 															num35++;
 														}
 														mapiAttachment2.Save(text96);
@@ -1791,10 +1791,10 @@ namespace IxvaNex
 											}
 											if (Constants.exportType == "OLM")
 											{
-												string filename2 = Path.Combine(outputFolder, "message_" + Constants.emailperfolderCount.ToString() + ".xml");
+												string filename = Path.Combine(outputFolder, "message_" + Constants.emailperfolderCount.ToString() + ".xml");
 												try
 												{
-													CreateXMLFile(mailMessage2, mapiMessage5, filename2, outputFolder);
+													CreateXMLFile(mailMessage2, mapiMessage5, filename, outputFolder);
 												}
 												catch
 												{
@@ -2023,10 +2023,10 @@ namespace IxvaNex
 														}
 														string text106 = Path.Combine(attachmentsFolder, attachmentName);
 														string extension3 = new FileInfo(text106).Extension;
-														string text107 = attachmentName;
+														string baseName = attachmentName;
 														if (extension3.Length > 0)
 														{
-															text107 = attachmentName.Substring(0, attachmentName.Length - extension3.Length);
+															baseName = attachmentName.Substring(0, attachmentName.Length - extension3.Length);
 														}
 														else
 														{
@@ -2035,7 +2035,7 @@ namespace IxvaNex
 														int num36 = 0;
 														while (File.Exists(text106))
 														{
-															text106 = attachmentsFolder + "/" + text107 + "_" + num36.ToString() + extension3;
+															text106 = attachmentsFolder + "/" + baseName + "_" + num36.ToString() + extension3;
 															num36++;
 														}
 														mapiAttachment3.Save(text106);
@@ -2285,10 +2285,10 @@ namespace IxvaNex
 															}
 															string text117 = Path.Combine(attachmentsFolder, attachmentName);
 															string extension4 = new FileInfo(text117).Extension;
-															string text118 = attachmentName;
+															string baseName = attachmentName;
 															if (extension4.Length > 0)
 															{
-																text118 = attachmentName.Substring(0, attachmentName.Length - extension4.Length);
+																baseName = attachmentName.Substring(0, attachmentName.Length - extension4.Length);
 															}
 															else
 															{
@@ -2297,7 +2297,7 @@ namespace IxvaNex
 															int num43 = 0;
 															while (File.Exists(text117))
 															{
-																text117 = attachmentsFolder + "/" + text118 + "_" + num43.ToString() + extension4;
+																text117 = attachmentsFolder + "/" + baseName + "_" + num43.ToString() + extension4;
 																num43++;
 															}
 															mapiAttachment4.Save(text117);
@@ -2398,9 +2398,9 @@ namespace IxvaNex
 									Constants.iLastUpload = 1;
 									GoogleDrive.upload();
 									Constants.nSObject = this;
-									IEnumerable<string> enumerable2 = Directory.EnumerateFiles(Constants.destination, "*.failed", SearchOption.AllDirectories);
+									IEnumerable<string> failedFiles = Directory.EnumerateFiles(Constants.destination, "*.failed", SearchOption.AllDirectories);
 									int num47 = 0;
-									foreach (string failedFile in enumerable2)
+									foreach (string failedFile in failedFiles)
 									{
 										if (File.Exists(failedFile))
 										{
@@ -2431,9 +2431,9 @@ namespace IxvaNex
 									Constants.iLastUpload = 1;
 									DropBox.StartDropBoxSaving();
 									Constants.nSObject = this;
-									IEnumerable<string> enumerable = Directory.EnumerateFiles(Constants.destination, "*.failed", SearchOption.AllDirectories);
+									IEnumerable<string> failedFiles = Directory.EnumerateFiles(Constants.destination, "*.failed", SearchOption.AllDirectories);
 									int num46 = 0;
-									foreach (string failedFile in enumerable)
+									foreach (string failedFile in failedFiles)
 									{
 										if (File.Exists(failedFile))
 										{
