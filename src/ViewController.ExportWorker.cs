@@ -196,7 +196,7 @@ namespace IxvaNex
 							// In this mode, folders whose path does not contain "sent" (checked
 							// without regard to case) are logged with zero counts and get no
 							// messages read. Their status stays "In progress".
-							if (!node.FullPath.ToLower().Contains("sent") && this.T3C2 && this.T3C21)
+							if (!node.FullPath.ToLower().Contains("sent") && this.selectiveMailFoldersOn && this.onlyExportSentOn)
 							{
 								Constants.fileCountdisp++;
 								Constants.totExportedCountlist.Insert(this.fileCount, 0);
@@ -725,7 +725,7 @@ namespace IxvaNex
 											this.EmailProgress.IntValue = i;
 										});
 										bool flag9 = true;
-										if (this.T3C1)
+										if (this.filtersOn)
 										{
 											// Messages rejected by the filter are neither exported
 											// nor failed. Skipping them with continue also leaves
@@ -753,7 +753,7 @@ namespace IxvaNex
 											// saving, so only headers and the empty message are
 											// written. Each clear is guarded on its own so one
 											// failure does not stop the others.
-											if (this.T3C2 && this.T3C22)
+											if (this.selectiveMailFoldersOn && this.excludeBodyAttachmentsOn)
 											{
 												try
 												{
@@ -1618,7 +1618,7 @@ namespace IxvaNex
 											break;
 										}
 										bool flag12 = true;
-										if (this.T3C1)
+										if (this.filtersOn)
 										{
 											flag12 = this.CheckMessageSave(imapMessageInfo.From.ToString(), imapMessageInfo.To.ToString(), imapMessageInfo.Subject.ToString(), imapMessageInfo.Date);
 										}
@@ -1676,7 +1676,7 @@ namespace IxvaNex
 											catch
 											{
 											}
-											if (this.T3C2 && this.T3C22)
+											if (this.selectiveMailFoldersOn && this.excludeBodyAttachmentsOn)
 											{
 												try
 												{
@@ -1710,7 +1710,7 @@ namespace IxvaNex
 													Log.WriteErrorLog(" " + string.Format("{0} exception caught", ex20) + " in VC.TP06");
 												}
 											}
-											if (this.T3C2 && this.T3C21 && category != null && !category.DisplayName.Contains("Sent"))
+											if (this.selectiveMailFoldersOn && this.onlyExportSentOn && category != null && !category.DisplayName.Contains("Sent"))
 											{
 												continue;
 											}

@@ -843,7 +843,7 @@ namespace IxvaNex
                 {
                     // The subject and the filter text are sanitised the same way as file names
                     // before the case-insensitive substring test.
-                    if (T3C14)
+                    if (subjectFilterOn)
                     {
                         filterCount++;
                         if (strSub.Length > 0)
@@ -879,7 +879,7 @@ namespace IxvaNex
 
                 try
                 {
-                    if (T3C12)
+                    if (fromFilterOn)
                     {
                         filterCount++;
                         if (strFrm.Length > 0)
@@ -916,7 +916,7 @@ namespace IxvaNex
                 try
                 {
 
-                    if (T3C13)
+                    if (toFilterOn)
                     {
                         filterCount++;
                         if (strTo.Length > 0)
@@ -953,7 +953,7 @@ namespace IxvaNex
 
                 try
                 {
-                    if (T3C11)
+                    if (dateFilterOn)
                     {
                         filterCount++;
                         // Only the date part is compared. The range includes the start date and
@@ -999,59 +999,59 @@ namespace IxvaNex
         {
             if (Filters.State == NSCellStateValue.On)
             {
-                T3C1 = true;
+                filtersOn = true;
 
                 if (datefilter.State == NSCellStateValue.On)
                 {
-                    T3C11 = true;
+                    dateFilterOn = true;
                     GetTab3Date(ref nsDate1, ref nsDate2);
                 }
                 else
-                    T3C11 = false;
+                    dateFilterOn = false;
 
                 if (fromfilter.State == NSCellStateValue.On)
                 {
-                    T3C12 = true;
+                    fromFilterOn = true;
                     strFromCtrl = fromfiltertext.StringValue;
                 }
                 else
-                    T3C12 = false;
+                    fromFilterOn = false;
 
                 if (tofilter.State == NSCellStateValue.On)
                 {
-                    T3C13 = true;
+                    toFilterOn = true;
                     strToCtrl = tofiltertext.StringValue;
                 }
                 else
-                    T3C13 = false;
+                    toFilterOn = false;
 
                 if (subjectfilter.State == NSCellStateValue.On)
                 {
-                    T3C14 = true;
+                    subjectFilterOn = true;
                     strSubCtrl = subjectfiltertext.StringValue;
                 }
                 else
-                    T3C14 = false;
+                    subjectFilterOn = false;
             }
             else
-                T3C1 = false;
+                filtersOn = false;
 
             if (SelectiveMailFolders.State == NSCellStateValue.On)
             {
-                T3C2 = true;
+                selectiveMailFoldersOn = true;
 
                 if (onlyExportSent.State == NSCellStateValue.On)
-                    T3C21 = true;
+                    onlyExportSentOn = true;
                 else
-                    T3C21 = false;
+                    onlyExportSentOn = false;
 
                 if (excludeBodyAttachments.State == NSCellStateValue.On)
-                    T3C22 = true;
+                    excludeBodyAttachmentsOn = true;
                 else
-                    T3C22 = false;
+                    excludeBodyAttachmentsOn = false;
             }
             else
-                T3C2 = false;
+                selectiveMailFoldersOn = false;
         }
 
         /// <summary>

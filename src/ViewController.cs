@@ -33,14 +33,14 @@ namespace IxvaNex
         FolderInfo fi;
         List<FolderInfo> folds;
 
-        bool T3C1;
-        bool T3C11;
-        bool T3C12;
-        bool T3C13;
-        bool T3C14;
-        bool T3C2;
-        bool T3C21;
-        bool T3C22;
+        bool filtersOn;
+        bool dateFilterOn;
+        bool fromFilterOn;
+        bool toFilterOn;
+        bool subjectFilterOn;
+        bool selectiveMailFoldersOn;
+        bool onlyExportSentOn;
+        bool excludeBodyAttachmentsOn;
 
         DateTime nsDate1;
         DateTime nsDate2;
