@@ -958,11 +958,11 @@ namespace IxvaNex
                         filterCount++;
                         // Only the date part is compared. The range includes the start date and
                         // excludes the end date, so From Jan 1 to Jan 3 keeps Jan 1 and Jan 2.
-                        DateTime dtFrom = new DateTime(nsDate1.Year, nsDate1.Month, nsDate1.Day);
+                        DateTime dtFrom = new DateTime(filterStartDate.Year, filterStartDate.Month, filterStartDate.Day);
                         DateTime dtMsg = new DateTime(dtTime.Year, dtTime.Month, dtTime.Day);
                         if (DateTime.Compare(dtMsg, dtFrom) >= 0)
                         {
-                            DateTime dtTo = new DateTime(nsDate2.Year, nsDate2.Month, nsDate2.Day);
+                            DateTime dtTo = new DateTime(filterEndDate.Year, filterEndDate.Month, filterEndDate.Day);
                             if (DateTime.Compare(dtMsg, dtTo) < 0)
                             {
                                 matchCount++;
@@ -1004,7 +1004,7 @@ namespace IxvaNex
                 if (datefilter.State == NSCellStateValue.On)
                 {
                     dateFilterOn = true;
-                    GetTab3Date(ref nsDate1, ref nsDate2);
+                    GetTab3Date(ref filterStartDate, ref filterEndDate);
                 }
                 else
                     dateFilterOn = false;

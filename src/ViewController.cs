@@ -42,8 +42,8 @@ namespace IxvaNex
         bool onlyExportSentOn;
         bool excludeBodyAttachmentsOn;
 
-        DateTime nsDate1;
-        DateTime nsDate2;
+        DateTime filterStartDate;
+        DateTime filterEndDate;
         string strFromCtrl;
         string strToCtrl;
         string strSubCtrl;
