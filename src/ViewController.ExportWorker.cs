@@ -192,7 +192,7 @@ namespace IxvaNex
 							{
 								break;
 							}
-							int num3 = 0;
+							int pstDepth = 0;
 							// In this mode, folders whose path does not contain "sent" (checked
 							// without regard to case) are logged with zero counts and get no
 							// messages read. Their status stays "In progress".
@@ -273,10 +273,10 @@ namespace IxvaNex
 									// The root name for this target is the 16th entry of the
 									// current culture's date and time formats, so its text changes
 									// with the locale.
-									string text12 = DateTime.Now.GetDateTimeFormats()[15];
+									string dateRootName = DateTime.Now.GetDateTimeFormats()[15];
 									if (Constants.exportType == "Rediffmail")
 									{
-										Constants.rootname = text12;
+										Constants.rootname = dateRootName;
 									}
 									else if (Constants.exportType == "IMAP" && Constants.destClient.Delimiter == ".")
 									{
@@ -334,7 +334,7 @@ namespace IxvaNex
 										// root by file name only. Each later segment is nested
 										// under the previous one, and category ends up as the
 										// deepest folder that receives the messages.
-										if (num3 == 0)
+										if (pstDepth == 0)
 										{
 											Aspose.Email.Storage.Pst.FolderInfo folderInfo = new Aspose.Email.Storage.Pst.FolderInfo();
 											folderInfo = personalStorage.RootFolder.GetSubFolder(Path.GetFileName(segment));
@@ -347,7 +347,7 @@ namespace IxvaNex
 												rootfolder = folderInfo;
 											}
 											parentfolder = rootfolder;
-											num3++;
+											pstDepth++;
 										}
 										else
 										{
@@ -361,7 +361,7 @@ namespace IxvaNex
 											{
 												parentfolder = folderInfo2;
 											}
-											num3++;
+											pstDepth++;
 										}
 									}
 									category = parentfolder;
@@ -724,15 +724,15 @@ namespace IxvaNex
 										{
 											this.EmailProgress.IntValue = i;
 										});
-										bool flag9 = true;
+										bool passesFilters = true;
 										if (this.filtersOn)
 										{
 											// Messages rejected by the filter are neither exported
 											// nor failed. Skipping them with continue also leaves
 											// emailperfolderCount unchanged.
-											flag9 = this.CheckMessageSave(mailMessage.From.ToString(), mailMessage.To.ToString(), mailMessage.Subject.ToString(), mailMessage.Date);
+											passesFilters = this.CheckMessageSave(mailMessage.From.ToString(), mailMessage.To.ToString(), mailMessage.Subject.ToString(), mailMessage.Date);
 										}
-										if (!flag9)
+										if (!passesFilters)
 										{
 											continue;
 										}
@@ -963,16 +963,16 @@ namespace IxvaNex
 												catch
 												{
 												}
-												string text79 = string.Empty;
+												string csvRow = string.Empty;
 												try
 												{
-													text79 = GetCSVStringFromEmail(mapiMessage3, mailMessage, attachmentsFolder);
+													csvRow = GetCSVStringFromEmail(mapiMessage3, mailMessage, attachmentsFolder);
 													Constants.item = message.Subject;
 													// Each row is preceded by CRLF. The header itself
 													// has no line break at its end, so each record
 													// starts on a new line.
 													File.AppendAllText(csvPath, "\r\n");
-													File.AppendAllText(csvPath, text79);
+													File.AppendAllText(csvPath, csvRow);
 												}
 												catch
 												{
@@ -1200,8 +1200,8 @@ namespace IxvaNex
 														{
 															Directory.CreateDirectory(attachmentsFolder);
 														}
-														string text85 = Path.Combine(attachmentsFolder, attachmentName);
-														string extension = new FileInfo(text85).Extension;
+														string attachmentPath = Path.Combine(attachmentsFolder, attachmentName);
+														string extension = new FileInfo(attachmentPath).Extension;
 														string baseName = attachmentName;
 														if (extension.Length > 0)
 														{
@@ -1215,13 +1215,13 @@ namespace IxvaNex
 														// Attachments folder. If "report.txt" exists, the
 														// tries run "report_0.txt", "report_1.txt", and so
 														// on, keeping the extension last.
-														int num28 = 0;
-														while (File.Exists(text85))
+														int copyNumber = 0;
+														while (File.Exists(attachmentPath))
 														{
-															text85 = attachmentsFolder + "/" + baseName + "_" + num28.ToString() + extension;
-															num28++;
+															attachmentPath = attachmentsFolder + "/" + baseName + "_" + copyNumber.ToString() + extension;
+															copyNumber++;
 														}
-														mapiAttachment.Save(text85);
+														mapiAttachment.Save(attachmentPath);
 													}
 												}
 												catch
@@ -1232,11 +1232,11 @@ namespace IxvaNex
 													// The HTML path ends in ".html". Dropping the last 4
 													// characters leaves the dot, so "dir/mail.html"
 													// becomes "dir/mail." and then "dir/mail.pdf".
-													int num29 = fileDest.Length;
+													int htmlPathLength = fileDest.Length;
 													string pdfPath = "";
 													try
 													{
-														pdfPath = fileDest.Substring(0, num29 - 4);
+														pdfPath = fileDest.Substring(0, htmlPathLength - 4);
 														pdfPath += "pdf";
 														// Above 250 characters, the first 250 characters of
 														// the HTML path are kept and "pdf" is appended
@@ -1247,15 +1247,15 @@ namespace IxvaNex
 															pdfPath = fileDest.Remove(250, fileDest.Length - 250);
 															pdfPath += "pdf";
 														}
-														int num30 = 0;
+														int copyNumber = 0;
 														// On a name clash the suffix goes on the full HTML
 														// path. Tries run "dir/mail.html_0.pdf",
 														// "dir/mail.html_1.pdf", and so on until a free name
 														// is found.
 														while (File.Exists(pdfPath))
 														{
-															pdfPath = fileDest + "_" + num30.ToString() + ".pdf";
-															num30++;
+															pdfPath = fileDest + "_" + copyNumber.ToString() + ".pdf";
+															copyNumber++;
 														}
 													}
 													catch
@@ -1269,10 +1269,10 @@ namespace IxvaNex
 													// The HTML file is read back as UTF-8 and handed to
 													// Aspose.Words with a UTF-8 load option. This keeps
 													// non-ASCII text in the converted document.
-													string @string = System.Text.Encoding.UTF8.GetString(File.ReadAllBytes(fileDest));
-													MemoryStream memoryStream2 = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(@string));
+													string html = System.Text.Encoding.UTF8.GetString(File.ReadAllBytes(fileDest));
+													MemoryStream memoryStream2 = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(html));
 													StreamWriter streamWriter = new StreamWriter(memoryStream2);
-													streamWriter.Write(@string);
+													streamWriter.Write(html);
 													streamWriter.Flush();
 													LoadOptions loadOptions = new LoadOptions();
 													loadOptions.Encoding = System.Text.Encoding.UTF8;
@@ -1357,18 +1357,18 @@ namespace IxvaNex
 														docPath = fileDest.Remove(250, fileDest.Length - 250);
 														docPath += "doc";
 													}
-													int num32 = 0;
+													int copyNumber = 0;
 													while (File.Exists(docPath))
 													{
-														docPath = fileDest + "_" + num32.ToString() + ".doc";
-														num32++;
+														docPath = fileDest + "_" + copyNumber.ToString() + ".doc";
+														copyNumber++;
 													}
 													try
 													{
-														string string2 = System.Text.Encoding.UTF8.GetString(File.ReadAllBytes(fileDest));
-														MemoryStream memoryStream3 = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(string2));
+														string html = System.Text.Encoding.UTF8.GetString(File.ReadAllBytes(fileDest));
+														MemoryStream memoryStream3 = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(html));
 														StreamWriter streamWriter2 = new StreamWriter(memoryStream3);
-														streamWriter2.Write(string2);
+														streamWriter2.Write(html);
 														streamWriter2.Flush();
 														LoadOptions loadOptions2 = new LoadOptions();
 														loadOptions2.Encoding = System.Text.Encoding.UTF8;
@@ -1396,18 +1396,18 @@ namespace IxvaNex
 														txtPath = fileDest.Remove(250, fileDest.Length - 250);
 														txtPath += "txt";
 													}
-													int num34 = 0;
+													int copyNumber = 0;
 													while (File.Exists(txtPath))
 													{
-														txtPath = fileDest + "_" + num34.ToString() + ".txt";
-														num34++;
+														txtPath = fileDest + "_" + copyNumber.ToString() + ".txt";
+														copyNumber++;
 													}
 													try
 													{
-														string string3 = System.Text.Encoding.UTF8.GetString(File.ReadAllBytes(fileDest));
-														MemoryStream memoryStream4 = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(string3));
+														string html = System.Text.Encoding.UTF8.GetString(File.ReadAllBytes(fileDest));
+														MemoryStream memoryStream4 = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(html));
 														StreamWriter streamWriter3 = new StreamWriter(memoryStream4);
-														streamWriter3.Write(string3);
+														streamWriter3.Write(html);
 														streamWriter3.Flush();
 														LoadOptions loadOptions3 = new LoadOptions();
 														loadOptions3.Encoding = System.Text.Encoding.UTF8;
@@ -1501,8 +1501,8 @@ namespace IxvaNex
 														{
 															Directory.CreateDirectory(attachmentsFolder);
 														}
-														string text96 = Path.Combine(attachmentsFolder, attachmentName);
-														string extension2 = new FileInfo(text96).Extension;
+														string attachmentPath = Path.Combine(attachmentsFolder, attachmentName);
+														string extension2 = new FileInfo(attachmentPath).Extension;
 														string baseName = attachmentName;
 														if (extension2.Length > 0)
 														{
@@ -1512,13 +1512,13 @@ namespace IxvaNex
 														{
 															extension2 = "";
 														}
-														int num35 = 0;
-														while (File.Exists(text96))
+														int copyNumber = 0;
+														while (File.Exists(attachmentPath))
 														{
-															text96 = attachmentsFolder + "/" + baseName + "_" + num35.ToString() + extension2;
-															num35++;
+															attachmentPath = attachmentsFolder + "/" + baseName + "_" + copyNumber.ToString() + extension2;
+															copyNumber++;
 														}
-														mapiAttachment2.Save(text96);
+														mapiAttachment2.Save(attachmentPath);
 													}
 												}
 												catch
@@ -1617,12 +1617,12 @@ namespace IxvaNex
 										{
 											break;
 										}
-										bool flag12 = true;
+										bool passesFilters = true;
 										if (this.filtersOn)
 										{
-											flag12 = this.CheckMessageSave(imapMessageInfo.From.ToString(), imapMessageInfo.To.ToString(), imapMessageInfo.Subject.ToString(), imapMessageInfo.Date);
+											passesFilters = this.CheckMessageSave(imapMessageInfo.From.ToString(), imapMessageInfo.To.ToString(), imapMessageInfo.Subject.ToString(), imapMessageInfo.Date);
 										}
-										if (flag12)
+										if (passesFilters)
 										{
 											// fileCount is captured as the index into the
 											// per-folder count lists for the current message.
@@ -1879,13 +1879,13 @@ namespace IxvaNex
 												catch
 												{
 												}
-												string text100 = string.Empty;
+												string csvRow = string.Empty;
 												try
 												{
-													text100 = GetCSVStringFromEmail(mapiMessage5, mailMessage2, attachmentsFolder);
+													csvRow = GetCSVStringFromEmail(mapiMessage5, mailMessage2, attachmentsFolder);
 													Constants.item = mailMessage2.Subject;
 													File.AppendAllText(csvPath, "\r\n");
-													File.AppendAllText(csvPath, text100);
+													File.AppendAllText(csvPath, csvRow);
 												}
 												catch
 												{
@@ -2021,8 +2021,8 @@ namespace IxvaNex
 														{
 															Directory.CreateDirectory(attachmentsFolder);
 														}
-														string text106 = Path.Combine(attachmentsFolder, attachmentName);
-														string extension3 = new FileInfo(text106).Extension;
+														string attachmentPath = Path.Combine(attachmentsFolder, attachmentName);
+														string extension3 = new FileInfo(attachmentPath).Extension;
 														string baseName = attachmentName;
 														if (extension3.Length > 0)
 														{
@@ -2032,13 +2032,13 @@ namespace IxvaNex
 														{
 															extension3 = "";
 														}
-														int num36 = 0;
-														while (File.Exists(text106))
+														int copyNumber = 0;
+														while (File.Exists(attachmentPath))
 														{
-															text106 = attachmentsFolder + "/" + baseName + "_" + num36.ToString() + extension3;
-															num36++;
+															attachmentPath = attachmentsFolder + "/" + baseName + "_" + copyNumber.ToString() + extension3;
+															copyNumber++;
 														}
-														mapiAttachment3.Save(text106);
+														mapiAttachment3.Save(attachmentPath);
 													}
 												}
 												catch
@@ -2046,22 +2046,22 @@ namespace IxvaNex
 												}
 												if (Constants.exportType == "PDF")
 												{
-													int num37 = fileDest2.Length;
+													int htmlPathLength = fileDest2.Length;
 													string pdfPath = "";
 													try
 													{
-														pdfPath = fileDest2.Substring(0, num37 - 4);
+														pdfPath = fileDest2.Substring(0, htmlPathLength - 4);
 														pdfPath += "pdf";
 														if (pdfPath.Length > 250)
 														{
 															pdfPath = fileDest2.Remove(250, fileDest2.Length - 250);
 															pdfPath += "pdf";
 														}
-														int num38 = 0;
+														int copyNumber = 0;
 														while (File.Exists(pdfPath))
 														{
-															pdfPath = fileDest2 + "_" + num38.ToString() + ".pdf";
-															num38++;
+															pdfPath = fileDest2 + "_" + copyNumber.ToString() + ".pdf";
+															copyNumber++;
 														}
 													}
 													catch
@@ -2072,10 +2072,10 @@ namespace IxvaNex
 														}
 														continue;
 													}
-													string @string = System.Text.Encoding.UTF8.GetString(File.ReadAllBytes(fileDest2));
-													MemoryStream memoryStream5 = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(@string));
+													string html = System.Text.Encoding.UTF8.GetString(File.ReadAllBytes(fileDest2));
+													MemoryStream memoryStream5 = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(html));
 													StreamWriter streamWriter4 = new StreamWriter(memoryStream5);
-													streamWriter4.Write(@string);
+													streamWriter4.Write(html);
 													streamWriter4.Flush();
 													LoadOptions loadOptions4 = new LoadOptions();
 													loadOptions4.Encoding = System.Text.Encoding.UTF8;
@@ -2138,18 +2138,18 @@ namespace IxvaNex
 														docPath = fileDest2.Remove(250, fileDest2.Length - 250);
 														docPath += "doc";
 													}
-													int num40 = 0;
+													int copyNumber = 0;
 													while (File.Exists(docPath))
 													{
-														docPath = fileDest2 + "_" + num40.ToString() + ".doc";
-														num40++;
+														docPath = fileDest2 + "_" + copyNumber.ToString() + ".doc";
+														copyNumber++;
 													}
 													try
 													{
-														string string4 = System.Text.Encoding.UTF8.GetString(File.ReadAllBytes(fileDest2));
-														MemoryStream memoryStream6 = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(string4));
+														string html = System.Text.Encoding.UTF8.GetString(File.ReadAllBytes(fileDest2));
+														MemoryStream memoryStream6 = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(html));
 														StreamWriter streamWriter5 = new StreamWriter(memoryStream6);
-														streamWriter5.Write(string4);
+														streamWriter5.Write(html);
 														streamWriter5.Flush();
 														LoadOptions loadOptions5 = new LoadOptions();
 														loadOptions5.Encoding = System.Text.Encoding.UTF8;
@@ -2174,18 +2174,18 @@ namespace IxvaNex
 														txtPath = fileDest2.Remove(250, fileDest2.Length - 250);
 														txtPath += "txt";
 													}
-													int num42 = 0;
+													int copyNumber = 0;
 													while (File.Exists(txtPath))
 													{
-														txtPath = fileDest2 + "_" + num42.ToString() + ".txt";
-														num42++;
+														txtPath = fileDest2 + "_" + copyNumber.ToString() + ".txt";
+														copyNumber++;
 													}
 													try
 													{
-														string string5 = System.Text.Encoding.UTF8.GetString(File.ReadAllBytes(fileDest2));
-														MemoryStream memoryStream7 = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(string5));
+														string html = System.Text.Encoding.UTF8.GetString(File.ReadAllBytes(fileDest2));
+														MemoryStream memoryStream7 = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(html));
 														StreamWriter streamWriter6 = new StreamWriter(memoryStream7);
-														streamWriter6.Write(string5);
+														streamWriter6.Write(html);
 														streamWriter6.Flush();
 														LoadOptions loadOptions6 = new LoadOptions();
 														loadOptions6.Encoding = System.Text.Encoding.UTF8;
@@ -2283,8 +2283,8 @@ namespace IxvaNex
 															{
 																Directory.CreateDirectory(attachmentsFolder);
 															}
-															string text117 = Path.Combine(attachmentsFolder, attachmentName);
-															string extension4 = new FileInfo(text117).Extension;
+															string attachmentPath = Path.Combine(attachmentsFolder, attachmentName);
+															string extension4 = new FileInfo(attachmentPath).Extension;
 															string baseName = attachmentName;
 															if (extension4.Length > 0)
 															{
@@ -2294,13 +2294,13 @@ namespace IxvaNex
 															{
 																extension4 = "";
 															}
-															int num43 = 0;
-															while (File.Exists(text117))
+															int copyNumber = 0;
+															while (File.Exists(attachmentPath))
 															{
-																text117 = attachmentsFolder + "/" + baseName + "_" + num43.ToString() + extension4;
-																num43++;
+																attachmentPath = attachmentsFolder + "/" + baseName + "_" + copyNumber.ToString() + extension4;
+																copyNumber++;
 															}
-															mapiAttachment4.Save(text117);
+															mapiAttachment4.Save(attachmentPath);
 														}
 													}
 													finally
@@ -2387,11 +2387,11 @@ namespace IxvaNex
 								}
 								if (Constants.exportType == "GoogleDrive")
 								{
-									int num44;
+									int check;
 									// Waits for a running batch upload to finish, checking every
 									// 500 ms for at most 1001 checks (about 500 seconds). The
 									// final upload then runs on this thread.
-									for (num44 = 0; Constants.uploadrunning && num44 <= 1000; num44++)
+									for (check = 0; Constants.uploadrunning && check <= 1000; check++)
 									{
 										Thread.Sleep(500);
 									}
@@ -2399,7 +2399,7 @@ namespace IxvaNex
 									GoogleDrive.upload();
 									Constants.nSObject = this;
 									IEnumerable<string> failedFiles = Directory.EnumerateFiles(Constants.destination, "*.failed", SearchOption.AllDirectories);
-									int num47 = 0;
+									int failedCount = 0;
 									foreach (string failedFile in failedFiles)
 									{
 										if (File.Exists(failedFile))
@@ -2410,21 +2410,21 @@ namespace IxvaNex
 											// name: "a.eml.failed" becomes "a.eml".
 											restoredPath = failedFile.Remove(failedFile.Length - 7);
 											File.Move(failedFile, restoredPath);
-											num47++;
+											failedCount++;
 										}
 									}
 									// The local copy is removed in full only when no file was left
 									// marked as failed. Otherwise the restored files stay for
 									// another try.
-									if (num47 == 0)
+									if (failedCount == 0)
 									{
 										Directory.Delete(Constants.destination, true);
 									}
 								}
 								if (Constants.exportType == "Dropbox")
 								{
-									int num45;
-									for (num45 = 0; Constants.uploadrunning && num45 <= 1000; num45++)
+									int check;
+									for (check = 0; Constants.uploadrunning && check <= 1000; check++)
 									{
 										Thread.Sleep(500);
 									}
@@ -2432,7 +2432,7 @@ namespace IxvaNex
 									DropBox.StartDropBoxSaving();
 									Constants.nSObject = this;
 									IEnumerable<string> failedFiles = Directory.EnumerateFiles(Constants.destination, "*.failed", SearchOption.AllDirectories);
-									int num46 = 0;
+									int failedCount = 0;
 									foreach (string failedFile in failedFiles)
 									{
 										if (File.Exists(failedFile))
@@ -2443,12 +2443,12 @@ namespace IxvaNex
 											// file name.
 											restoredPath = failedFile.Remove(failedFile.Length - 7);
 											File.Move(failedFile, restoredPath);
-											num46++;
+											failedCount++;
 										}
 									}
 									// The destination folder is deleted recursively, and only when
 									// every upload went through.
-									if (num46 == 0)
+									if (failedCount == 0)
 									{
 										Directory.Delete(Constants.destination, true);
 									}
