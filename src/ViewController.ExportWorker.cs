@@ -177,9 +177,9 @@ namespace IxvaNex
 							Constants.totFailedCountlist.Insert(this.fileCount, 0);
 							Constants.exportStatlist.Insert(this.fileCount, "Skipped");
 							Log.WriteLog("Folder: " + Constants.mboxfilesList[this.fileCount]);
-							Log.WriteLog("Converted Messages Count: " + 0.ToString());
-							Log.WriteLog("Failed Messages Count: " + 0.ToString());
-							Log.WriteLog("Total Messages: " + 0.ToString());
+							Log.WriteLog("Converted Messages Count: 0");
+							Log.WriteLog("Failed Messages Count: 0");
+							Log.WriteLog("Total Messages: 0");
 							Log.WriteLog("Status: Skipped");
 							Log.WriteLog("\n");
 							Constants.skippedCount++;
